@@ -7,7 +7,6 @@ using BelveLio.utils;
 
 namespace BelveLio.Serial
 {
-	public delegate void SerialReceiveEvent(object sender, TextUpdateEventArgs textArgs);
 
 	public class SerialPortConnection
 	{
