@@ -3,9 +3,16 @@ using System.Linq;
 
 namespace JallaNix.Workspace.Conversions {
     public class DateFormat {
-        public enum Type { F0, F1, EURO, ISO, ORDINAL, MM_DD_YYYY, F1_EXPORT, GREGORIAN, VDV, INVALID };
+        /// <summary>
+        /// The first ten members are the logger's formats; the members from NONE on are the layouts the
+        /// model and the exports use and are not sent to a logger.
+        /// </summary>
+        public enum Type { JULIAN, US_STD, DMY_STD, ISO, ORDINAL, MMsDDsYYYY, F1_EXPORT, GREGORIAN, VDV, INVALID,
+                           NONE, MAPPING, DMY_DASH, YYYYsMMsDD, DEFAULT, XLS, GMCSL, INTEGER, INTEGER_NO_LEADING_ZEROS,
+                           CONVERTED_DATE, CONVERTED_YYYY_MM_DD, YYYYMMM_DD };
 
-        static string[] _codes = new string[] {"0","1","2","3","4","5","6","7","9"};
+        static string[] _codes = new string[] {"0","1","2","3","4","5","6","7","9","9",
+                                               "9","9","9","9","9","9","9","9","9","9","9","9"};
         public static int FULL = 0;
         public static int LONG = 1;
         public static int MEDIUM = 2;
@@ -21,7 +28,9 @@ namespace JallaNix.Workspace.Conversions {
         /// index 0.
         /// </summary>
         public static string[] _dateFormatTypes = { "julian", "month,day", "day,month", "year-month-day", 
-                                                    "ordinal", "MM/DD/yyyy", "yyyy,month,day", "gregorian", "julian", "INVALID" };
+                                                    "ordinal", "MM/DD/yyyy", "yyyy,month,day", "gregorian", "julian", "INVALID",
+                                                    "NONE", "MAPPING", "DMY_DASH", "YYYYsMMsDD", "DEFAULT", "XLS", "GMCSL", "INTEGER",
+                                                    "INTEGER_NO_LEADING_ZEROS", "CONVERTED_DATE", "CONVERTED_YYYY_MM_DD", "YYYYMMM_DD" };
         /// <summary>
         /// The code is the index of the first matching name, e.g. "ordinal" gives "4". An unmatched
         /// name gives "9".
@@ -143,7 +152,7 @@ namespace JallaNix.Workspace.Conversions {
         }
         /// <summary>
         /// This returns the enum value at the index of the first matching name. "julian" therefore
-        /// always maps to F0, never VDV. Unknown text returns INVALID.
+        /// always maps to JULIAN, never VDV. Unknown text returns INVALID.
         /// </summary>
         public static DateFormat.Type fromString(string value) {
 		  	 int count=0;
@@ -170,9 +179,13 @@ namespace JallaNix.Workspace.Conversions {
     /// _names and _codes are parallel to the Type enum, so all three must keep the same order.
     /// </summary>
     public class TimeFormat {
-        public enum Type { TF0_HHMM, TF1_HH_MM, TF2_HH_MM, INVALID };
-        static string[] _names = new string[] { "hhmm", "hh,mm", "hh:mm", "INVALID" };
-        static string[] _codes = new string[] { "0", "1", "2", "9" };
+        /// <summary>
+        /// The first four members are the logger's formats; the members from NONE on are the layouts
+        /// the model uses and are not sent to a logger.
+        /// </summary>
+        public enum Type { HHMMSS, BRITISH, US_STD, INVALID, NONE, CONVERTED_TIME, HsMsS, ZERO_x_FLAG };
+        static string[] _names = new string[] { "hhmm", "hh,mm", "hh:mm", "INVALID", "NONE", "CONVERTED_TIME", "HsMsS", "ZERO_x_FLAG" };
+        static string[] _codes = new string[] { "0", "1", "2", "9", "9", "9", "9", "9" };
 
         /// <summary>
         /// The match is exact and case-sensitive. A null value throws because Equals is called on
