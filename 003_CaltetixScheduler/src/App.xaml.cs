@@ -2,7 +2,6 @@ using System.Windows;
 
 using NLog;
 
-using BelveLio.log;
 using Caltetix.Model;
 using Caltetix.Scheduler.ViewModel;
 
@@ -17,8 +16,8 @@ namespace Caltetix.Scheduler {
     /// </summary>
     public partial class App : Application {
         #region Members
-        private Hardcodet.Wpf.TaskbarNotification.TaskbarIcon notifyIcon;
-        public Hardcodet.Wpf.TaskbarNotification.TaskbarIcon NotifyIcon { get { return this.notifyIcon; } }
+        private H.NotifyIcon.TaskbarIcon notifyIcon;
+        public H.NotifyIcon.TaskbarIcon NotifyIcon { get { return this.notifyIcon; } }
         public bool IsWorking { get; set; }
         public bool HasCollectionError { get; set; }
 
@@ -42,7 +41,9 @@ namespace Caltetix.Scheduler {
             }
             // The icon is a resource declared in App.xaml, so FindResource creates it and its
             // NotifyIconViewModel; base.OnStartup must run first.
-            this.notifyIcon = (Hardcodet.Wpf.TaskbarNotification.TaskbarIcon)FindResource("NotifyIcon");
+            this.notifyIcon = (H.NotifyIcon.TaskbarIcon)FindResource("NotifyIcon");
+            // An icon declared as a resource is not in the visual tree, so it must be created explicitly to appear.
+            this.notifyIcon.ForceCreate();
 
             NotifyIconViewModel model = (NotifyIconViewModel)this.notifyIcon.DataContext;
             if (model != null && startSchedule)

@@ -80,12 +80,12 @@ namespace Caltetix.Scheduler.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        ///   Looks up a localized resource of type System.Drawing.Icon similar to (Icon).
         /// </summary>
-        internal static System.Drawing.Bitmap ICO_Scheduler {
+        internal static System.Drawing.Icon ICO_Scheduler {
             get {
                 object obj = ResourceManager.GetObject("ICO_Scheduler", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
+                return ((System.Drawing.Icon)(obj));
             }
         }
     }

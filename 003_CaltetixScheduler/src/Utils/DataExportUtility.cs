@@ -128,6 +128,7 @@ namespace Caltetix.Scheduler.Utils
             catch (Exception e)
             {
                 _logMe.Error(string.Format("Error exporting data file {0} to {1}. Error: {2}", sourceFile, destinationFile, e.Message));
+                _writeErrors++;
             }
             finally
             {

@@ -86,8 +86,8 @@ namespace Caltetix.Scheduler.Work {
                 return;
             }
 
-            // _arrays is set by CollectData; it stays 0 for Collect All, so that mode never
-            // exports here.
+            // _arrays is set by CollectData; 0 means no arrays were collected, so there is
+            // nothing to export.
             if (_arrays == 0) {
                 SetStatuses(DataLogger.CollectionStatii.exported, _schedRec.Status, String.Format("No arrays to export for {0}.", logName));
                 return;
@@ -154,14 +154,16 @@ namespace Caltetix.Scheduler.Work {
 
             switch (_schedRec.LoggerCfg.DataCollectionType) {
                 #region Collect All Data
-                case DataCollection.Type.Normal:
+                case DataCollection.Type.ALL:
                     try {
                         // do not allow collect all when logger data file mode is set to append
-                        if (_schedRec.LoggerCfg.DataFileModeType == DataFileMode.Type.append) {
+                        if (_schedRec.LoggerCfg.DataFileModeType == DataFileMode.Type.APPEND) {
                             _collectLog.Info(String.Format("Cannot perform 'Collect All' while {0} data file mode is set to 'APPEND.'", currLogger));
                             _schedPro.LoggerState = DataLogger.statii.error;
                             elapsed = false;
                         }
+                        else
+                            _arrays = logger.collectAllData();
                     }
                     catch (Exception ex) {
                         _collectLog.Error(ex, String.Format("Unable to start data collection from {0}!", currLogger));
@@ -298,7 +300,7 @@ namespace Caltetix.Scheduler.Work {
 
             #region MetaData
             BelveLio.utils.MetaData meta = null;
-            DateFormat.Type exportDate = DateFormat.Type.Invalid;
+            DateFormat.Type exportDate = DateFormat.Type.INVALID;
             DataExportUtility dataWorker = null;   // initialize new export
 
             // Metadata is never added to VDV output.
@@ -309,15 +311,15 @@ namespace Caltetix.Scheduler.Work {
             // VDV forces basic ISO dates, hhmmss time, comma separators and no in-file headers,
             // whatever the configuration says.
             if (exportFileFormat == "VDV") {
-                exportDate = DateFormat.Type.iso8601basic;  // yyyyMMdd format (for Soilvision)
+                exportDate = DateFormat.Type.GREGORIAN;  // yyyyMMdd format (for Soilvision)
                 hasHeaders = false;
                 separatorChar = "Comma";
                 // Note: instantiating new DataExporUtility overwrites the Default instance!
-                dataWorker = new DataExportUtility(logger, exportDate, TimeFormat.Type.hhmmss, "\r\n", hasHeaders, null, true);
-                endString = logger.getHeaders((DateFormat.Type)exportDate, TimeFormat.Type.hhmmss, logger.GetSeparatorChar(separatorChar).ToString()); ;
+                dataWorker = new DataExportUtility(logger, exportDate, TimeFormat.Type.HHMMSS, "\r\n", hasHeaders, null, true);
+                endString = logger.getHeaders((DateFormat.Type)exportDate, TimeFormat.Type.HHMMSS, logger.GetSeparatorChar(separatorChar).ToString()); ;
             }
             else {
-                exportDate = _schedRec.LoggerCfg.IsExportDateOrdinal ? DateFormat.Type.Ordinal : _schedRec.LoggerCfg.DateFormatType;
+                exportDate = _schedRec.LoggerCfg.IsExportDateOrdinal ? DateFormat.Type.ORDINAL : _schedRec.LoggerCfg.DateFormatType;
                 dataWorker = new DataExportUtility(logger, exportDate, _schedRec.LoggerCfg.TimeFormatType, "\r\n", hasHeaders, meta);
                 endString = logger.getHeaders(exportDate, _schedRec.LoggerCfg.TimeFormatType, logger.GetSeparatorChar(separatorChar).ToString());
             }
