@@ -109,10 +109,10 @@ namespace Caltetix.Protocol.lc2x4.Response {
         private void ParseMultiplexerType(String multiplexerTypeDisplay) {
             // An unrecognised multiplexer line leaves the model unchanged.
             if (multiplexerTypeDisplay.StartsWith("4 Channel Multiplexer")) {
-                _dataLoggerModel = DataLoggerModel.DataLoggerModels.LC2x4_Based;
+                _dataLoggerModel = DataLoggerModel.DataLoggerModels.LC4;
             }
             else if (multiplexerTypeDisplay.StartsWith("16 Channel Multiplexer")) {
-                _dataLoggerModel = DataLoggerModel.DataLoggerModels.LC2x4_Quad;
+                _dataLoggerModel = DataLoggerModel.DataLoggerModels.LC16;
             }
         }
 

@@ -1,0 +1,35 @@
+using System;
+using System.Linq;
+
+namespace Caltetix.Protocol.Response
+{
+    /// <summary>
+    /// The reply to the readings total commands. The reply is kept as received and read back
+    /// through GetResponse.
+    /// </summary>
+    public class GetReadingsTotalResponse : LoggerCommand
+    {
+        #region constructor
+        public GetReadingsTotalResponse() :
+            base(MessageProtocol.GetId(MessageProtocol.Cmds.GET_READINGS_TOTAL)){}
+
+        public GetReadingsTotalResponse(String response) : this()
+        {
+            SetResponse(response);
+        }
+        #endregion constructor
+
+        #region required methods
+
+        /// <summary>
+        /// Returns the command id.
+        /// </summary>
+        /// <returns></returns>
+        public override String toString()
+        {
+            return GetId();
+        }
+        #endregion required methods
+
+    }
+}
