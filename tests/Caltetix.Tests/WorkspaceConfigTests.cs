@@ -1,0 +1,155 @@
+using System;
+using System.IO;
+using JallaNix.Workspace.Configuration;
+using JallaNix.Workspace.Conversions;
+using JallaNix.Workspace.Models;
+using Xunit;
+
+namespace Caltetix.Tests
+{
+    /// <summary>
+    /// Workspace configuration: a workspace with one project holding a logger (two sensors), a hole
+    /// and a string, written through the add* methods and read back from disk.
+    /// </summary>
+    public class WorkspaceConfigTests : IDisposable
+    {
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "caltetix-ws-" + Guid.NewGuid().ToString("N"));
+
+        public WorkspaceConfigTests() { Directory.CreateDirectory(_dir); }
+
+        public void Dispose() { Directory.Delete(_dir, true); }
+
+        private ProjectConfig CreateWorkspace()
+        {
+            WorkspaceConfig ws = new WorkspaceConfig("", "Lab", "", _dir, true);
+            ws.saveAsNewConfiguration(_dir);
+            ProjectConfig project = new ProjectConfig("proj_1");
+            project.Name = "Dam A";
+            ws.AddProject(project);
+
+            DataLoggerConfig logger = new DataLoggerConfig("DL0001");
+            logger.Name = "Piezo A";
+            logger.Model = DataLoggerModel.DataLoggerModels.LC4;
+            logger.SensorList.Add(new SensorConfig("DL0001_1"));
+            logger.SensorList.Add(new SensorConfig("DL0001_2"));
+            logger.SetSchedule(6, 30, 12.5, true, true);
+            logger.ScheduledExport = true;
+            logger.ExportLocation = _dir + "\\exports\\";
+            project.addDataLogger(logger);
+
+            HoleConfig hole = new HoleConfig("H1");
+            hole.Name = "Hole 1";
+            project.AddHole(hole);
+            AddressableStringConfig str = new AddressableStringConfig("ADDR1");
+            str.Name = "String 1";
+            project.AddString(str);
+            return project;
+        }
+
+        private ProjectConfig Load()
+        {
+            WorkspaceConfig ws = WorkspaceConfig.createFromConfiguration(_dir);
+            Assert.Equal("Lab", ws.Name);
+            Assert.Single(ws.getProjects());
+            return ws.getProjects()[0];
+        }
+
+        [Fact]
+        public void SavedWorkspaceLoadsBackWithItsLoggerHoleAndString()
+        {
+            CreateWorkspace();
+
+            ProjectConfig project = Load();
+            Assert.Equal("Dam A", project.Name);
+            DataLoggerConfig logger = Assert.Single(project.getDataLoggers());
+            Assert.Equal("DL0001", logger.Id);
+            Assert.Equal("Piezo A", logger.Name);
+            Assert.Equal(DataLoggerModel.DataLoggerModels.LC4, logger.Model);
+            Assert.Equal(new[] { "DL0001_1", "DL0001_2" }, logger.SensorList.ConvertAll(s => s.Id).ToArray());
+            Assert.True(logger.ScheduleAdded);
+            Assert.Equal(6, logger.ScheduleHours);
+            Assert.Equal(30, logger.ScheduleMinutes);
+            Assert.True(logger.ScheduleRepeat);
+            Assert.Equal(12.5, logger.ScheduleRepeatInterval);
+            Assert.True(logger.ScheduledExport);
+            Assert.Equal(_dir + "\\exports\\", logger.ExportLocation);
+            Assert.Equal(project.FullPath + "DL0001\\data" + Path.DirectorySeparatorChar, logger.DataPath);
+            Assert.Equal("Hole 1", Assert.Single(project.Holes).Name);
+            Assert.Equal("String 1", Assert.Single(project.AddrStrings).Name);
+        }
+
+        [Fact]
+        public void LoggerSaveKeepsChangedValuesAndSensors()
+        {
+            CreateWorkspace();
+            DataLoggerConfig logger = Load().getDataLoggers()[0];
+            logger.SetSchedule(23, 5, 1, false, false);
+            logger.ExportFileFormat = "TXT";
+            logger.ExportSeparatorChar = "Tab";
+            logger.IsWriteFileHeadersEnabled = false;
+            logger.UserPosition = 42;
+            logger.DataFileModeType = DataFileMode.Type.NEW;
+            logger.DataCollectionType = DataCollection.Type.NewData;
+            logger.DateFormatType = DateFormat.Type.JULIAN;
+            logger.save();
+
+            DataLoggerConfig reloaded = Load().getDataLoggers()[0];
+            Assert.False(reloaded.ScheduleAdded);
+            Assert.Equal(23, reloaded.ScheduleHours);
+            Assert.Equal(5, reloaded.ScheduleMinutes);
+            Assert.False(reloaded.ScheduleRepeat);
+            Assert.Equal(1, reloaded.ScheduleRepeatInterval);
+            Assert.Equal("TXT", reloaded.ExportFileFormat);
+            Assert.Equal("Tab", reloaded.ExportSeparatorChar);
+            Assert.False(reloaded.IsWriteFileHeadersEnabled);
+            Assert.Equal(42, reloaded.UserPosition);
+            Assert.Equal(DataFileMode.Type.NEW, reloaded.DataFileModeType);
+            Assert.Equal(DataCollection.Type.NewData, reloaded.DataCollectionType);
+            Assert.Equal(DateFormat.Type.JULIAN, reloaded.DateFormatType);
+            Assert.Equal(2, reloaded.SensorList.Count);
+
+            // The connection copy is detached: it cannot be saved over the logger.
+            Assert.Throws<CaltetixConfigurationException>(() => reloaded.copy("connecting").save());
+        }
+
+        [Fact]
+        public void DeletedLoggerIsGoneAfterReload()
+        {
+            CreateWorkspace();
+            ProjectConfig project = Load();
+            project.delete(project.getDataLoggers()[0]);
+
+            ProjectConfig reloaded = Load();
+            Assert.Empty(reloaded.getDataLoggers());
+            Assert.Single(reloaded.Holes);
+        }
+
+        [Theory]
+        [InlineData("date", "julian", "JULIAN", "0")]
+        [InlineData("date", "month,day", "US_STD", "1")]
+        [InlineData("date", "day,month", "DMY_STD", "2")]
+        [InlineData("date", "MM/DD/yyyy", "MMsDDsYYYY", "5")]
+        [InlineData("date", "unknown", "INVALID", "9")]
+        [InlineData("date", "NONE", "NONE", "9")]
+        [InlineData("time", "hhmm", "HHMMSS", "0")]
+        [InlineData("time", "hh,mm", "BRITISH", "1")]
+        [InlineData("time", "hh:mm", "US_STD", "2")]
+        [InlineData("time", "unknown", "INVALID", "9")]
+        [InlineData("time", "NONE", "NONE", "9")]
+        public void FormatNamesGiveTheirTypeAndLoggerCode(string kind, string text, string type, string code)
+        {
+            if (kind == "date")
+            {
+                DateFormat.Type t = DateFormat.fromString(text);
+                Assert.Equal(type, t.ToString());
+                Assert.Equal(code, DateFormat.getCode(t));
+            }
+            else
+            {
+                TimeFormat.Type t = TimeFormat.fromString(text);
+                Assert.Equal(type, t.ToString());
+                Assert.Equal(code, TimeFormat.getCode(t));
+            }
+        }
+    }
+}
