@@ -642,9 +642,5 @@ namespace JallaNix.Workspace.Configuration {
                 Log.Error( "Error saving new Datalogger configuration: " + e );
             }
         }
-
-        public override String ToString() {
-            return Id;
-        }
     }
 }

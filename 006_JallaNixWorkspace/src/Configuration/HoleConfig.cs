@@ -100,9 +100,5 @@ namespace JallaNix.Workspace.Configuration {
                 Log.Error( "Error saving new Hole configuration: " + e );
             }
         }
-
-        public override String ToString() {
-            return Id;
-        }
     }
 }

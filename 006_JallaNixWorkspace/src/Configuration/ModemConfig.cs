@@ -74,9 +74,5 @@ namespace JallaNix.Workspace.Configuration {
                 Log.Error( "Error saving new Modem configuration: " + e );
             }
         }
-
-        public override String ToString() {
-            return Id;
-        }
     }
 }

@@ -210,9 +210,5 @@ namespace JallaNix.Workspace.Configuration {
                 Log.Error( "Error saving new Sensor configuration: " + e );
             }
         }
-
-        public override String ToString() {
-            return Id;
-        }
     }
 }

@@ -78,10 +78,6 @@ namespace JallaNix.Workspace.Configuration {
             }
         }
 
-        public bool IsNew {
-            get { return _isNew; }
-        }
-
         /// <summary>
         /// The loaded projects, in user order; the same instances on every call.
         /// </summary>
@@ -188,10 +184,6 @@ namespace JallaNix.Workspace.Configuration {
             } catch( Exception e ) {
                 Log.Error( "Error saving new Workspace configuration: " + e );
             }
-        }
-
-        public override String ToString() {
-            return Name;
         }
     }
 }
