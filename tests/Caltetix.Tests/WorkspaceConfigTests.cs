@@ -30,8 +30,8 @@ namespace Caltetix.Tests
             DataLoggerConfig logger = new DataLoggerConfig("DL0001");
             logger.Name = "Piezo A";
             logger.Model = DataLoggerModel.DataLoggerModels.LC4;
-            logger.SensorList.Add(new SensorConfig("DL0001_1"));
-            logger.SensorList.Add(new SensorConfig("DL0001_2"));
+            logger.SensorList.Add(new SensorConfig("DL0001_1") { Name = "PZ-1" });
+            logger.SensorList.Add(new SensorConfig("DL0001_2") { Name = "PZ-2" });
             logger.SetSchedule(6, 30, 12.5, true, true);
             logger.ScheduledExport = true;
             logger.ExportLocation = _dir + "\\exports\\";
@@ -66,6 +66,7 @@ namespace Caltetix.Tests
             Assert.Equal("Piezo A", logger.Name);
             Assert.Equal(DataLoggerModel.DataLoggerModels.LC4, logger.Model);
             Assert.Equal(new[] { "DL0001_1", "DL0001_2" }, logger.SensorList.ConvertAll(s => s.Id).ToArray());
+            Assert.Equal(new[] { "PZ-1", "PZ-2" }, logger.SensorList.ConvertAll(s => s.Name).ToArray());
             Assert.True(logger.ScheduleAdded);
             Assert.Equal(6, logger.ScheduleHours);
             Assert.Equal(30, logger.ScheduleMinutes);

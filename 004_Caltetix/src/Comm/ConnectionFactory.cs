@@ -4,6 +4,7 @@ using Caltetix.Comm.Net;
 using Caltetix.Model;
 using System.Resources;
 using JallaNix.Workspace;
+using Configuration = JallaNix.Workspace.Configuration;
 
 namespace Caltetix.Comm
 {

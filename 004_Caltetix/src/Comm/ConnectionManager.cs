@@ -1,5 +1,6 @@
 using System.Linq;
 using JallaNix.Workspace;
+using Configuration = JallaNix.Workspace.Configuration;
 
 namespace Caltetix.Comm
 {

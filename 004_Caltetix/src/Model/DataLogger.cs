@@ -32,16 +32,16 @@ namespace Caltetix.Model
         public enum statii
         {
             CMD_DONE,
-            COLLECTING,
-            CONNECTED,
-            CONNECTING,
-            DISCONNECTED,
-            DISCONNECTING,
-            EXPORTING,
+            busy,
+            connected,
+            connecting,
+            disconnected,
+            disconnecting,
+            exporting,
             EXPORTING_LOGGER,
             EXPORTING_PROJ,
-            FAILED,
-            IDLE,
+            error,
+            not_connected,
             ID_MISMATCH,
             IMPORTING_LOGGER,
             IMPORTING_PROJ,
@@ -49,7 +49,7 @@ namespace Caltetix.Model
             LOGGER_EXPORT_DONE,
             LOGGER_IMPORT_DONE,
             MONITORING,
-            NONE,
+            none,
             PROJECT_EXPORT_DONE,
             PROJECT_IMPORT_DONE,
             SHUTTING_DOWN,
@@ -60,7 +60,7 @@ namespace Caltetix.Model
             UPLOADING_SETTINGS,
             UPLOAD_DONE
         }
-        public enum CollectionStatii {DONE, CANCELLED, FAILED, INITIALIZING, READING_DATA, RUNNING, SAVING_DATA, TIME_OUT, COLLECTION_DONE, EXPORT_DONE, NONE}
+        public enum CollectionStatii {finished, cancelled, error, waiting, reading, RUNNING, saving, TIME_OUT, done, exported, none}
 
         private volatile Mutex _cmdMutex = new Mutex();
         private volatile Mutex _listenerMutex = new Mutex();
@@ -106,7 +106,7 @@ namespace Caltetix.Model
         protected int _cmdResponseTime = 0;
         protected string lastArrayDateDownloaded = null;
 
-        protected DateSeparator.Type dateSeparatorType = DateSeparator.Type.DOT;
+        protected DateSeparator.Type dateSeparatorType = DateSeparator.Type.PERIOD;
 
         protected QueueWatcher queueWatcher;
         protected volatile object requestSemaphore = new Object();
@@ -509,7 +509,7 @@ namespace Caltetix.Model
                     disconnect();
                 // Only direct serial links are searched across other ports. Network links fail at
                 // once when the logger is silent.
-                if (connectCfg.ConnType != ConnectionType.Type.DIRECT)
+                if (connectCfg.ConnType != ConnectionType.SERIAL)
                     return false;
 
                 string configuredPort = connectCfg.ConnDirectPort;
@@ -845,10 +845,10 @@ namespace Caltetix.Model
                 case DataLoggerModels.TXCD:
                     ret = "21000";
                     break;
-                case DataLoggerModels.SQUAD:
+                case DataLoggerModels.LC4:
                     ret = "10666";
                     break;
-                case DataLoggerModels.DT405:
+                case DataLoggerModels.LC16:
                     ret = "3255";
                     break;
             }
@@ -1329,8 +1329,8 @@ namespace Caltetix.Model
                     {
                         return currentMajorRevision >= 1 && currentMinorRevision >= 0;
                     }
-                case DataLoggerModels.SQUAD:
-                case DataLoggerModels.DT405:
+                case DataLoggerModels.LC4:
+                case DataLoggerModels.LC16:
                     {
                         return currentMajorRevision >= 3 && currentMinorRevision >= 0;
                     }

@@ -18,7 +18,7 @@ namespace Caltetix.Model
                 case JallaNix.Workspace.Models.DataLoggerModel.DataLoggerModels.LC1:
                     dataLogger = new DataLoggerLC1(configuration);
                     break;
-                case JallaNix.Workspace.Models.DataLoggerModel.DataLoggerModels.LC2:
+                case JallaNix.Workspace.Models.DataLoggerModel.DataLoggerModels.TX:
                     Program.Log.Debug("CREATING DATA LOGGER LC2");
                     dataLogger = new DataLoggerLC2(configuration);
                     break;
@@ -31,7 +31,7 @@ namespace Caltetix.Model
                 case JallaNix.Workspace.Models.DataLoggerModel.DataLoggerModels.LC16:
                     dataLogger = new DataLoggerLCx16(configuration);
                     break;
-                case JallaNix.Workspace.Models.DataLoggerModel.DataLoggerModels.LC3:
+                case JallaNix.Workspace.Models.DataLoggerModel.DataLoggerModels.TXCD:
                     dataLogger = new DataLoggerLC3(configuration);
                     break;
             }

@@ -43,7 +43,7 @@ namespace Caltetix.Model
             return dataArrayFactory.createDataArrayFromDataLoggerMessage(message,
                 getCurrentDateFormat(),
                 getCurrentTimeFormat(),
-                JallaNix.Workspace.Conversions.DateFormat.Type.CONVERTED_DATE,
+                JallaNix.Workspace.Conversions.DateFormat.Type.JULIAN,
                 JallaNix.Workspace.Conversions.TimeFormat.Type.CONVERTED_TIME,
                 hasId(),
                 getSensors(),

@@ -174,7 +174,7 @@ namespace Caltetix.Model
             return dataArrayFactory.createDataArrayFromDataLoggerMessage(message,
                 getCurrentDateFormat(),
                 getCurrentTimeFormat(),
-                JallaNix.Workspace.Conversions.DateFormat.Type.CONVERTED_DATE,
+                JallaNix.Workspace.Conversions.DateFormat.Type.JULIAN,
                 JallaNix.Workspace.Conversions.TimeFormat.Type.CONVERTED_TIME,
                 hasId(),
                 getSensors(),
@@ -336,7 +336,7 @@ namespace Caltetix.Model
             currentTimeFormat = _configuration.TimeFormatType;
 
             // set network address if necessary
-            if (_configuration.IsNetworkAddressEnabled && (_configuration.ConnType == JallaNix.Workspace.Configuration.ConnectionType.Direct))
+            if (_configuration.IsNetworkAddressEnabled && (_configuration.ConnType == JallaNix.Workspace.Configuration.ConnectionType.SERIAL))
             {
                 Protocol.NetworkEnableCmd cmd1 = new Protocol.NetworkEnableCmd();
                 sendMessageAndWait(cmd1, responseInterval);

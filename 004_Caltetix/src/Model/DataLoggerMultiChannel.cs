@@ -556,7 +556,7 @@ namespace Caltetix.Model
             // Network addressing is enabled only for Ethernet connections. The flag is set and the
             // configuration saved in both branches, and save failures are logged without stopping
             // the upload.
-            if ( _configuration.IsNetworkAddressEnabled && _configuration.ConnType == ConnectionType.Ethernet )
+            if ( _configuration.IsNetworkAddressEnabled && _configuration.ConnType == ConnectionType.NETWORK )
             {
                 NetworkEnableCmd cmd = new NetworkEnableCmd();
                 sendMessageAndWait(cmd, commandTolerance );

@@ -5,12 +5,11 @@ using System.Threading;
 
 using JallaNix.Workspace;
 using JallaNix.Workspace.Conversions;
-using JallaNix.Util.Messages;
 using JallaNix.Workspace.Configuration;
 using JallaNix.Workspace.Models;
 
 using Caltetix.Protocol;
-using Caltetix.Protocol.Transport;
+using Caltetix.Protocol.Response;
 using Caltetix.Model.Array;
 using lc2 = Caltetix.Protocol.lc2;
 
@@ -223,9 +222,10 @@ namespace Caltetix.Model
         {
             List<Sensor> sensorList = new List<Sensor>(1);
             sensorList.Add(getCurrentSensor());
-            // Storage always uses year-month-day and H:M:S, whatever the logger's current formats
-            // are, so data files have one fixed layout.
-            DataArray dataArray = dataArrayFactory.createDataArrayFromDataLoggerMessage(message, getCurrentDateFormat(), getCurrentTimeFormat(), DateFormat.Type.YYYYMMDD, TimeFormat.Type.HMS, hasId(), sensorList, 1);
+            // Storage always uses the julian year and day (yyyyDDD) that data file records are
+            // read with, and H:M:S, whatever the logger's current formats are, so data files have
+            // one fixed layout.
+            DataArray dataArray = dataArrayFactory.createDataArrayFromDataLoggerMessage(message, getCurrentDateFormat(), getCurrentTimeFormat(), DateFormat.Type.JULIAN, TimeFormat.Type.HsMsS, hasId(), sensorList, 1);
             return dataArray;
         }
 

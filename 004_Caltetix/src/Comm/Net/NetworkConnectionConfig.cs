@@ -14,7 +14,7 @@ namespace Caltetix.Comm.Net {
         /// Values are stored unchecked, so the port range and host form are not validated.
         /// </summary>
         public NetworkConnectionConfig( string host, int port, int timeout ) {
-            connectionType = ConnectionType.Network;
+            connectionType = ConnectionType.NETWORK;
             this.port = port;
             this.host = host;
             this.timeout = timeout;

@@ -17,7 +17,7 @@ namespace Caltetix.Comm.Serial {
         private int     _baudRate = 0;
 
         public SerialConnectionConfig( string port ) {
-            connectionType  = ConnectionType.Serial;
+            connectionType  = ConnectionType.SERIAL;
             _port           = port;
         }///constructor
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JallaNix.Workspace;
+using Conversions = JallaNix.Workspace.Conversions;
 
 namespace Caltetix.Model.Array
 {
@@ -66,7 +67,7 @@ namespace Caltetix.Model.Array
             da.AddValue(date);
             // With ISO 8601 output the time is not added as its own column, so every later column
             // moves left by one.
-            if (outputDateFormat != Conversions.DateFormat.Type.ISO_8601)
+            if (outputDateFormat != Conversions.DateFormat.Type.ISO)
             {
 
                 time = formatTimeInDataFileRecord(outputTimeFormat, time);
