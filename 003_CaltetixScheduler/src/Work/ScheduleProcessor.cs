@@ -182,7 +182,6 @@ namespace Caltetix.Scheduler.Work {
                     if (_currentState == DataLogger.CollectionStatii.waiting)
                         _currentState = DataLogger.CollectionStatii.error;
                     _schedRecord.TimesRun--;
-                    _prevCollectState = _currentState;
                     Thread.Sleep(100);             // make sure GUI update is updated
                 }
                 if (_currentState != _prevCollectState)
