@@ -129,6 +129,7 @@ namespace Caltetix.Scheduler.Work {
             _logMe.Debug(String.Format("Delay Time: {0} ms, Period: {1} ms", timeUntilTask, _schedRecord.Period));
             _timer = new System.Threading.Timer(tcb, this, timeUntilTask, _schedRecord.Period);
             WaitLoop(_schedRecord.LoggerCfg.ScheduleRepeat);      // wait for either cancel or callback to end
+            _timer.Dispose();       // stopping the scheduler also stops the timer's further collections
             CurrentState = DataLogger.CollectionStatii.finished;
             UpdateCollectionProgress();
         }
