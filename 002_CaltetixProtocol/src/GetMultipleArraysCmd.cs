@@ -5,7 +5,7 @@ namespace Caltetix.Protocol
     /// <summary>
     /// Sends a getDataMsg message
     /// </summary>
-    public class GetMultipleArraysCmd : LoggerCommand
+    public class GetMultipleArraysCmd : ComplexLoggerCommand
     {
         /// <summary>
         /// Appended to the code; with the parameterless constructor the request ends in 0.

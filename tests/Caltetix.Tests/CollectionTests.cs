@@ -23,17 +23,20 @@ namespace Caltetix.Tests
         private readonly Dictionary<string, StandIn> _standIns = new Dictionary<string, StandIn>();
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "caltetix-model-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
 
-        public StandIn Get(string model)
+        /// <summary>
+        /// The stand-in for a model ("LC4"), or a separate one of that model ("LC4#reset").
+        /// </summary>
+        public StandIn Get(string key)
         {
             lock (_standIns)
             {
-                if (!_standIns.ContainsKey(model))
+                if (!_standIns.ContainsKey(key))
                 {
-                    StandIn s = new StandIn(model, 0, 3);
+                    StandIn s = new StandIn(key.Split('#')[0], 0, 3);
                     s.Start();
-                    _standIns[model] = s;
+                    _standIns[key] = s;
                 }
-                return _standIns[model];
+                return _standIns[key];
             }
         }
 
@@ -41,9 +44,10 @@ namespace Caltetix.Tests
         /// A project with one logger saved into the temp folder, its connection written into the
         /// .logger file, and loaded back as the workspace loads it. Port 0: the stand-in's port.
         /// </summary>
-        public DataLoggerConfig SavedLogger(string model, Models type, string projectId, string connection = "NETWORK", int port = 0)
+        public DataLoggerConfig SavedLogger(string key, Models type, string projectId, string connection = "NETWORK", int port = 0)
         {
-            StandIn s = Get(model);
+            StandIn s = Get(key);
+            string model = s.Model;
             ProjectConfig project = new ProjectConfig(projectId);
             project.saveAsNewConfiguration(Folder + projectId);
             DataLoggerConfig dlc = new DataLoggerConfig(s.Id);

@@ -194,7 +194,8 @@ namespace Caltetix.Model
         {
             get
             {
-                if (isConnected())
+                // A network link has no baud rate (-1), so the configured one stands.
+                if (isConnected() && conn.GetCurrentBaudRate() > 0)
                     return conn.GetCurrentBaudRate();
                 else
                     return _configuration.ConnDirectBaudRate;

@@ -815,8 +815,9 @@ namespace Caltetix.Comm.Net {
 
                 _mutx.WaitOne();
                 // Only peeks at the shared text. The response tick later consumes the same text,
-                // so the wake-up reply still reaches the parser.
-                responseBuffer = _responseString;
+                // so the wake-up reply still reaches the parser; while response checking runs for
+                // listeners, the tick may already have moved it into _responseText.
+                responseBuffer = _responseString + _responseText;
                 _mutx.ReleaseMutex();
 
                 if (responseBuffer != "") {

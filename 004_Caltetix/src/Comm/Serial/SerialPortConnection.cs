@@ -365,7 +365,7 @@ namespace Caltetix.Comm.Serial	{
 				string responseString = "";
 
 				_mutx.WaitOne();
-				responseString = _responseString;
+				responseString = _responseString + _responseText;
 				_mutx.ReleaseMutex();	
 
 				// Reads _responseString without clearing it, so the same text is seen again until
