@@ -5,7 +5,7 @@ namespace Caltetix.Protocol
     /// <summary>
     /// The baud rate is sent as a decimal number directly after the code.
     /// </summary>
-    public class SetLoggerBaudRateCmd : LoggerCommand
+    public class SetLoggerBaudRateCmd : ComplexLoggerCommand
     {
         private int _baudRate = 0;
         public SetLoggerBaudRateCmd() : 
