@@ -203,12 +203,12 @@ namespace Caltetix.Tests
         [Fact]
         public void Status_Identity_Formats_AndBattery_AreRead()
         {
-            StandIn s = _fx.Get("LC2#info");
+            StandIn s = _fx.Get("LC4#info");
             s.Battery = 1.5;
-            DataLogger logger = Connected("LC2#info", Models.TX, "info");
+            DataLogger logger = ConnectedWithSensors("LC4#info", Models.LC4, 2, "info");
             DataLoggerStatus status = logger.getDataLoggerStatus();
             Assert.Equal(new[] { 3, 4 }, new[] { status.MemoryStatus, status.OutputPosition });
-            Assert.Equal("8000", logger.getReadingsTotal());
+            Assert.Equal("10666", logger.getReadingsTotal());
             Assert.Equal(5, logger.getFirmwareVersion().MajorRevision);
             Assert.Equal(s.Id, logger.getId());
             Assert.Equal(DateFormat.Type.JULIAN, logger.getDateFormat());

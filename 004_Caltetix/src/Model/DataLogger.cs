@@ -1434,7 +1434,7 @@ namespace Caltetix.Model
                 if (!saResponse.StartsWith("There are no arrays"))
                 {
                     array = dataArrayFactory.createDataArrayFromDataLoggerMessage(saResponse, getDateFormat(), getTimeFormat(),
-                                                                                    hasId(), list, getSensorCount());
+                                                                                    hasId(), list, getChannelCount());
                 }
             }
 
