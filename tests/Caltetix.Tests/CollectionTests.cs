@@ -179,6 +179,19 @@ namespace Caltetix.Tests
             Assert.Equal(6, _fx.Reload("collect" + model).UserPosition);
         }
 
+        [Theory]
+        [InlineData(DateFormat.Type.JULIAN, "2024,045,1034,11")]
+        [InlineData(DateFormat.Type.US_STD, "02/14/2024,1034,11")]
+        [InlineData(DateFormat.Type.GREGORIAN, "20240214,1034,11")]
+        public void ExportOfAStoredRecord_FormatsItsJulianDate(DateFormat.Type format, string dateAndTime)
+        {
+            DataLoggerConfig cfg = new DataLoggerConfig("LC4-X");
+            cfg.Model = Models.LC4;
+            string stored = "Logger,2024045,10:34:11,3.52,21.4,2500.125,2600.125,2700.125,2800.125,20.0,20.1,20.2,20.3,7";
+            Assert.Equal("Logger," + dateAndTime + ",3.52,21.4,2500.125,2600.125,2700.125,2800.125,20.0,20.1,20.2,20.3,7",
+                DataLoggerFactory.createDataLogger(cfg).convertDataFileRecordForExport(stored, format, TimeFormat.Type.HHMMSS));
+        }
+
         [Fact]
         public void Connect_ToLoopbackPortWithoutListener_ReturnsFalse()
         {

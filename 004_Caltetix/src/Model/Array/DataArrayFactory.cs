@@ -150,6 +150,19 @@ namespace Caltetix.Model.Array
             dateValue = "unknown";
           }
           break;
+
+        // GREGORIAN is the compact yyyyMMdd date (the VDV export, and loggers set to gregorian).
+        case DateFormat.Type.GREGORIAN:
+          formatter = new DateFormat("julian", dateField);
+          try
+          {
+            dateValue = formatter.Format("yyyyMMdd");
+          }
+          catch(ParseException)
+          {
+            dateValue = "unknown";
+          }
+          break;
         // Only ORDINAL also passes the time, since the ordinal value carries both date and time.
         case DateFormat.Type.ORDINAL:
           formatter = new DateFormat("julian", dateField, timeField);
