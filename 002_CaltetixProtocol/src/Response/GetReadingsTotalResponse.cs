@@ -10,10 +10,7 @@ namespace Caltetix.Protocol.Response
     public class GetReadingsTotalResponse : LoggerCommand
     {
         #region constructor
-        public GetReadingsTotalResponse() :
-            base(MessageProtocol.GetId(MessageProtocol.Cmds.GET_READINGS_TOTAL)){}
-
-        public GetReadingsTotalResponse(String response) : this()
+        public GetReadingsTotalResponse(String response) : base(MessageProtocol.GetId(MessageProtocol.Cmds.GET_READINGS_TOTAL))
         {
             SetResponse(response);
         }

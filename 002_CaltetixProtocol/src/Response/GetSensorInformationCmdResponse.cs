@@ -18,10 +18,7 @@ namespace Caltetix.Protocol.Response
         #endregion member variables
 
         #region constructor
-        public GetSensorInformationCmdResponse() :
-            base(MessageProtocol.GetId(MessageProtocol.Cmds.SET_SENSOR_INFO)){}
-
-        public GetSensorInformationCmdResponse(List<String> responses) : this()
+        public GetSensorInformationCmdResponse(List<String> responses) : base(MessageProtocol.GetId(MessageProtocol.Cmds.SET_SENSOR_INFO))
         {
             if (responses == null) return;
             foreach (String response in responses)

@@ -14,13 +14,10 @@ namespace Caltetix.Protocol.Response
         #endregion member variables
 
         #region constructor
-        public GetSingleArrayResponse() :
-            base(MessageProtocol.GetId(MessageProtocol.Cmds.DISPLAY_DATA_ARRAYS)){}
-
         /// <summary>
         /// The first reply line is the array. With no lines (or a null list) DataArray stays null.
         /// </summary>
-        public GetSingleArrayResponse(List<String> responses) : this()
+        public GetSingleArrayResponse(List<String> responses) : base(MessageProtocol.GetId(MessageProtocol.Cmds.DISPLAY_DATA_ARRAYS))
         {
             if (responses != null && responses.Count > 0)
             {

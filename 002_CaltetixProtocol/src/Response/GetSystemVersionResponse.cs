@@ -13,14 +13,11 @@ namespace Caltetix.Protocol.Response
         #endregion member variables
 
         #region constructors
-        public GetSystemVersionResponse() :
-            base(MessageProtocol.GetId(MessageProtocol.Cmds.GET_SOFTWARE_VER)){}
-
         /// <summary>
         /// Keeps the text after the last colon, or the whole reply when it has none, so both
         /// "5.2.1" and "Software version: 5.2.1" give "5.2.1". A null reply gives an empty string.
         /// </summary>
-        public GetSystemVersionResponse(String response) : this()
+        public GetSystemVersionResponse(String response) : base(MessageProtocol.GetId(MessageProtocol.Cmds.GET_SOFTWARE_VER))
         {
             if (response != null)
             {

@@ -16,11 +16,8 @@ namespace Caltetix.Protocol.Response
         #endregion member variables
 
         #region constructors
-        public GetTimeFormatResponse() :
-            base(MessageProtocol.GetId(MessageProtocol.Cmds.GET_SET_TIME_FORMAT)) { }
-
         public GetTimeFormatResponse(String response)
-            : this()
+            : base(MessageProtocol.GetId(MessageProtocol.Cmds.GET_SET_TIME_FORMAT))
         {
             if (response != null && response.StartsWith(PREFIX))
             {

@@ -13,10 +13,7 @@ namespace Caltetix.Protocol.Response
         private static String LOGGING_STARTED = "Logging started";
         #endregion member variables
         #region constructor
-        public StartLoggingResponse() :
-            base(MessageProtocol.GetId(MessageProtocol.Cmds.START_LOGGING)){}
-
-        public StartLoggingResponse(String response) : this()
+        public StartLoggingResponse(String response) : base(MessageProtocol.GetId(MessageProtocol.Cmds.START_LOGGING))
         {
             _isLoggingEnabled = response != null && response.Contains(LOGGING_STARTED);
         }

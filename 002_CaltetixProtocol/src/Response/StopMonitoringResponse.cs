@@ -13,10 +13,7 @@ namespace Caltetix.Protocol.Response
         private static String MONITOR_DISABLED = "Monitor mode disabled";
         #endregion member variables
         #region constructor
-        public StopMonitoringResponse() :
-            base(MessageProtocol.GetId(MessageProtocol.Cmds.SET_MONITOR_DISABLE)){}
-
-        public StopMonitoringResponse(String response) : this()
+        public StopMonitoringResponse(String response) : base(MessageProtocol.GetId(MessageProtocol.Cmds.SET_MONITOR_DISABLE))
         {
             _isMonitoringDisabled = response != null && response.Contains(MONITOR_DISABLED);
         }

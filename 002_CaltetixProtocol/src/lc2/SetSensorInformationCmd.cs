@@ -17,12 +17,8 @@ namespace Caltetix.Protocol.lc2 {
         private double _gageFactor = 0;
         private double _offset = 0;
 
-        private SetSensorInformationCmd()
-            : base(MessageProtocol.GetId(MessageProtocol.Cmds.SET_SENSOR_INFO)) {
-        }
-
         public SetSensorInformationCmd(int sensorCode, double zeroReading, double gageFactor, double offset)
-            : this() {
+            : base(MessageProtocol.GetId(MessageProtocol.Cmds.SET_SENSOR_INFO)) {
             _sensorCode = sensorCode;
             _zeroReading = zeroReading;
             _gageFactor = gageFactor;

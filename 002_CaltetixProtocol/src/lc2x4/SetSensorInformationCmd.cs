@@ -19,12 +19,8 @@ namespace Caltetix.Protocol.lc2x4 {
         private double _gageFactor = 0;
         private double _offset = 0;
 
-        private SetSensorInformationCmd()
-            : base(MessageProtocol.GetId(MessageProtocol.Cmds.SET_SENSOR_INFO)) {
-        }
-
         public SetSensorInformationCmd(int channel, bool isLinear, int sensorCode, double zeroReading, double gageFactor, double offset)
-            : this() {
+            : base(MessageProtocol.GetId(MessageProtocol.Cmds.SET_SENSOR_INFO)) {
             _channel = channel;
             _isLinear = isLinear;
             _sensorCode = sensorCode;

@@ -15,16 +15,12 @@ namespace Caltetix.Protocol.lc2.Response {
         private static String[] LABELS = { "Memory status:", "Output position:", "User position:" };
         private bool _isValidResponse = false;
 
-        public GetMemoryStatusResponse()
-            : base(MessageProtocol.GetId(MessageProtocol.Cmds.GET_MEMORY_STATUS)) {
-        }
-
         /// <summary>
         /// Valid when the first three lines carry the three labels in order, each followed by an
         /// integer. Fewer lines, another order or a non-numeric value make it invalid.
         /// </summary>
         public GetMemoryStatusResponse(List<String> responses)
-            : this() {
+            : base(MessageProtocol.GetId(MessageProtocol.Cmds.GET_MEMORY_STATUS)) {
             if (responses == null || responses.Count < LABELS.Length) return;
             int value;
             for (int i = 0; i < LABELS.Length; i++) {
