@@ -50,7 +50,7 @@ namespace Caltetix.Tests
             string model = s.Model;
             ProjectConfig project = new ProjectConfig(projectId);
             project.saveAsNewConfiguration(Folder + projectId);
-            DataLoggerConfig dlc = new DataLoggerConfig(s.Id);
+            DataLoggerConfig dlc = new DataLoggerConfig(s.Id, project.FullPath + s.Id);
             dlc.Name = model + "-logger";
             dlc.Model = type;
             dlc.DataFileModeType = DataFileMode.Type.APPEND;
@@ -185,7 +185,7 @@ namespace Caltetix.Tests
         [InlineData(DateFormat.Type.GREGORIAN, "20240214,1034,11")]
         public void ExportOfAStoredRecord_FormatsItsJulianDate(DateFormat.Type format, string dateAndTime)
         {
-            DataLoggerConfig cfg = new DataLoggerConfig("LC4-X");
+            DataLoggerConfig cfg = new DataLoggerConfig("LC4-X", _fx.Folder + "LC4-X");
             cfg.Model = Models.LC4;
             string stored = "Logger,2024045,10:34:11,3.52,21.4,2500.125,2600.125,2700.125,2800.125,20.0,20.1,20.2,20.3,7";
             Assert.Equal("Logger," + dateAndTime + ",3.52,21.4,2500.125,2600.125,2700.125,2800.125,20.0,20.1,20.2,20.3,7",

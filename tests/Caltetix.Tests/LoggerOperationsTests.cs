@@ -47,16 +47,17 @@ namespace Caltetix.Tests
             Xmlconfig file = new Xmlconfig(cfg.FullPath + ".logger", false);
             for (int ch = 1; ch <= sensors; ch++)
             {
-                SensorConfig sensor = new SensorConfig("gage" + ch);
-                sensor.Name = "VW" + ch;
-                sensor.saveAsNewConfiguration(cfg.FullPath + sensor.Id);
-                Xmlconfig gage = new Xmlconfig(sensor.FullPath + ".gage", false);
+                string id = "gage" + ch;
+                Directory.CreateDirectory(cfg.FullPath + id);
+                Xmlconfig gage = new Xmlconfig(cfg.FullPath + id + "\\.gage", true);
+                gage.Settings["id"].Value = id;
+                gage.Settings["name"].Value = "VW" + ch;
                 gage.Settings["model"].Value = "1";
                 gage.Settings["channelNumber"].Value = ch.ToString();
                 gage.Settings["sensorIndex"].Value = (ch - 1).ToString();
                 gage.Settings["gageFactor"].Value = "0.5";
                 gage.Commit();
-                file.Settings["sensors/sensor##"]["id"].Value = sensor.Id;
+                file.Settings["sensors/sensor##"]["id"].Value = id;
             }
             file.Settings["dateFormat"].Value = "JULIAN";
             file.Settings["timeFormat"].Value = "HHMMSS";

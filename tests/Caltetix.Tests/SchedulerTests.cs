@@ -178,7 +178,7 @@ namespace Caltetix.Tests
         [InlineData(5, 6, 0, false, 24, 3600000, -1)]
         public void ScheduleRecordGivesFirstDueTimeAndPeriod(int startHour, int hours, int minutes, bool repeat, double interval, double delayMs, int period)
         {
-            DataLoggerConfig cfg = new DataLoggerConfig("DL1");
+            DataLoggerConfig cfg = new DataLoggerConfig("DL1", Path.Combine(_dir, "DL1"));
             cfg.SetSchedule(hours, minutes, interval, repeat, true);
             DateTime start = DateTime.Today.AddHours(startHour);
 

@@ -3,13 +3,15 @@ using System.IO;
 using JallaNix.Workspace.Configuration;
 using JallaNix.Workspace.Conversions;
 using JallaNix.Workspace.Models;
+using JallaNix.XMLConfiguration;
 using Xunit;
 
 namespace Caltetix.Tests
 {
     /// <summary>
     /// Workspace configuration: a workspace with one project holding a logger (two sensors), a hole
-    /// and a string, written through the add* methods and read back from disk.
+    /// and a string, written through the add* methods (project, sensors and hole as LogView writes
+    /// them: their own files, listed by id) and read back from disk.
     /// </summary>
     public class WorkspaceConfigTests : IDisposable
     {
@@ -25,25 +27,43 @@ namespace Caltetix.Tests
             ws.saveAsNewConfiguration(_dir);
             ProjectConfig project = new ProjectConfig("proj_1");
             project.Name = "Dam A";
-            ws.AddProject(project);
+            project.saveAsNewConfiguration(ws.FullPath + project.Id);
+            AddChild(ws.FullPath, ".wkspc", "projects/project##", project.Id);
 
-            DataLoggerConfig logger = new DataLoggerConfig("DL0001");
+            DataLoggerConfig logger = new DataLoggerConfig("DL0001", project.FullPath + "DL0001");
             logger.Name = "Piezo A";
             logger.Model = DataLoggerModel.DataLoggerModels.LC4;
-            logger.SensorList.Add(new SensorConfig("DL0001_1") { Name = "PZ-1" });
-            logger.SensorList.Add(new SensorConfig("DL0001_2") { Name = "PZ-2" });
             logger.SetSchedule(6, 30, 12.5, true, true);
             logger.ScheduledExport = true;
             logger.ExportLocation = _dir + "\\exports\\";
             project.addDataLogger(logger);
+            AddChild(logger.FullPath, ".logger", "sensors/sensor##", "DL0001_1", ".gage", "PZ-1");
+            AddChild(logger.FullPath, ".logger", "sensors/sensor##", "DL0001_2", ".gage", "PZ-2");
 
-            HoleConfig hole = new HoleConfig("H1");
-            hole.Name = "Hole 1";
-            project.AddHole(hole);
             AddressableStringConfig str = new AddressableStringConfig("ADDR1");
             str.Name = "String 1";
             project.AddString(str);
+            AddChild(project.FullPath, ".proj", "Holes/hole##", "H1", ".hole", "Hole 1");
             return project;
+        }
+
+        /// <summary>
+        /// Lists the id in the owner's file and, with a file name, writes that child's own file (id
+        /// and name) in the owner's folder + id.
+        /// </summary>
+        private static void AddChild(string folder, string ownerFile, string list, string id, string file = null, string name = null)
+        {
+            if (file != null)
+            {
+                Directory.CreateDirectory(folder + id);
+                Xmlconfig child = new Xmlconfig(folder + id + "\\" + file, true);
+                child.Settings["id"].Value = id;
+                child.Settings["name"].Value = name;
+                child.Commit();
+            }
+            Xmlconfig owner = new Xmlconfig(folder + ownerFile, false);
+            owner.Settings[list]["id"].Value = id;
+            owner.Commit();
         }
 
         private ProjectConfig Load()

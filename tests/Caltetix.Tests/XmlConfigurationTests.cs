@@ -21,8 +21,8 @@ namespace Caltetix.Tests
             Xmlconfig cfg = ConfigUtils.createNewConfiguration(_dir, "test.cfg", "configuration");
             cfg.Settings["logger/name"].Value = "Piezo A";
             cfg.Settings["logger/interval"].IntValue = 60;
-            cfg.Settings["logger/factor"].DoubleValue = 0.25;
-            cfg.Settings["logger/enabled"].BoolValue = true;
+            cfg.Settings["logger/factor"].Value = "0.25";
+            cfg.Settings["logger/enabled"].Value = "True";
             cfg.Settings["logger/bad"].Value = "x";
             cfg.Settings["logger/twice##"].Value = "1";
             cfg.Settings["logger/twice##"].Value = "2";

@@ -19,11 +19,6 @@ namespace JallaNix.Workspace.Configuration {
             return bool.TryParse( ( setting.Value ?? "" ).Trim(), out val ) ? val : defaultVal;
         }
 
-        public static int GetInt( ConfigSetting setting, int defaultVal ) {
-            int val;
-            return int.TryParse( ( setting.Value ?? "" ).Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out val ) ? val : defaultVal;
-        }
-
         public static double GetDouble( ConfigSetting setting, double defaultVal ) {
             double val;
             return double.TryParse( ( setting.Value ?? "" ).Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out val ) ? val : defaultVal;
@@ -39,10 +34,6 @@ namespace JallaNix.Workspace.Configuration {
 
         public static void Set( ConfigSetting setting, bool val ) {
             setting.Value = val.ToString();
-        }
-
-        public static void Set( ConfigSetting setting, int val ) {
-            setting.Value = val.ToString( CultureInfo.InvariantCulture );
         }
 
         public static void Set( ConfigSetting setting, double val ) {

@@ -110,23 +110,14 @@ namespace JallaNix.Workspace.Configuration {
         private readonly object _saveLock = new object();
 
         /// <summary>
-        /// Create an empty DataLoggerConfig; used for creating new configurations. It is expected
-        /// that the attribute values will be filled in before the object is saved.
-        /// </summary>
-        /// <param name="id">the logger's hardware id; also the name of its folder</param>
-        public DataLoggerConfig( String id )
-            : base( id, ConfigurationType.DATA_LOGGER ) {
-        }
-
-        /// <summary>
         /// Loads the whole logger, sensors included, from the .logger file in the given folder.
         /// When that file cannot be read the defaults stay and the object has no backing
         /// configuration, so save() throws.
         /// </summary>
-        /// <param name="id">the logger's hardware id</param>
+        /// <param name="id">the logger's hardware id; also the name of its folder</param>
         /// <param name="path">the logger's folder</param>
         public DataLoggerConfig( String id, String path )
-            : this( id ) {
+            : base( id, ConfigurationType.DATA_LOGGER ) {
             FullPath = path.EndsWith( "\\" ) ? path : path + "\\";
 
             Xmlconfig loggerConfiguration = ConfigUtils.getConfiguration( path, DATA_LOGGER_CONFIG_FILE );
@@ -147,18 +138,18 @@ namespace JallaNix.Workspace.Configuration {
 
             _connType = ConfigValues.GetEnum( s[ CFG_CONNECTION_TYPE ], _connType );
             _connDirectPort = ConfigValues.GetString( s[ CFG_CONN_DIRECT_PORT ], _connDirectPort );
-            _connDirectBaudRate = ConfigValues.GetInt( s[ CFG_CONN_DIRECT_BAUD_RATE ], _connDirectBaudRate );
+            _connDirectBaudRate = s[ CFG_CONN_DIRECT_BAUD_RATE ].ValueToInt( _connDirectBaudRate );
             _connNetworkIp = s[ CFG_CONN_NETWORK_IP ].Value;
-            _connNetworkPort = ConfigValues.GetInt( s[ CFG_CONN_NETWORK_PORT ], _connNetworkPort );
-            _connNetworkAddress = ConfigValues.GetInt( s[ CFG_CONN_NETWORK_ADDRESS ], _connNetworkAddress );
+            _connNetworkPort = s[ CFG_CONN_NETWORK_PORT ].ValueToInt( _connNetworkPort );
+            _connNetworkAddress = s[ CFG_CONN_NETWORK_ADDRESS ].ValueToInt( _connNetworkAddress );
             _isNetworkAddressEnabled = ConfigValues.GetBool( s[ CFG_NETWORK_ADDRESS_ENABLED ], _isNetworkAddressEnabled );
             _isNetworkAddressEnabledSet = ConfigValues.GetBool( s[ CFG_NETWORK_ADDRESS_ENABLED_SET ], _isNetworkAddressEnabledSet );
 
             _isSingleIntervalEnabled = ConfigValues.GetBool( s[ CFG_SINGLE_INTERVAL_ENABLED ], _isSingleIntervalEnabled );
-            _intervalLength = ConfigValues.GetInt( s[ CFG_INTERVAL_LENGTH ], _intervalLength );
+            _intervalLength = s[ CFG_INTERVAL_LENGTH ].ValueToInt( _intervalLength );
             foreach( ConfigSetting interval in s[ CFG_LOG_INTERVALS ].GetNamedChildren( "logInterval" ) ) {
-                _logarithmicIntervals.Add( new LogarithmicInterval( ConfigValues.GetInt( interval[ "length" ], 0 ),
-                                                                    ConfigValues.GetInt( interval[ "iterations" ], 0 ) ) );
+                _logarithmicIntervals.Add( new LogarithmicInterval( interval[ "length" ].ValueToInt( 0 ),
+                                                                    interval[ "iterations" ].ValueToInt( 0 ) ) );
             }
             _isMemoryWrappingEnabled = ConfigValues.GetBool( s[ CFG_MEMORY_WRAPPING_ENABLED ], _isMemoryWrappingEnabled );
             _totalReadingsType = ConfigValues.GetEnum( s[ CFG_TOTAL_READINGS ], _totalReadingsType );
@@ -173,13 +164,13 @@ namespace JallaNix.Workspace.Configuration {
             _dataFileMode = ConfigValues.GetEnum( s[ CFG_DATA_FILE_MODE ], _dataFileMode );
             _dataFileName = s[ CFG_DATA_FILE_NAME ].Value;
             _dataCollectionType = ConfigValues.GetEnum( s[ CFG_DATA_COLLECTION_MODE ], _dataCollectionType );
-            _userPosition = ConfigValues.GetInt( s[ CFG_USER_POSITION ], _userPosition );
+            _userPosition = s[ CFG_USER_POSITION ].ValueToInt( _userPosition );
             _lastCollectedDate = s[ CFG_LAST_COLLECTED_DATE ].Value;
             _lastDataExportDate = s[ CFG_LAST_DATA_EXPORT_DATE ].Value;
 
             _scheduleAdded = ConfigValues.GetBool( s[ CFG_SCHEDULE_ADDED ], _scheduleAdded );
-            _scheduleHours = ConfigValues.GetInt( s[ CFG_SCHEDULE_HOURS ], _scheduleHours );
-            _scheduleMinutes = ConfigValues.GetInt( s[ CFG_SCHEDULE_MINUTES ], _scheduleMinutes );
+            _scheduleHours = s[ CFG_SCHEDULE_HOURS ].ValueToInt( _scheduleHours );
+            _scheduleMinutes = s[ CFG_SCHEDULE_MINUTES ].ValueToInt( _scheduleMinutes );
             _scheduleRepeat = ConfigValues.GetBool( s[ CFG_SCHEDULE_REPEAT ], _scheduleRepeat );
             _scheduleRepeatInterval = ConfigValues.GetDouble( s[ CFG_SCHEDULE_REPEAT_INTERVAL ], _scheduleRepeatInterval );
             _scheduledExport = ConfigValues.GetBool( s[ CFG_SCHEDULED_EXPORT ], _scheduledExport );
@@ -215,15 +206,15 @@ namespace JallaNix.Workspace.Configuration {
 
             s[ CFG_CONNECTION_TYPE ].Value = _connType.ToString();
             s[ CFG_CONN_DIRECT_PORT ].Value = _connDirectPort;
-            ConfigValues.Set( s[ CFG_CONN_DIRECT_BAUD_RATE ], _connDirectBaudRate );
+            s[ CFG_CONN_DIRECT_BAUD_RATE ].IntValue = _connDirectBaudRate;
             s[ CFG_CONN_NETWORK_IP ].Value = _connNetworkIp;
-            ConfigValues.Set( s[ CFG_CONN_NETWORK_PORT ], _connNetworkPort );
-            ConfigValues.Set( s[ CFG_CONN_NETWORK_ADDRESS ], _connNetworkAddress );
+            s[ CFG_CONN_NETWORK_PORT ].IntValue = _connNetworkPort;
+            s[ CFG_CONN_NETWORK_ADDRESS ].IntValue = _connNetworkAddress;
             ConfigValues.Set( s[ CFG_NETWORK_ADDRESS_ENABLED ], _isNetworkAddressEnabled );
             ConfigValues.Set( s[ CFG_NETWORK_ADDRESS_ENABLED_SET ], _isNetworkAddressEnabledSet );
 
             ConfigValues.Set( s[ CFG_SINGLE_INTERVAL_ENABLED ], _isSingleIntervalEnabled );
-            ConfigValues.Set( s[ CFG_INTERVAL_LENGTH ], _intervalLength );
+            s[ CFG_INTERVAL_LENGTH ].IntValue = _intervalLength;
             ConfigValues.Set( s[ CFG_MEMORY_WRAPPING_ENABLED ], _isMemoryWrappingEnabled );
             s[ CFG_TOTAL_READINGS ].Value = _totalReadingsType.ToString();
             ConfigValues.Set( s[ CFG_START_TIME_ENABLED ], _isStartTimeEnabled );
@@ -237,13 +228,13 @@ namespace JallaNix.Workspace.Configuration {
             s[ CFG_DATA_FILE_MODE ].Value = _dataFileMode.ToString();
             s[ CFG_DATA_FILE_NAME ].Value = _dataFileName;
             s[ CFG_DATA_COLLECTION_MODE ].Value = _dataCollectionType.ToString();
-            ConfigValues.Set( s[ CFG_USER_POSITION ], _userPosition );
+            s[ CFG_USER_POSITION ].IntValue = _userPosition;
             s[ CFG_LAST_COLLECTED_DATE ].Value = _lastCollectedDate;
             s[ CFG_LAST_DATA_EXPORT_DATE ].Value = _lastDataExportDate;
 
             ConfigValues.Set( s[ CFG_SCHEDULE_ADDED ], _scheduleAdded );
-            ConfigValues.Set( s[ CFG_SCHEDULE_HOURS ], _scheduleHours );
-            ConfigValues.Set( s[ CFG_SCHEDULE_MINUTES ], _scheduleMinutes );
+            s[ CFG_SCHEDULE_HOURS ].IntValue = _scheduleHours;
+            s[ CFG_SCHEDULE_MINUTES ].IntValue = _scheduleMinutes;
             ConfigValues.Set( s[ CFG_SCHEDULE_REPEAT ], _scheduleRepeat );
             ConfigValues.Set( s[ CFG_SCHEDULE_REPEAT_INTERVAL ], _scheduleRepeatInterval );
             ConfigValues.Set( s[ CFG_SCHEDULED_EXPORT ], _scheduledExport );
@@ -257,8 +248,8 @@ namespace JallaNix.Workspace.Configuration {
             s[ CFG_LOG_INTERVALS ].RemoveChildren();
             foreach( LogarithmicInterval interval in _logarithmicIntervals ) {
                 ConfigSetting setting = s[ CFG_LOG_INTERVALS + "/logInterval##" ];
-                ConfigValues.Set( setting[ "length" ], interval.Length );
-                ConfigValues.Set( setting[ "iterations" ], interval.Iterations );
+                setting[ "length" ].IntValue = interval.Length;
+                setting[ "iterations" ].IntValue = interval.Iterations;
             }
         }
 

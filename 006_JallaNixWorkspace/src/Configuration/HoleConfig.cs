@@ -10,15 +10,8 @@ namespace JallaNix.Workspace.Configuration {
         //--- Not to be stored in the hole configuration
         private Xmlconfig _holeConfiguration = null;
 
-        /// <summary>
-        /// Create an empty HoleConfig; used for creating new configurations.
-        /// </summary>
-        public HoleConfig( String id )
-            : base( id, ConfigurationType.HOLE ) {
-        }
-
         private HoleConfig( Xmlconfig holeConfiguration )
-            : this( holeConfiguration.Settings[ CFG_ID ].Value ) {
+            : base( holeConfiguration.Settings[ CFG_ID ].Value, ConfigurationType.HOLE ) {
 
             _holeConfiguration = holeConfiguration;
 

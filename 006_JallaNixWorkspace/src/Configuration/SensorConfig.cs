@@ -48,15 +48,8 @@ namespace JallaNix.Workspace.Configuration {
         //--- Not to be stored in the sensor configuration
         private Xmlconfig _sensorConfiguration = null;
 
-        /// <summary>
-        /// Create an empty SensorConfig; used for creating new configurations.
-        /// </summary>
-        public SensorConfig( String id )
-            : base( id, ConfigurationType.SENSOR ) {
-        }
-
         private SensorConfig( Xmlconfig sensorConfiguration )
-            : this( sensorConfiguration.Settings[ CFG_ID ].Value ) {
+            : base( sensorConfiguration.Settings[ CFG_ID ].Value, ConfigurationType.SENSOR ) {
 
             _sensorConfiguration = sensorConfiguration;
 
@@ -70,8 +63,8 @@ namespace JallaNix.Workspace.Configuration {
             ConfigSetting s = sensorConfiguration.Settings;
             _model = ConfigValues.GetString( s[ CFG_MODEL ], _model );
             _isSensorEnabled = ConfigValues.GetBool( s[ CFG_SENSOR_ENABLED ], _isSensorEnabled );
-            _channelNumber = ConfigValues.GetInt( s[ CFG_CHANNEL_NUMBER ], _channelNumber );
-            _sensorIndex = ConfigValues.GetInt( s[ CFG_SENSOR_INDEX ], _sensorIndex );
+            _channelNumber = s[ CFG_CHANNEL_NUMBER ].ValueToInt( _channelNumber );
+            _sensorIndex = s[ CFG_SENSOR_INDEX ].ValueToInt( _sensorIndex );
             _isLinear = ConfigValues.GetBool( s[ CFG_LINEAR ], _isLinear );
             _outputCalcType = ConfigValues.GetEnum( s[ CFG_OUTPUT_CALC_TYPE ], _outputCalcType );
             _gageFactor = ConfigValues.GetDouble( s[ CFG_GAGE_FACTOR ], _gageFactor );
@@ -97,8 +90,8 @@ namespace JallaNix.Workspace.Configuration {
 
             s[ CFG_MODEL ].Value = _model;
             ConfigValues.Set( s[ CFG_SENSOR_ENABLED ], _isSensorEnabled );
-            ConfigValues.Set( s[ CFG_CHANNEL_NUMBER ], _channelNumber );
-            ConfigValues.Set( s[ CFG_SENSOR_INDEX ], _sensorIndex );
+            s[ CFG_CHANNEL_NUMBER ].IntValue = _channelNumber;
+            s[ CFG_SENSOR_INDEX ].IntValue = _sensorIndex;
             ConfigValues.Set( s[ CFG_LINEAR ], _isLinear );
             s[ CFG_OUTPUT_CALC_TYPE ].Value = _outputCalcType.ToString();
             ConfigValues.Set( s[ CFG_GAGE_FACTOR ], _gageFactor );

@@ -11,7 +11,6 @@ namespace JallaNix.Workspace.Configuration {
         private const string CFG_PROJECTS = "projects";
 
         private List<ProjectConfig> _projectList = new List<ProjectConfig>();
-        private bool _isNew = false;
 
         //--- Not to be stored in the workspace configuration
         private Xmlconfig _workspaceConfiguration = null;
@@ -29,7 +28,6 @@ namespace JallaNix.Workspace.Configuration {
             Name = name;
             Description = description;
             FullPath = fullPath.EndsWith( "\\" ) ? fullPath : fullPath + "\\";
-            _isNew = isNew;
         }
 
         /// <summary>
@@ -83,29 +81,6 @@ namespace JallaNix.Workspace.Configuration {
         /// </summary>
         public List<ProjectConfig> getProjects() {
             return _projectList;
-        }
-
-        /// <summary>
-        /// Writes the project's configuration in its folder below the workspace, then lists it in
-        /// the workspace file.
-        /// </summary>
-        public void AddProject( ProjectConfig project ) {
-            foreach( ProjectConfig p in _projectList )
-                if( p.Id == project.Id )
-                    throw new CaltetixConfigurationException( "Project with ID: " + project.Id + " already exists" );
-
-            project.saveAsNewConfiguration( FullPath + project.Id );
-            project.SetOrdinal( _projectList.Count );
-            _projectList.Add( project );
-
-            ConfigSetting setting = _workspaceConfiguration.Settings[ CFG_PROJECTS + "/project##" ];
-            setting[ CFG_ID ].Value = project.Id;
-
-            try {
-                _workspaceConfiguration.Commit();
-            } catch( Exception e ) {
-                Log.Error( "ERROR saving new Project in Workspace configuration: ", e );
-            }
         }
 
         /// <summary>

@@ -9,10 +9,10 @@ namespace JallaNix.Workspace.Conversions {
         /// </summary>
         public enum Type { JULIAN, US_STD, DMY_STD, ISO, ORDINAL, MMsDDsYYYY, F1_EXPORT, GREGORIAN, VDV, INVALID,
                            NONE, MAPPING, DMY_DASH, YYYYsMMsDD, DEFAULT, XLS, GMCSL, INTEGER, INTEGER_NO_LEADING_ZEROS,
-                           CONVERTED_DATE, CONVERTED_YYYY_MM_DD, YYYYMMM_DD };
+                           CONVERTED_YYYY_MM_DD, YYYYMMM_DD };
 
         static string[] _codes = new string[] {"0","1","2","3","4","5","6","7","9","9",
-                                               "9","9","9","9","9","9","9","9","9","9","9","9"};
+                                               "9","9","9","9","9","9","9","9","9","9","9"};
         public static int FULL = 0;
         public static int LONG = 1;
         public static int MEDIUM = 2;
@@ -30,7 +30,7 @@ namespace JallaNix.Workspace.Conversions {
         public static string[] _dateFormatTypes = { "julian", "month,day", "day,month", "year-month-day", 
                                                     "ordinal", "MM/DD/yyyy", "yyyy,month,day", "gregorian", "julian", "INVALID",
                                                     "NONE", "MAPPING", "DMY_DASH", "YYYYsMMsDD", "DEFAULT", "XLS", "GMCSL", "INTEGER",
-                                                    "INTEGER_NO_LEADING_ZEROS", "CONVERTED_DATE", "CONVERTED_YYYY_MM_DD", "YYYYMMM_DD" };
+                                                    "INTEGER_NO_LEADING_ZEROS", "CONVERTED_YYYY_MM_DD", "YYYYMMM_DD" };
         /// <summary>
         /// The code is the index of the first matching name, e.g. "ordinal" gives "4". An unmatched
         /// name gives "9".

@@ -66,7 +66,6 @@ namespace JallaNix.XMLConfiguration {
         /// </summary>
         public double DoubleValue {
             get { return double.Parse( Value.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture ); }
-            set { Value = value.ToString( "R", CultureInfo.InvariantCulture ); }
         }
 
         /// <summary>
@@ -74,7 +73,6 @@ namespace JallaNix.XMLConfiguration {
         /// </summary>
         public bool BoolValue {
             get { return bool.Parse( Value.Trim() ); }
-            set { Value = value.ToString(); }
         }
 
         /// <summary>
