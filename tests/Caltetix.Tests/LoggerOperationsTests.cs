@@ -48,8 +48,7 @@ namespace Caltetix.Tests
             for (int ch = 1; ch <= sensors; ch++)
             {
                 string id = "gage" + ch;
-                Directory.CreateDirectory(cfg.FullPath + id);
-                Xmlconfig gage = new Xmlconfig(cfg.FullPath + id + "\\.gage", true);
+                Xmlconfig gage = ConfigUtils.createNewConfiguration(cfg.FullPath + id, ".gage", "configuration");
                 gage.Settings["id"].Value = id;
                 gage.Settings["name"].Value = "VW" + ch;
                 gage.Settings["model"].Value = "1";

@@ -55,8 +55,7 @@ namespace Caltetix.Tests
         {
             if (file != null)
             {
-                Directory.CreateDirectory(folder + id);
-                Xmlconfig child = new Xmlconfig(folder + id + "\\" + file, true);
+                Xmlconfig child = ConfigUtils.createNewConfiguration(folder + id, file, "configuration");
                 child.Settings["id"].Value = id;
                 child.Settings["name"].Value = name;
                 child.Commit();

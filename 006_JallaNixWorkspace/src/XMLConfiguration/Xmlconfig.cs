@@ -24,19 +24,14 @@ namespace JallaNix.XMLConfiguration {
         }
 
         /// <summary>
-        /// Loads the file. A missing file throws unless create is set, which starts an empty
-        /// "configuration" document for that file instead.
+        /// Loads the file; a missing file throws. Callers only load (create false).
         /// </summary>
         public Xmlconfig( String fileName, bool create ) {
-            if( create && !File.Exists( fileName ) ) {
-                NewXml( "configuration" );
-            } else {
-                XmlDocument document = new XmlDocument();
-                using( FileStream stream = new FileStream( fileName, FileMode.Open, FileAccess.Read ) ) {
-                    document.Load( stream );
-                }
-                _document = document;
+            XmlDocument document = new XmlDocument();
+            using( FileStream stream = new FileStream( fileName, FileMode.Open, FileAccess.Read ) ) {
+                document.Load( stream );
             }
+            _document = document;
             _fileName = fileName;
         }
 
