@@ -1,5 +1,5 @@
 // Stand-in for the logger device (not part of the product): plays one data logger over TCP on 127.0.0.1,
-// speaking the wire protocol the host code expects (shared/notes/protocol.md). All state is kept in memory.
+// speaking the wire protocol the host code expects (README, "Logger stand-in"). All state is kept in memory.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -51,8 +51,6 @@ namespace LoggerStandIn
         private int _logStep = 1, _logStepCount;
         private DateTime? _startAt, _stopAt;
         private string _pendingConfirm;
-
-        public StandIn( string model, int port ) : this( model, port, 0 ) { }
 
         public StandIn( string model, int port, int initialArrays )
         {
@@ -128,27 +126,6 @@ namespace LoggerStandIn
 
         /// <summary>Output position: the next position to be written; MS+1 until the memory wraps, then 1..Capacity.</summary>
         public int OP { get { lock ( _lock ) { return _wrapped ? _lastWritten % Capacity + 1 : _memory.Count + 1; } } }
-
-        /// <summary>The stored arrays in position order, as the logger sends them.</summary>
-        public List<string> Arrays
-        {
-            get
-            {
-                lock ( _lock )
-                {
-                    List<string> rows = new List<string>();
-                    for ( int i = 0; i < _memory.Count; i++ )
-                        rows.Add( Row( _memory[i], i + 1 ) );
-                    return rows;
-                }
-            }
-        }
-
-        /// <summary>Takes one array now, as a scan does.</summary>
-        public void AddArray()
-        {
-            AddArrays( 1 );
-        }
 
         public void AddArrays( int count )
         {

@@ -7,7 +7,6 @@ using BelveLio.utils;
 
 namespace BelveLio.Serial
 {
-
 	public class SerialPortConnection
 	{
         private static Logger _logger = LogManager.GetLogger("*");

@@ -368,8 +368,9 @@ namespace Caltetix.Comm.Serial	{
 				responseString = _responseString + _responseText;
 				_mutx.ReleaseMutex();	
 
-				// Reads _responseString without clearing it, so the same text is seen again until
-				// the response timer or Send clears it.
+				// Only peeks at the shared text. The response tick later consumes the same text,
+				// so the wake-up reply still reaches the parser; while response checking runs for
+				// listeners, the tick may already have moved it into _responseText.
 				if(responseString != "")	{
 					_wakeUpResponse += responseString;
 					Program.Log.Debug("Wake-up response: " + responseString);
