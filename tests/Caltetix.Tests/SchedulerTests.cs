@@ -11,6 +11,10 @@ using Caltetix.Scheduler.Work;
 using JallaNix.Workspace.Configuration;
 using JallaNix.Workspace.Manager;
 using LoggerStandIn;
+using NLog;
+using NLog.Config;
+using NLog.Layouts;
+using NLog.Targets;
 using Xunit;
 
 namespace Caltetix.Tests
@@ -39,6 +43,7 @@ namespace Caltetix.Tests
 
         public void Dispose()
         {
+            LogManager.Configuration = null;
             File.Delete(_registry);
             Restart();
             Directory.Delete(_dir, true);
@@ -72,6 +77,16 @@ namespace Caltetix.Tests
             return workspace.getProjects().First().getDataLoggers().First();
         }
 
+        /// <summary>Loads the Scheduler's NLog configuration from the build output, its logs folder moved below the temp folder.</summary>
+        private string UseSchedulerLog()
+        {
+            XmlLoggingConfiguration config = new XmlLoggingConfiguration(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Caltetix.Scheduler.exe.nlog"));
+            foreach (FileTarget target in config.AllTargets.OfType<FileTarget>())
+                target.FileName = ((SimpleLayout)target.FileName).Text.Replace("${basedir}", _dir);
+            LogManager.Configuration = config;
+            return Path.Combine(_dir, "logs");
+        }
+
         /// <summary>Launches the processor as LaunchScheduleProc does for "collect now" and waits for it to complete.</summary>
         private static ScheduleProcessor RunImmediate(DataLoggerConfig cfg, SchedulerStatusVM statusVM)
         {
@@ -102,9 +117,13 @@ namespace Caltetix.Tests
                 logger.Start();
                 DataLoggerConfig cfg = MakeLogger(logger.Port, "NewData", "NEW", "CSV");
                 SchedulerStatusVM statusVM = new SchedulerStatusVM();
+                string logs = UseSchedulerLog();
 
                 RunImmediate(cfg, statusVM);
 
+                LogManager.Flush();
+                Assert.Contains("Data collection complete for Site1", File.ReadAllText(Path.Combine(logs, "collection.log")));
+                Assert.Contains("CreateSocket", File.ReadAllText(Path.Combine(logs, "scheduler.log")));
                 Assert.Equal(3, File.ReadAllLines(cfg.DataPath + cfg.DataFileName).Count(l => l.Contains(",")));
                 string[] lines = ExportLines(cfg, ".csv");
                 Assert.Equal(new[] { "Workspace:,,Lab", "Project:,,Dam A", "Scan Interval:,,60" }, lines.Take(3));
@@ -161,9 +180,12 @@ namespace Caltetix.Tests
         {
             DataLoggerConfig cfg = MakeLogger(StandIn.FreePort(), "NewData", "NEW", "CSV");
             SchedulerStatusVM statusVM = new SchedulerStatusVM();
+            string logs = UseSchedulerLog();
 
             ScheduleProcessor worker = RunImmediate(cfg, statusVM);
 
+            LogManager.Flush();
+            Assert.Contains("Failed connecting to Site1", File.ReadAllText(Path.Combine(logs, "collection.log")));
             Assert.Equal(DataLogger.statii.error, worker.LoggerState);
             CollectionStatus row = Assert.Single(statusVM.Statuses);
             Assert.Equal("Error. See log.", row.Status);
