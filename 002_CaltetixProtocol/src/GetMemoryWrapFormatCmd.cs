@@ -27,8 +27,8 @@ namespace Caltetix.Protocol
 
 
         /// <summary>
-        /// Any reply not starting with the enabled sentence is reported as wrap disabled, including
-        /// an empty one.
+        /// Any reply without the enabled sentence is reported as wrap disabled, including an empty
+        /// one.
         /// </summary>
         public GetMemoryWrapFormatResponse getParsedResponse(){
             return new GetMemoryWrapFormatResponse(GetResponse());

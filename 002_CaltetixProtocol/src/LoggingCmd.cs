@@ -49,7 +49,7 @@ namespace Caltetix.Protocol
                 {
                     int h = int.Parse(hour);
                     int m = int.Parse(minute);
-                    if(h > 24 || m > 59)
+                    if(h < 0 || h > 24 || m < 0 || m > 59)
                         validTime = false;
                 } 
             

@@ -28,10 +28,10 @@ namespace Caltetix.Protocol
         }
 
         /// <summary>
-        /// Returns a date format parse of the reply, not a time format parse.
+        /// Returns the time format the logger replies with.
         /// </summary>
-        public GetDateFormatResponse getParsedResponse(){
-            return new GetDateFormatResponse(GetResponse());
+        public GetTimeFormatResponse getParsedResponse(){
+            return new GetTimeFormatResponse(GetResponse());
         }
 
         public TimeFormat.Type TimeFormatType

@@ -504,7 +504,7 @@ namespace LoggerStandIn
                     break;
                 case "WF":
                     if ( arg.Length > 0 ) MemoryWrap = arg == "1";
-                    reply = MemoryWrap ? "Logging will not stop when memory is full." : "Logging will stop when memory is full."; break;
+                    reply = MemoryWrap ? "Memory wrap ENABLED: Logging will not stop when memory is full." : "Memory wrap DISABLED: Logging will stop when memory is full."; break;
                 case "RT":
                     if ( arg.Length > 0 )
                     {

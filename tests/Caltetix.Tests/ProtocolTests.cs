@@ -52,6 +52,8 @@ namespace Caltetix.Tests
                 case "ID": command = new GetDataLoggerIdCmd(); break;
                 case "DF": command = new GetDateFormatCmd(); break;
                 case "TF": command = new GetTimeFormatCmd(); break;
+                case "TF set": command = new SetTimeFormatCmd(); break;
+                case "WF": command = new GetMemoryWrapFormatCmd(); break;
                 case "SV": command = new GetSystemVersionCmd(); break;
                 case "ST": command = new StartLoggingCmd(); break;
                 case "MD": command = new StopMonitoringCmd(); break;
@@ -69,6 +71,8 @@ namespace Caltetix.Tests
                 case "ID": return ((GetDataLoggerIdCmd)command).getParsedResponse().toString();
                 case "DF": return ((GetDateFormatCmd)command).GetParsedResponse().DateFormatType.ToString();
                 case "TF": return ((GetTimeFormatCmd)command).getParsedResponse().TimeFormatType.ToString();
+                case "TF set": return ((SetTimeFormatCmd)command).getParsedResponse().TimeFormatType.ToString();
+                case "WF": return ((GetMemoryWrapFormatCmd)command).getParsedResponse().IsMemoryWrapEnabled.ToString();
                 case "SV": return ((GetSystemVersionCmd)command).getParsedResponse().getSystemVersion();
                 case "ST": return ((StartLoggingCmd)command).getParsedResponse().IsLoggingEnabled.ToString();
                 case "MD": return ((StopMonitoringCmd)command).getParsedResponse().IsMonitoringDisabled.ToString();
@@ -91,6 +95,9 @@ namespace Caltetix.Tests
         [InlineData("TF", "HHMMSS", "Time format is hhmm.")]
         [InlineData("TF", "BRITISH", "Time format is hh,mm.")]
         [InlineData("TF", "INVALID", "hhmm")]
+        [InlineData("TF set", "BRITISH", "Time format is hh,mm.")]
+        [InlineData("WF", "True", "Memory wrap ENABLED: Logging will not stop when memory is full.")]
+        [InlineData("WF", "False", "Memory wrap DISABLED: Logging will stop when memory is full.")]
         [InlineData("SV", "5.2.1", "5.2.1")]
         [InlineData("SV", "5.2.1", "Software version: 5.2.1")]
         [InlineData("ST", "True", "Logging started.")]
@@ -99,7 +106,7 @@ namespace Caltetix.Tests
         [InlineData("MD", "False", "Monitor mode enabled.")]
         [InlineData("RT", "Readings total: 16000", "Readings total: 16000")]
         [InlineData("P", "3/4/1", "MS:3 OP:4 UP:1")]
-        [InlineData("P", "1/1/1", "MS: 3 OP: 4 UP: 1")]
+        [InlineData("P", "3/4/1", "MS: 3 OP: 4 UP: 1")]
         [InlineData("D1", "LC2-SIM01,2024,123,1230,5,3.52,21.4,2534.117,20.9,17", "LC2-SIM01,2024,123,1230,5,3.52,21.4,2534.117,20.9,17")]
         [InlineData("D1", "null")]
         [InlineData("MS", "True", "Memory status: 3", "Output position: 4", "User position: 1")]

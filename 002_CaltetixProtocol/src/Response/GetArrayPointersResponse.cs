@@ -58,7 +58,7 @@ namespace Caltetix.Protocol.Response
             // If no colon is present, IndexOf gives -1 and parsing starts from the beginning of
             // the text.
             pos = response.IndexOf(':');
-            response = response.Substring(pos+1);
+            response = response.Substring(pos+1).TrimStart();
             stop = response.IndexOf(' ');
 
             if(stop < 0)

@@ -19,21 +19,17 @@ namespace Caltetix.Protocol.Response
         #endregion member variables
 
         #region constructors
-        /// <summary>
-        /// The base is given the time format code, not the wrap format code, so GetId here returns
-        /// the time format code.
-        /// </summary>
         public GetMemoryWrapFormatResponse() : 
-            base(MessageProtocol.GetId(MessageProtocol.Cmds.GET_SET_TIME_FORMAT)) { }
+            base(MessageProtocol.GetId(MessageProtocol.Cmds.SET_WRAP_FORMAT)) { }
 
         public GetMemoryWrapFormatResponse(String response)
             : this()
         {
             try
             {
-                // Only a prefix match is needed, so trailing text and line endings do not matter;
-                // other replies mean disabled.
-                if (response != null && response.StartsWith(MEMORY_WRAP_ENABLED)){
+                // The enabled sentence follows the "Memory wrap ENABLED:" label; other replies mean
+                // disabled.
+                if (response != null && response.Contains(MEMORY_WRAP_ENABLED)){
                     value = true;
                 }else{
                     value = false;
