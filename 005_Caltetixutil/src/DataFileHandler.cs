@@ -107,23 +107,25 @@ namespace Caltetix.util
                     if (firstComma >= 0)
                     {
                         loggerId = msg.Substring(0, firstComma);
+                        string fileLoggerId = loggerId;
 
                         if (!String.IsNullOrEmpty(_loggerName) && !String.IsNullOrEmpty(_loggerId))
                         {
                             if (loggerId == _loggerId)
                             {
-                                // Replace changes every occurrence of the old ID in the line, not
-                                // only the first field.
-                                msg = msg.Replace(loggerId, _loggerName);
+                                // Only the ID fields are renamed, not data values holding the same text.
+                                msg = _loggerName + msg.Substring(firstComma);
                                 loggerId = _loggerName;
                             }
                         }
 
-                        // An index other than 0 means the ID appears again later in the line, so
-                        // the part before it is treated as a complete separate record.
-                        int lastLoggerIdIdx = msg.LastIndexOf(loggerId);
+                        // A record run on to the end of another starts with the ID and a comma and
+                        // has as many fields as the record before it; the ID text inside a data
+                        // value does not split the line.
+                        int lastLoggerIdIdx = msg.LastIndexOf(fileLoggerId + Constants.CHAR_COMMA);
 
-                        if (lastLoggerIdIdx != 0)
+                        if (lastLoggerIdIdx > 0 && msg.Substring(0, lastLoggerIdIdx).Count(c => c == Constants.CHAR_COMMA)
+                            == msg.Substring(lastLoggerIdIdx).Count(c => c == Constants.CHAR_COMMA))
                         {
                             // found 2 data messages, one run together from different loggers due to file corruption
                             Program.Log.Debug(String.Format("Found 2 arrays combined as one:\r\n{0}", msg));
@@ -133,9 +135,9 @@ namespace Caltetix.util
                             if (CheckForValidArrayIndex(tmpMessage))
                                 dataReader.consumeData(myCopyUtil, tmpMessage);
 
-                            // Only one split is done per line, so a line holding three merged
-                            // records keeps two of them together.
-                            msg = msg.Substring(tmpMessage.Length);
+                            // Only two records run together are split; a line holding three is
+                            // left whole.
+                            msg = loggerId + msg.Substring(lastLoggerIdIdx + fileLoggerId.Length);
                         }
                     }
 

@@ -15,17 +15,21 @@ namespace Caltetix.util
         }
 
         /// <summary>
-        /// Both handlers are closed even when the read fails, because readDataFile catches every
-        /// exception.
+        /// Both handlers are closed even when the read fails; the failure is passed on to the caller.
         /// </summary>
         public void copyDataFile(DataFileHandler sourceFileHandler, DataFileHandler destinationFileHandler) 
         {
             this.sourceFileHandler = sourceFileHandler;
             this.destinationFileHandler = destinationFileHandler;
 
-            readDataFile();
-
-            cleanup();
+            try
+            {
+                readDataFile();
+            }
+            finally
+            {
+                cleanup();
+            }
         }
 
         // call cleanup if you use the copyDataFile operation or risk memory leak
@@ -51,14 +55,17 @@ namespace Caltetix.util
             catch (System.IO.IOException e)
             {
                 Program.Log.Error(string.Format("Unable to read source data file during file copy operation: : {0}", e.Message));
+                throw;
             }
             catch (System.IO.InvalidDataException e)
             {
                 Program.Log.Debug("Unable to read source data file during file copy operation: ");
+                throw;
             }
             catch (Exception e) // catch all; if this exception occurs something bad happened
             {
                 Program.Log.Error(string.Format("Unable to read source data file during file copy operation: {0}", e.Message));
+                throw;
             }
 
             Program.Log.Info("Copied temporary data file.  Total records copied: " + copyCount);

@@ -76,6 +76,11 @@ namespace Caltetix.Tests
 
             Assert.Equal(new[] { "NEW,2026,120,1200,3.5,1", "NEW,2026,120,1300,3.6,2" }, records);
             Assert.Equal(2, count);
+
+            // A short numeric ID inside a data value neither splits the record nor is renamed there.
+            path = Write("numeric.dat", "12,2026,120,1200,3.12,4");
+            records = Read(path, null, out count, new DataFileHandler("NEW", "12", path, false));
+            Assert.Equal(new[] { "NEW,2026,120,1200,3.12,4" }, records);
         }
 
         [Fact]
