@@ -28,7 +28,7 @@ namespace Caltetix.Tests
         #region Utils
 
         [Fact]
-        public void GetDataFilesMatchesDatAnywhereAndFiltersIdCaseSensitively()
+        public void GetDataFilesMatchesDatExtensionAndFiltersIdCaseSensitively()
         {
             DateTime t = DateTime.Now;
             foreach (string name in new[] { "L1_a.DAT", "l1_b.dat", "L1_c.txt", "L2.dat.bak" })
@@ -37,7 +37,7 @@ namespace Caltetix.Tests
 
             List<string> all = Utils.GetDataFiles(folder, "L1", false, false);
             all.Sort(StringComparer.Ordinal);
-            Assert.Equal(new[] { "L1_a.DAT", "L2.dat.bak", "l1_b.dat" }, all);
+            Assert.Equal(new[] { "L1_a.DAT", "l1_b.dat" }, all);
 
             Assert.Equal(new[] { folder + "L1_a.DAT" }, Utils.GetDataFiles(folder, "L1", true, true));
             Assert.Empty(Utils.GetDataFiles(Path.Combine(_dir, "missing"), "L1", false, true));
@@ -80,6 +80,17 @@ namespace Caltetix.Tests
             Assert.Equal("7", Utils.GetConfigString(config.Settings, "id"));
             config.Settings["id##"].Value = "8";
             Assert.Throws<ApplicationException>(() => Utils.GetConfigString(config.Settings, "id"));
+        }
+
+        [Fact]
+        public void CheckTextForFitStopsShrinkingWhenTextNeverFits()
+        {
+            using (Panel panel = new Panel { Width = 5 })
+            using (Label label = new Label { Text = "Depth" })
+            {
+                Utils.CheckTextForFit(label, panel);
+                Assert.True(label.Font.Size > 0);
+            }
         }
 
         #endregion

@@ -71,9 +71,9 @@ namespace BelveLio.Dialogs
             }
 
             // The grid defines six rows and row 0 holds the message, so at most five options fit.
-            // With more, startRow is at or below 0, the first button sits on the message row, and
-            // buttons past the last row are placed on the last row.
-            int startRow = 6 - numOptions;
+            // With more, startRow is 0, the first button sits on the message row, and buttons past
+            // the last row are placed on the last row.
+            int startRow = System.Math.Max(0, 6 - numOptions);
 
             _myButtons = new Button[numOptions];
             for (int i = 0; i < numOptions; i++)

@@ -18,6 +18,9 @@ namespace BelveLio.Serial
         /// by every SerialPortConnection instance.
         /// </summary>
         private static bool _inResponseCheckTimer = false;
+        // Set while a tick raises RecvdMsgEvent, so a handler that sends or closes does not wait
+        // for the tick that called it.
+        private static volatile bool _inResponseEvent = false;
 		private bool _pinChanging = false;
 
         private static bool _responseChkManOver = false;
@@ -99,7 +102,7 @@ namespace BelveLio.Serial
             _logger.Debug("Disposing of _responseCheckTimer");
             if (_responseCheckTimer != null)
             {
-                while (_inResponseCheckTimer)
+                while (_inResponseCheckTimer && !_inResponseEvent)
                     Thread.Sleep(5);
 
                 _responseCheckTimer.Dispose();
@@ -131,7 +134,7 @@ namespace BelveLio.Serial
 				_port = null;
 			}
 
-			return false;
+			return true;
 		} // end Close
 
         private void SendChars(string serTxt)
@@ -239,6 +242,13 @@ namespace BelveLio.Serial
             {
                 string exMsg = exc.Message;
                 _logger.Debug("Exception sending command: " + message + " - " + exMsg);
+                try
+                {
+                    _mutx.ReleaseMutex();
+                }
+                catch (ApplicationException)
+                {
+                }
                 throw;
             }
             return true;
@@ -251,8 +261,11 @@ namespace BelveLio.Serial
         {
             // Raised on the timer's thread-pool thread, so Windows Forms handlers must marshal to
             // the UI thread. Handler exceptions are logged and dropped, so one failing subscriber
-            // does not stop the tick.
+            // does not stop the tick. The tick lets go of _mutx while handlers run, so a handler
+            // may send a command on this thread or through the UI thread.
             _responseReceived = true;
+            _inResponseEvent = true;
+            _mutx.ReleaseMutex();
             try
             {
                 if (RecvdMsgEvent != null)
@@ -263,6 +276,9 @@ namespace BelveLio.Serial
                 string exMsg = exc.Message;
                 _logger.Debug("UpdateResponseText error: " + exMsg);
             }
+            _inResponseEvent = false;
+            if (_mutx != null)
+                _mutx.WaitOne();
         }
 
 		//Close the connection and return if successful.
@@ -275,9 +291,9 @@ namespace BelveLio.Serial
         {
             if (_responseCheckTimer != null)
             {
-                // Spins until a running tick ends so the timer is not disposed mid-callback.
-                // Afterwards _responseCheckTimer is null.
-                while (_inResponseCheckTimer)
+                // Spins until a running tick ends so the timer is not disposed mid-callback, unless
+                // that tick is raising RecvdMsgEvent. Afterwards _responseCheckTimer is null.
+                while (_inResponseCheckTimer && !_inResponseEvent)
                     Thread.Sleep(0);
 
                 _responseCheckTimer.Dispose();
@@ -442,9 +458,9 @@ namespace BelveLio.Serial
 				if ((pos = _responseText.ToString().IndexOf("\r\n")) >= 0)
 				{
                     receivedTxt = _responseText.ToString(0, pos);
+                    _responseText = _responseText.Remove(0, pos + 2);
                     if (receivedTxt != "")
                         UpdateResponseText(receivedTxt);
-                    _responseText = _responseText.Remove(0, pos + 2);
                 }
 
 				// _responseCounter resets only when new bytes arrive. After 40 quiet ticks of 25
@@ -453,9 +469,10 @@ namespace BelveLio.Serial
 				if (_responseCounter == 40 && _responseText.Length > 0)
 				{
 					_logger.Debug("Dumped _responseText after 1 second.");
-                    UpdateResponseText(_responseText.ToString()); // maybe some response is in there?
+                    receivedTxt = _responseText.ToString(); // maybe some response is in there?
 					_responseText = _responseText.Remove(0, _responseText.Length); // yes, get rid of leftovers
 					_responseCounter = 0;
+                    UpdateResponseText(receivedTxt);
 				}
 
 				if (_responseChkManOver) // handle "heartbeat" checking here
@@ -501,12 +518,13 @@ namespace BelveLio.Serial
                     catch (System.IO.IOException)
                     {
                         _mutx.WaitOne();
-
-                        if (RecvdMsgEvent != null)
-                            RecvdMsgEvent(this, new TextUpdateEventArgs("", TextUpdateEventArgs.EventStatus.CONNECTION_CLOSED));
-
                         _logger.Error("Connection on " + _port.PortName + " was dropped!!");
                         _mutx.ReleaseMutex();
+
+                        // Raised after the release, since a subscriber may close the connection
+                        // or throw.
+                        if (RecvdMsgEvent != null)
+                            RecvdMsgEvent(this, new TextUpdateEventArgs("", TextUpdateEventArgs.EventStatus.CONNECTION_CLOSED));
                     }
                     break;
 

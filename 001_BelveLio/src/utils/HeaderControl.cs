@@ -98,6 +98,8 @@ namespace BelveLio.utils
             int ww = Width;
             AddColumnHeader("", _scrollMargin, ref ww);
             Width = ww;
+            if (gxOff != null) gxOff.Dispose();
+            if (bitmapOff != null) bitmapOff.Dispose();
             bitmapOff = new Bitmap(Width,Height); 
             gxOff = Graphics.FromImage(bitmapOff); // Get graphics context in offscreen
 
@@ -157,8 +159,7 @@ namespace BelveLio.utils
             GrafientFill.Fill(gr,ClientRectangle,Color.White,Color.LightGray,GrafientFill.FillDirection.TopToBottom);
             // now loop thru column headers and paint borders and text
             Rectangle rc = Rectangle.Empty;
-            // xOffset steps by Width + 1 and ignores _sepWid, so with the hiRes gap of 2 the drawn
-            // borders drift away from each header's Left.
+            // xOffset steps by Width + _sepWid, so it stays on each header's Left.
             int xOffset = 0;
             for (int i = 0; i < _headerList.Count; i++)
             {
@@ -180,10 +181,8 @@ namespace BelveLio.utils
                         (int)dim.Height);
                     break;
                 case HorizontalAlignment.Right :
-                    // This works out to dim.Width + xOffset, so how far the text moves right
-                    // depends on the text width and not on the header width.
                     rc = new Rectangle(
-                        (int)((hdr.Width-(hdr.Width-dim.Width)))+ xOffset ,
+                        (int)(hdr.Width-dim.Width)+ xOffset ,
                         (int)(Height -dim.Height)/2,
                         (int)dim.Width,
                         (int)dim.Height);
@@ -199,8 +198,8 @@ namespace BelveLio.utils
                 gr.DrawString(hdr.Text,Font,textBrush,rc);
                 gr.DrawLine(borderPen,xOffset,0,xOffset,Height);
                 // shadow
-                gr.DrawLine(new Pen(Color.White),xOffset + 1,0,xOffset + 1,Height);
-                xOffset += hdr.Width + 1;
+                gr.DrawLine(Pens.White,xOffset + 1,0,xOffset + 1,Height);
+                xOffset += hdr.Width + _sepWid;
             } // for all columns
             DrawBorder(gr);
 
@@ -214,11 +213,10 @@ namespace BelveLio.utils
             for (int i = 0; i < _headerList.Count; i++)
             {
                 Header hdr = (Header) _headerList[i];
-                // this.Top is the control's position within its parent, while e.X and e.Y are
-                // client coordinates, so the hit test only lines up when Top is 0.
+                // e.X and e.Y are client coordinates, so the header spans from 0 to Height.
                 Rectangle rc = new Rectangle(
                     hdr.Left,
-                    this.Top,
+                    0,
                     hdr.Width,
                     Height);
                 if (rc.Contains(e.X,e.Y))

@@ -14,17 +14,19 @@ namespace BelveLio.utils
         private static Logger _logger = LogManager.GetLogger("*");
         /// <summary>
         /// Shrinks the font by 0.5 point steps until the text fits within the container width minus
-        /// 5 pixels. A new Graphics is made on every check and is not disposed. There is no lower
-        /// bound, so text that never fits keeps shrinking the size until Font throws.
+        /// 5 pixels. Text that never fits stops at the last size above zero.
         /// </summary>
         public static void CheckTextForFit(Control labelName, Panel myContainer)
         {
             int val1 = myContainer.Width - 5;
             float size = labelName.Font.Size;
-            while ((int)myContainer.CreateGraphics().MeasureString(labelName.Text, labelName.Font).Width >= val1)
+            using (Graphics gr = myContainer.CreateGraphics())
             {
-                size -= 0.5f;
-                labelName.Font = new Font(labelName.Font.Name, size, labelName.Font.Style);
+                while (size > 0.5f && (int)gr.MeasureString(labelName.Text, labelName.Font).Width >= val1)
+                {
+                    size -= 0.5f;
+                    labelName.Font = new Font(labelName.Font.Name, size, labelName.Font.Style);
+                }
             }
         }
 
@@ -125,9 +127,9 @@ namespace BelveLio.utils
             IEnumerable<String> tmp;
             try
             {
-                // The match is on ".DAT" anywhere in the full path, not only the extension, and it
-                // ignores case. A missing folder gives an empty list.
-                tmp = Directory.GetFiles(dataPath).Where(file => (file.ToUpper().Contains(".DAT")));
+                // The match is on the ".DAT" extension and ignores case. A missing folder gives an
+                // empty list.
+                tmp = Directory.GetFiles(dataPath).Where(file => (file.ToUpper().EndsWith(".DAT")));
             }
             catch (System.IO.DirectoryNotFoundException)
             {
