@@ -37,7 +37,7 @@ namespace Caltetix.Scheduler.Utils {
         /// <summary>
         /// Pack URIs that point to resources in the application assembly.
         /// </summary>
-        public const string GREEN_CIRCLE = "pack://application:,,/circle_green_16_n.gif";
-        public const string RED_CIRCLE = "pack://application:,,/circle_red_16_n.gif";
+        public const string GREEN_CIRCLE = "pack://application:,,,/circle_green_16_n.gif";
+        public const string RED_CIRCLE = "pack://application:,,,/circle_red_16_n.gif";
     }
 }

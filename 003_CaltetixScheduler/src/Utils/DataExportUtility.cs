@@ -30,7 +30,8 @@ namespace Caltetix.Scheduler.Utils
 
             /// <summary>
             /// Called for each source record; myObj is the exporter passed to readData. A failing
-            /// record is logged and skipped so one bad line does not stop the export.
+            /// record is logged, counted in GetErrors and skipped so one bad line does not stop the
+            /// export.
             /// </summary>
             public void consumeData(object myObj, string fileRecord)
             {
@@ -41,7 +42,7 @@ namespace Caltetix.Scheduler.Utils
                 catch (Exception)
                 {
                     _log.Error(String.Format("Problem with file record: {0}", fileRecord));
-                    // Ignore record - error already logged
+                    ((DataExportUtility) myObj)._writeErrors++;
                 }
             }
         }
@@ -95,10 +96,9 @@ namespace Caltetix.Scheduler.Utils
                     line = read.ReadLine();
                 }
                 read.Close();
-                // The whole file is held in memory before deletion; if reading fails, the original
-                // is left untouched.
-                File.Delete(filename);
-                StreamWriter writer = File.CreateText(filename);
+                // The converted lines go to a new file that replaces the original only once fully
+                // written; if reading or writing fails, the original is left untouched.
+                StreamWriter writer = File.CreateText(filename + ".tmp");
                 foreach (string tline in lines)
                 {
                     // WriteLine uses Environment.NewLine, so any custom line terminator set
@@ -107,10 +107,13 @@ namespace Caltetix.Scheduler.Utils
                 }
                 writer.Flush();
                 writer.Close();
+                File.Delete(filename);
+                File.Move(filename + ".tmp", filename);
             }
             catch(Exception ex)
             {
                 _logMe.Error(string.Format("{0}. Problem opening/writing file, {1}: ", ex.Message, filename));
+                _writeErrors++;
 
             }
         }
@@ -290,6 +293,7 @@ namespace Caltetix.Scheduler.Utils
             catch (IOException ioe)
             {
                 Log.Error("Error opening destination file during file export", ioe);
+                throw;
             }
         }
 

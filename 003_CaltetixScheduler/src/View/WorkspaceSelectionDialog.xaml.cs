@@ -181,8 +181,14 @@ namespace Caltetix.Scheduler.View {
                 // No config was found in the folder, so a new one is created under the typed name
                 // and saved there before it is registered.
                 wrkSpcCfg = new SWC.WorkspaceConfig("", _currentWrkSpc, "", absolutePath, true);
-                wrkSpcCfg.saveAsNewConfiguration(absolutePath);
-                _myWorkSpaceMgr.AddWorkspace(wrkSpcCfg);
+                try {
+                    wrkSpcCfg.saveAsNewConfiguration(absolutePath);
+                    _myWorkSpaceMgr.AddWorkspace(wrkSpcCfg);
+                } catch (Exception) {
+                    MessageBox.Show(String.Format(Constants.PROB_SAVN_WRKSPC, _currentWrkSpc),
+                        Constants.PROBLEM_WORKSPACE, MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
             }
 
             _myWorkSpaceMgr.CurrentWorkspace = wrkSpcCfg;

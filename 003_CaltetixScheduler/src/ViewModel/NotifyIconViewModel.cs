@@ -84,7 +84,7 @@ namespace Caltetix.Scheduler.ViewModel {
             get {
                 return new DelegateCommand {
                     CommandAction = () => StartCollection(),
-                    CanExecuteFunc = () => (_isScheduled ?? false) && !_collecting
+                    CanExecuteFunc = () => (_isScheduled ?? false) && !_collecting && _loggerList.Count > 0
                 };
             }
         }
@@ -153,7 +153,7 @@ namespace Caltetix.Scheduler.ViewModel {
 
         /// <summary>
         /// Collects from the loggers one at a time; the completion handler starts each next one.
-        /// Index 0 throws on an empty list.
+        /// The command is enabled only while the list holds a logger.
         /// </summary>
         private void StartCollection() {
             _collecting = true;
@@ -202,16 +202,16 @@ namespace Caltetix.Scheduler.ViewModel {
         }
 
         void worker_RunWorkerCompleted(object sender, System.ComponentModel.RunWorkerCompletedEventArgs e) {
-            // While collecting, each completion starts the next logger until the list is
-            // exhausted.
-            if (this._collecting) {
+            // While collecting, each collect-now completion starts the next logger until the list
+            // is exhausted; scheduled workers, held in _workers, are handled below.
+            if (this._collecting && !_workers.Contains((ScheduleProcessor)sender)) {
                 if (++_loggerListIdx < _loggerList.Count) {
                     LaunchScheduleProc(_loggerList[_loggerListIdx], null, true);
                 } else {
                     _collecting = false;
                 }
             } else {
-                // Otherwise the finished worker is removed and disposed, and scheduling ends once
+                // A finished scheduled worker is removed and disposed, and scheduling ends once
                 // none remain.
                 ScheduleProcessor isp = (ScheduleProcessor)sender;
 

@@ -29,8 +29,8 @@ namespace Caltetix.Scheduler.Work {
         private volatile ScheduleRecord _schedRec;
         private volatile ScheduleProcessor _schedPro;
         /// <summary>
-        /// Cleared only by SetStatuses, so a path that returns without calling it leaves later
-        /// timer ticks skipped.
+        /// Cleared by SetStatuses, which every way out of Run calls, an exception included, so the
+        /// next timer tick can run.
         /// </summary>
         private bool inRun = false;
         private int _arrays = 0;
@@ -68,43 +68,48 @@ namespace Caltetix.Scheduler.Work {
             string logName = _schedRec.LoggerCfg.Name;
             _collectLog.Info(String.Format("Starting data collection for {0}", logName));
             _schedPro = (ScheduleProcessor)caller;
-            DateTime start = DateTime.Now;
-            DataLogger currentLogger = _schedPro.Logger;
+            try {
+                DateTime start = DateTime.Now;
+                DataLogger currentLogger = _schedPro.Logger;
 
-            if (!CollectData(currentLogger)) {
-                SetStatuses(DataLogger.CollectionStatii.error, "Error. See log.", String.Format("Data collection failed for {0}!", logName));
-                return;
-            }
-            _collectLog.Info(String.Format("Data collection complete for {0}!", logName));
-            _schedPro.CurrentState = DataLogger.CollectionStatii.done;
+                if (!CollectData(currentLogger)) {
+                    SetStatuses(DataLogger.CollectionStatii.error, "Error. See log.", String.Format("Data collection failed for {0}!", logName));
+                    return;
+                }
+                _collectLog.Info(String.Format("Data collection complete for {0}!", logName));
+                _schedPro.CurrentState = DataLogger.CollectionStatii.done;
 
-            if (!_schedRec.LoggerCfg.ScheduledExport) {
-                // Short pause so the GUI poll (every 250 ms) sees the done state before it is
-                // replaced by finished.
-                Thread.Sleep(275);  //update some GUI stuff and update status
-                SetStatuses(DataLogger.CollectionStatii.finished, _schedRec.Status, String.Format("No export selected for {0}.", logName));
-                return;
-            }
+                if (!_schedRec.LoggerCfg.ScheduledExport) {
+                    // Short pause so the GUI poll (every 250 ms) sees the done state before it is
+                    // replaced by finished.
+                    Thread.Sleep(275);  //update some GUI stuff and update status
+                    SetStatuses(DataLogger.CollectionStatii.finished, _schedRec.Status, String.Format("No export selected for {0}.", logName));
+                    return;
+                }
 
-            // _arrays is set by CollectData; 0 means no arrays were collected, so there is
-            // nothing to export.
-            if (_arrays == 0) {
-                SetStatuses(DataLogger.CollectionStatii.exported, _schedRec.Status, String.Format("No arrays to export for {0}.", logName));
-                return;
-            }
+                // _arrays is set by CollectData; 0 means no arrays were collected, so there is
+                // nothing to export.
+                if (_arrays == 0) {
+                    SetStatuses(DataLogger.CollectionStatii.exported, _schedRec.Status, String.Format("No arrays to export for {0}.", logName));
+                    return;
+                }
 
-            _schedRec.Status = "Exporting...";
-            _schedPro.LoggerState = DataLogger.statii.exporting;
-            BelveLio.utils.Utils.Sleep(2000);
-            // We arbitrarilty made it so any data collected from the logger is exported....
-            if (ExportData(currentLogger)) {
-                SetStatuses(DataLogger.CollectionStatii.exported, _schedRec.Status, String.Format("Data export complete for {0}!", logName));
+                _schedRec.Status = "Exporting...";
+                _schedPro.LoggerState = DataLogger.statii.exporting;
+                BelveLio.utils.Utils.Sleep(2000);
+                // We arbitrarilty made it so any data collected from the logger is exported....
+                if (ExportData(currentLogger)) {
+                    SetStatuses(DataLogger.CollectionStatii.exported, _schedRec.Status, String.Format("Data export complete for {0}!", logName));
+                }
+                else {
+                    SetStatuses(DataLogger.CollectionStatii.error, "Error. See log.", String.Format("Data export failed for {0}!", logName));
+                    return;
+                }
+                _collectLog.Info(String.Format("Finished collecting/exporting data for {0}!", logName));
             }
-            else {
-                SetStatuses(DataLogger.CollectionStatii.error, "Error. See log.", String.Format("Data export failed for {0}!", logName));
-                return;
+            catch (Exception ex) {
+                SetStatuses(DataLogger.CollectionStatii.error, "Error. See log.", String.Format("Data collection/export failed for {0}: {1}", logName, ex.Message));
             }
-            _collectLog.Info(String.Format("Finished collecting/exporting data for {0}!", logName));
         }
 
         #region Private Helpers
@@ -288,8 +293,11 @@ namespace Caltetix.Scheduler.Work {
         /// <param name="logger">[Caltetix.Model.DataLogger] instance to be used to export data</param>
         private bool ExportData(DataLogger logger) {
             bool hasHeaders = _schedRec.LoggerCfg.IsWriteFileHeadersEnabled;
-            // Assumes the data file name contains ".dat"; the export name is the part before it.
+            // The export name is the part of the data file name before ".dat", or the whole name
+            // when it has no ".dat".
             int fileNameEndx = _schedRec.LoggerCfg.DataFileName.LastIndexOf(".dat");
+            if (fileNameEndx < 0)
+                fileNameEndx = _schedRec.LoggerCfg.DataFileName.Length;
             string endString = null;
 
             string exportFileFormat = _schedRec.LoggerCfg.ExportFileFormat;
@@ -340,9 +348,9 @@ namespace Caltetix.Scheduler.Work {
             if (exportFileFormat == "VDV")
                 dataWorker.writeVdvHeaderFile(exportFile, endString);
 
-            // "DDD" is not a day-of-year pattern in .NET; it writes the day of the month padded to
-            // three digits.
-            _schedRec.LoggerCfg.LastDataExportDate = DateTime.Now.ToString("yyyyDDD HH:mm:ss");
+            // "yyyyDDD HH:mm:ss", DDD the zero-padded day of the year, as LastCollectedDate.
+            DateTime now = DateTime.Now;
+            _schedRec.LoggerCfg.LastDataExportDate = String.Format("{0}{1} {2}", now.ToString("yyyy"), now.DayOfYear.ToString("00#"), now.ToString("HH:mm:ss"));
             return true;
         }
         /// <summary>

@@ -143,6 +143,7 @@ namespace Caltetix.Scheduler.Work {
             // Due time 0 and period 0 fire the task once immediately and never again.
             _timer = new System.Threading.Timer(tcb, this, 0, 0);
             WaitLoop(false);
+            _timer.Dispose();
             CurrentState = DataLogger.CollectionStatii.finished;
         }
         /// <summary>
