@@ -9,9 +9,9 @@ using Xunit;
 namespace Caltetix.Tests
 {
     /// <summary>
-    /// Workspace configuration: a workspace with one project holding a logger (two sensors), a hole
-    /// and a string, written through the add* methods (project, sensors and hole as LogView writes
-    /// them: their own files, listed by id) and read back from disk.
+    /// Workspace configuration: a workspace with one project holding a logger (two sensors), a
+    /// string (one sensor), a modem and a hole, written through the add* methods (project, sensors
+    /// and hole as LogView writes them: their own files, listed by id) and read back from disk.
     /// </summary>
     public class WorkspaceConfigTests : IDisposable
     {
@@ -43,6 +43,10 @@ namespace Caltetix.Tests
             AddressableStringConfig str = new AddressableStringConfig("ADDR1");
             str.Name = "String 1";
             project.AddString(str);
+            AddChild(str.FullPath, ".string", "sensors/sensor##", "ADDR1_1", ".gage", "T-1");
+            ModemConfig modem = new ModemConfig("M1");
+            modem.Name = "Modem 1";
+            project.AddModem(modem);
             AddChild(project.FullPath, ".proj", "Holes/hole##", "H1", ".hole", "Hole 1");
             return project;
         }
@@ -96,6 +100,7 @@ namespace Caltetix.Tests
             Assert.Equal(project.FullPath + "DL0001\\data" + Path.DirectorySeparatorChar, logger.DataPath);
             Assert.Equal("Hole 1", Assert.Single(project.Holes).Name);
             Assert.Equal("String 1", Assert.Single(project.AddrStrings).Name);
+            Assert.Equal("Modem 1", Assert.Single(project.Modems).Name);
         }
 
         [Fact]
@@ -133,15 +138,45 @@ namespace Caltetix.Tests
         }
 
         [Fact]
-        public void DeletedLoggerIsGoneAfterReload()
+        public void DeletedChildrenAreGoneAfterReload()
         {
             CreateWorkspace();
             ProjectConfig project = Load();
             project.delete(project.getDataLoggers()[0]);
+            project.delete(project.AddrStrings[0]);
+            project.delete(project.Modems[0]);
 
             ProjectConfig reloaded = Load();
             Assert.Empty(reloaded.getDataLoggers());
+            Assert.Empty(reloaded.AddrStrings);
+            Assert.Empty(reloaded.Modems);
             Assert.Single(reloaded.Holes);
+        }
+
+        [Fact]
+        public void MovedChildrenKeepTheirPlacesAfterSave()
+        {
+            CreateWorkspace();
+            ProjectConfig project = Load();
+            var list = project.getOrderedChildList();
+            string[] ids = list.ConvertAll(c => c.Id).ToArray();
+            project.moveChildNodeUp(list[2]);
+            project.moveChildNodeDown(list[0]);
+            project.moveChildNodeDown(list[3]);
+            project.save();
+
+            Assert.Equal(new[] { ids[2], ids[0], ids[1], ids[3] }, Load().getOrderedChildList().ConvertAll(c => c.Id).ToArray());
+        }
+
+        [Fact]
+        public void StringSavedAsNewIsWrittenWithItsSensorAtTheNewPlace()
+        {
+            CreateWorkspace();
+            Load().AddrStrings[0].saveAsNewConfiguration(Path.Combine(_dir, "copy"));
+
+            AddressableStringConfig copy = AddressableStringConfig.createFromConfiguration(Path.Combine(_dir, "copy"));
+            Assert.Equal("String 1", copy.Name);
+            Assert.Equal("T-1", Assert.Single(copy.SensorList).Name);
         }
 
         [Theory]

@@ -73,13 +73,15 @@ namespace Caltetix.Tests
             Assert.Equal(42, prefs.GetIntPreference("windowWidth", 0));
 
             prefs.LastProject = "proj_1";
+            prefs.ShowTemperatureGage = true;
             prefs.SetPreference("theme", "dark");
             prefs.Save();
 
             Xmlconfig saved = ConfigUtils.getConfiguration(_dir, "prefs.xml");
-            Assert.Equal(8, saved.Settings["preferences"].GetNamedChildren("preference").Count);
+            Assert.Equal(9, saved.Settings["preferences"].GetNamedChildren("preference").Count);
             Preferences reread = new Preferences(saved);
             Assert.Equal("proj_1", reread.LastProject);
+            Assert.True(reread.ShowTemperatureGage);
             Assert.Equal("COM3", reread.LastComPort);
             Assert.Equal("dark", reread.GetPreference("theme", ""));
             Assert.Equal(42, reread.GetIntPreference("windowWidth", 0));

@@ -99,6 +99,11 @@ namespace JallaNix.Workspace.AppPrefs {
                         }
                         break;
 
+                    case "showTemperatureGage": {
+                            _showTemperatureGage = ( pref.GetAttributeValue( CFG_VALUE ).ToLower() == bool.TrueString.ToLower() );
+                        }
+                        break;
+
                     case "lastHoleId": {
                             _lastHoleId = pref.GetAttributeValue( CFG_VALUE );
                         }
@@ -145,6 +150,8 @@ namespace JallaNix.Workspace.AppPrefs {
                 return int.Parse( val );
             } catch(FormatException) {
                 return deFault;
+            } catch(OverflowException) {
+                return deFault;
             }
         }
 
@@ -177,6 +184,7 @@ namespace JallaNix.Workspace.AppPrefs {
 
             SetPreference( configuration, "lastComPort", _lastComPort );
             SetPreference( configuration, "autoIncEnabled", _autoIncEnabled.ToString() );
+            SetPreference( configuration, "showTemperatureGage", _showTemperatureGage.ToString() );
             SetPreference( configuration, "lastHoleId", _lastHoleId );
             SetPreference( configuration, "lastProject", _lastProject );
             SetPreference( configuration, "lastProbeId", _lastProbeId );
@@ -201,7 +209,7 @@ namespace JallaNix.Workspace.AppPrefs {
 
         /// <summary>
         /// The "##" suffix makes the configuration add a new "preference" child instead of reusing
-        /// an existing one. Each call commits on its own, and a failed commit is only logged.
+        /// an existing one. Each call commits on its own, and a failed commit is logged and thrown.
         /// </summary>
         private void SetPreference( Xmlconfig configuration, string name, string value ) {
             ConfigSetting setting = configuration.Settings[ CFG_PREFERENCES + "/" + CFG_PREF + "##" ];
@@ -212,6 +220,7 @@ namespace JallaNix.Workspace.AppPrefs {
                 configuration.Commit();
             } catch( Exception e ) {
                 Log.Error( "ERROR saving new child (" + name + ") in preference configuration: ", e );
+                throw;
             }
         }
 

@@ -248,9 +248,8 @@ namespace JallaNix.Workspace.Configuration {
         public override bool delete( BaseConfigObject childObject ) {
             bool retVal = true;
 
-            // The check only succeeds when the object's runtime type is SensorConfig or a base of
-            // it.
-            if( childObject.GetType().IsAssignableFrom( typeof( SensorConfig ) ) ) {
+            // The check succeeds when the object's runtime type is SensorConfig or derives from it.
+            if( typeof( SensorConfig ).IsAssignableFrom( childObject.GetType() ) ) {
                 //--- Gage
                 try {
                     SensorConfig sensor = (SensorConfig)childObject;
@@ -349,21 +348,21 @@ namespace JallaNix.Workspace.Configuration {
         /// </summary>
         /// <param name="ipiStringConfigPath">base location for the configuration.  Base configuration file is created here.</param>
         public void saveAsNewConfiguration( String ipiStringConfigPath ) {
-            if( null == _addrStringConfiguration ) {
-                _addrStringConfiguration = ConfigUtils.createNewConfiguration( ipiStringConfigPath, ADDR_STRING_CONFIG_FILE, "configuration" );
-            } else {
-                // An existing configuration has its children removed here before the properties
-                // are written again.
-                _addrStringConfiguration.Settings[ "configuration" ].RemoveChildren();
-            }
+            // A new configuration is made even when one is loaded, so the file is written at the
+            // supplied location and the old one is left as it is.
+            _addrStringConfiguration = ConfigUtils.createNewConfiguration( ipiStringConfigPath, ADDR_STRING_CONFIG_FILE, "configuration" );
 
             DateCreated = getCurrentDate();
 
             SetProperties( _addrStringConfiguration );
             FullPath = _addrStringConfiguration.GetPath();
 
-            //--- Save this new configuration immediately.
+            //--- Save this new configuration immediately, its sensors anew below it.
             try {
+                foreach( SensorConfig sensor in _sensorList ) {
+                    sensor.saveAsNewConfiguration( FullPath + sensor.Id );
+                    _addrStringConfiguration.Settings[ "sensors/sensor##" ][ "id" ].Value = sensor.Id;
+                }
                 _addrStringConfiguration.Save( _addrStringConfiguration.GetPath() + _addrStringConfiguration.GetFile() );
             } catch( Exception e ) {
                 Log.Error( "Error saving new IpiString configuration: " + e );

@@ -81,13 +81,15 @@ namespace JallaNix.Workspace.Configuration {
         /// <param name="settings">Configuration element under which a child element exists that we would like to retrieve.</param>
         /// <param name="param">configuration parameter name</param>
         /// <param name="defaultVal">Default value for this setting</param>
-        /// <returns>value associated with config parameter, or defaultVal if it cannot be parsed.</returns>
+        /// <returns>value associated with config parameter, or defaultVal if it is absent or cannot be parsed.</returns>
         public static double GetConfigDouble( ConfigSetting settings, String param, double defaultVal ) {
             IList<ConfigSetting> setting = settings.GetNamedChildren( param );
             if( setting.Count > 1 )
                 throw new ApplicationException( settings.Name + " Configuration Error: cannot have more than one " + param + " field per configuration!" );
 
             double val;
+            if( setting.Count == 0 )
+                return defaultVal;
             try {
                 val = setting[ 0 ].DoubleValue;
             } catch( FormatException ) {
@@ -108,6 +110,8 @@ namespace JallaNix.Workspace.Configuration {
                 throw new ApplicationException( settings.Name + " Configuration Error: cannot have more than one " + param + " field per configuration!" );
 
             int val;
+            if( setting.Count == 0 )
+                return defaultVal;
             try {
                 val = setting[ 0 ].IntValue;
             } catch( FormatException ) {
@@ -128,6 +132,8 @@ namespace JallaNix.Workspace.Configuration {
                 throw new ApplicationException( settings.Name + " Configuration Error: cannot have more than one " + param + " field per configuration!" );
 
             bool val;
+            if( setting.Count == 0 )
+                return defaultVal;
             try {
                 val = setting[ 0 ].BoolValue;
             } catch( FormatException ) {

@@ -614,11 +614,9 @@ namespace JallaNix.Workspace.Configuration {
         /// </summary>
         /// <param name="loggerConfigPath">the logger's folder. The logger file is created here.</param>
         public void saveAsNewConfiguration( String loggerConfigPath ) {
-            if( null == _loggerConfiguration ) {
-                _loggerConfiguration = ConfigUtils.createNewConfiguration( loggerConfigPath, DATA_LOGGER_CONFIG_FILE, "configuration" );
-            } else {
-                _loggerConfiguration.Settings[ "configuration" ].RemoveChildren();
-            }
+            // A new configuration is made even when one is loaded, so the file is written at the
+            // supplied location and the old one is left as it is.
+            _loggerConfiguration = ConfigUtils.createNewConfiguration( loggerConfigPath, DATA_LOGGER_CONFIG_FILE, "configuration" );
 
             DateCreated = getCurrentDate();
 

@@ -75,11 +75,9 @@ namespace JallaNix.Workspace.Configuration {
         /// Save the current configuration as a new configuration in the supplied location.
         /// </summary>
         public void saveAsNewConfiguration( String holeConfigPath ) {
-            if( null == _holeConfiguration ) {
-                _holeConfiguration = ConfigUtils.createNewConfiguration( holeConfigPath, HOLE_CONFIG_FILE, "configuration" );
-            } else {
-                _holeConfiguration.Settings[ "configuration" ].RemoveChildren();
-            }
+            // A new configuration is made even when one is loaded, so the file is written at the
+            // supplied location and the old one is left as it is.
+            _holeConfiguration = ConfigUtils.createNewConfiguration( holeConfigPath, HOLE_CONFIG_FILE, "configuration" );
 
             DateCreated = getCurrentDate();
 

@@ -18,12 +18,39 @@ namespace JallaNix.Workspace.Configuration {
             : base( id, ConfigurationType.MODEM ) {
         }
 
+        private ModemConfig( Xmlconfig modemConfiguration )
+            : base( modemConfiguration.Settings[ CFG_ID ].Value, ConfigurationType.MODEM ) {
+
+            _modemConfiguration = modemConfiguration;
+
+            FullPath = modemConfiguration.GetPath();
+            Name = modemConfiguration.Settings[ CFG_NAME ].Value;
+            Description = modemConfiguration.Settings[ CFG_DESCRIPTION ].Value;
+            DateCreated = modemConfiguration.Settings[ CFG_CREATION_DATE ].Value;
+            OrdinalPosition = modemConfiguration.Settings[ CFG_ORDINAL_POSITION ].ValueToInt( 0 );
+        }
+
         private void SetProperties( Xmlconfig modemConfiguration ) {
             modemConfiguration.Settings[ CFG_ID ].Value = Id;
             modemConfiguration.Settings[ CFG_NAME ].Value = Name;
             modemConfiguration.Settings[ CFG_DESCRIPTION ].Value = Description;
             modemConfiguration.Settings[ CFG_CREATION_DATE ].Value = DateCreated;
             modemConfiguration.Settings[ CFG_ORDINAL_POSITION ].IntValue = OrdinalPosition;
+        }
+
+        /// <summary>
+        /// Returns null when the file cannot be read or has no id.
+        /// </summary>
+        public static ModemConfig createFromConfiguration( String modemConfigPath ) {
+            ModemConfig modem = null;
+
+            Xmlconfig modemConfiguration = ConfigUtils.getConfiguration( modemConfigPath, MODEM_CONFIG_FILE );
+            if( null != modemConfiguration ) {
+                modem = new ModemConfig( modemConfiguration );
+                if( modem.Id == "" ) return null;
+            }
+
+            return modem;
         }
 
         /// <summary>
@@ -56,11 +83,9 @@ namespace JallaNix.Workspace.Configuration {
         /// Save the current configuration as a new configuration in the supplied location.
         /// </summary>
         public void saveAsNewConfiguration( String modemConfigPath ) {
-            if( null == _modemConfiguration ) {
-                _modemConfiguration = ConfigUtils.createNewConfiguration( modemConfigPath, MODEM_CONFIG_FILE, "configuration" );
-            } else {
-                _modemConfiguration.Settings[ "configuration" ].RemoveChildren();
-            }
+            // A new configuration is made even when one is loaded, so the file is written at the
+            // supplied location and the old one is left as it is.
+            _modemConfiguration = ConfigUtils.createNewConfiguration( modemConfigPath, MODEM_CONFIG_FILE, "configuration" );
 
             DateCreated = getCurrentDate();
 

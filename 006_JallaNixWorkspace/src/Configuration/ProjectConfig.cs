@@ -199,6 +199,19 @@ namespace JallaNix.Workspace.Configuration
                 }
             }
 
+            // get the project's modems
+            var modemList = projectConfiguration.Settings["modems"].GetNamedChildren("modem");
+            foreach (var modemSetting in modemList)
+            {
+                var id = ConfigUtils.GetConfigString(modemSetting, "id");
+                ModemConfig modemConfig = ModemConfig.createFromConfiguration(this.FullPath + id);
+                if (null != modemConfig)
+                {
+                    _modemList.Add(modemConfig.Id, modemConfig);
+                    _orderedList.Add(modemConfig);
+                }
+            }
+
             // Sorting relies on ProjectChildConfig's comparison, so the loaded ordinal positions
             // decide the user-visible order regardless of the order the XML sections were read in.
             _orderedList.Sort();
@@ -442,9 +455,9 @@ namespace JallaNix.Workspace.Configuration
                     {
                         var hole = (HoleConfig)childObject;
                         _holeList.Remove(hole.Id);
-                        // Holes and modems are removed by reference, so a separate instance with
-                        // an equal id stays in the ordered list unless ProjectChildConfig defines
-                        // its own equality.
+                        // Holes, modems and strings are removed by reference, so a separate
+                        // instance with an equal id stays in the ordered list unless
+                        // ProjectChildConfig defines its own equality.
                         _orderedList.Remove(hole);
                         save();
                     }
@@ -464,6 +477,19 @@ namespace JallaNix.Workspace.Configuration
                     catch (CaltetixConfigurationException e)
                     {
                         Log.Error("Modem delete failed: " + e.Message);
+                    }
+                    break;
+                case ConfigurationType.ADDR_STRING:
+                    try
+                    {
+                        var addrString = (AddressableStringConfig)childObject;
+                        _stringList.Remove(addrString.Id);
+                        _orderedList.Remove(addrString);
+                        save();
+                    }
+                    catch (CaltetixConfigurationException e)
+                    {
+                        Log.Error("String delete failed: " + e.Message);
                     }
                     break;
                 default:
@@ -623,14 +649,14 @@ namespace JallaNix.Workspace.Configuration
 
         public void moveChildNodeUp(ProjectChildConfig childConfig)
         {
-            // Only the ordinal is lowered before re-adding at the end; the list order reflects
-            // this only after something sorts it again.
-            if (childConfig.OrdinalPosition > 0)
+            // The child swaps places with the one before it; save numbers the ordinals in list
+            // order.
+            int ordinal = _orderedList.IndexOf(childConfig) - 1;
+            if (ordinal >= 0)
             {
                 _orderedList.Remove(childConfig);
-                int ordinal = childConfig.OrdinalPosition - 1;
                 childConfig.SetOrdinal(ordinal);
-                _orderedList.Add(childConfig);
+                _orderedList.Insert(ordinal, childConfig);
             }
         }
 
@@ -641,16 +667,16 @@ namespace JallaNix.Workspace.Configuration
                 try
                 {
                     ProjectChildConfig removedItem = childConfig;
-                    // The index found is always below Count, so the ordinal is always increased by
-                    // one; a child not in the list gets index -1 and ends up with ordinal 0.
+                    // The child swaps places with the one after it; the last child, or one not in
+                    // the list, stays where it is.
                     int ordinal = _orderedList.IndexOf(childConfig);
-                    if (ordinal < _orderedList.Count)
+                    if (ordinal >= 0 && ordinal < _orderedList.Count - 1)
                     {
                         ordinal++;
+                        _orderedList.Remove(removedItem);
+                        childConfig.SetOrdinal(ordinal);
+                        _orderedList.Insert(ordinal, childConfig);
                     }
-                    _orderedList.Remove(removedItem);
-                    childConfig.SetOrdinal(ordinal);
-                    _orderedList.Add(childConfig);
                 }
                 catch (IndexOutOfRangeException)
                 {
@@ -676,6 +702,8 @@ namespace JallaNix.Workspace.Configuration
             _projectConfiguration.Settings["dataLoggers"].RemoveChildren();
             _projectConfiguration.Settings["networks"].RemoveChildren();
             _projectConfiguration.Settings["Holes"].RemoveChildren();
+            _projectConfiguration.Settings["modems"].RemoveChildren();
+            _projectConfiguration.Settings["Strings"].RemoveChildren();
             
             int ordinal = 0;
             foreach (ProjectChildConfig projChild in _orderedList)
@@ -691,6 +719,7 @@ namespace JallaNix.Workspace.Configuration
                         // Each child entry is committed as it is added, so the file is written
                         // once per child before the final save.
                         AddNewChild("dataLoggers/dataLogger##", "id", projChild.Id);
+                        projChild.save();
                         break;
                     case ConfigurationType.NETWORK:
                         AddNewChild("networks/network##", "id", projChild.Id);
@@ -698,6 +727,14 @@ namespace JallaNix.Workspace.Configuration
                         break;
                     case ConfigurationType.HOLE:
                         AddNewChild("Holes/hole##", "id", projChild.Id);
+                        projChild.save();
+                        break;
+                    case ConfigurationType.MODEM:
+                        AddNewChild("modems/modem##", "id", projChild.Id);
+                        projChild.save();
+                        break;
+                    case ConfigurationType.ADDR_STRING:
+                        AddNewChild("Strings/String##", "id", projChild.Id);
                         projChild.save();
                         break;
                 }

@@ -185,11 +185,9 @@ namespace JallaNix.Workspace.Configuration {
         /// Save the current configuration as a new configuration in the supplied location.
         /// </summary>
         public void saveAsNewConfiguration( String sensorConfigPath ) {
-            if( null == _sensorConfiguration ) {
-                _sensorConfiguration = ConfigUtils.createNewConfiguration( sensorConfigPath, SENSOR_CONFIG_FILE, "configuration" );
-            } else {
-                _sensorConfiguration.Settings[ "configuration" ].RemoveChildren();
-            }
+            // A new configuration is made even when one is loaded, so the file is written at the
+            // supplied location and the old one is left as it is.
+            _sensorConfiguration = ConfigUtils.createNewConfiguration( sensorConfigPath, SENSOR_CONFIG_FILE, "configuration" );
 
             DateCreated = getCurrentDate();
 
