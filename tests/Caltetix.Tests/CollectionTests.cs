@@ -192,6 +192,52 @@ namespace Caltetix.Tests
                 DataLoggerFactory.createDataLogger(cfg).convertDataFileRecordForExport(stored, format, TimeFormat.Type.HHMMSS));
         }
 
+        [Theory]
+        [InlineData(Models.TX, "Logger,2024045,10:34:11,3.52,21.4,2500.125,20.0,7")]
+        [InlineData(Models.LC4, "Logger,2024045,10:34:11,3.52,21.4,2500.125,2600.125,2700.125,2800.125,20.0,20.1,20.2,20.3,7")]
+        public void ExportHeaders_ForIsoDates_NameTheRecordsColumns(Models type, string stored)
+        {
+            DataLoggerConfig cfg = new DataLoggerConfig("ISO-X", _fx.Folder + "ISO-X");
+            cfg.Model = type;
+            DataLogger logger = DataLoggerFactory.createDataLogger(cfg);
+            string[] headers = logger.getHeaders(DateFormat.Type.ISO, TimeFormat.Type.HHMMSS).Split(',');
+            Assert.Equal(new[] { " Year", " Month", " Day", " Hours and Minutes" }, headers.Skip(1).Take(4));
+            Assert.Equal(headers.Length, logger.convertDataFileRecordForExport(stored, DateFormat.Type.ISO, TimeFormat.Type.HHMMSS).Split(',').Length);
+        }
+
+        [Theory]
+        [InlineData(Models.TX, "LC2-X")]
+        [InlineData(Models.LC4, "LC4-X,2024,2,14,1034,11,3.52,21.4,2500.125,2600.125,2700.125,2800.125,20.0,20.1,20.2,20.3,x7")]
+        public void StoringARejectedGregorianMessage_GivesNoArray(Models type, string message)
+        {
+            DataLoggerConfig cfg = new DataLoggerConfig("G-X", _fx.Folder + "G-X");
+            cfg.Model = type;
+            cfg.DateFormatType = DateFormat.Type.GREGORIAN;
+            Assert.Null(DataLoggerFactory.createDataLogger(cfg).convertMessageToDataArrayForStorage(message));
+        }
+
+        [Fact]
+        public void CollectNewData_WhenTheTemporaryFileCannotBeMade_Fails()
+        {
+            DataLoggerConfig cfg = _fx.SavedLogger("LC2#tempfile", Models.TX, "tempfile");
+            if (Directory.Exists(cfg.DataPath))
+                Directory.Delete(cfg.DataPath, true);
+            File.WriteAllText(cfg.DataPath.TrimEnd(Path.DirectorySeparatorChar), "");
+            DataLogger logger = DataLoggerFactory.createDataLogger(cfg);
+            Assert.True(logger.connect());
+            Assert.Equal(-1, logger.collectNewData());
+            logger.disconnect();
+        }
+
+        [Fact]
+        public void AddListener_BeforeConnecting_IsAccepted()
+        {
+            DataLoggerConfig cfg = new DataLoggerConfig("L-X", _fx.Folder + "L-X");
+            cfg.Model = Models.LC4;
+            DataLogger logger = DataLoggerFactory.createDataLogger(cfg);
+            Assert.True(logger.addListener("Scheduler", new CollectingListener(logger)));
+        }
+
         [Fact]
         public void Connect_ToLoopbackPortWithoutListener_ReturnsFalse()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -38,10 +39,10 @@ namespace Caltetix.Tests
         }
 
         /// <summary>
-        /// Sensors on the first channels (gage code 1, gage factor 0.5) and two logarithmic
-        /// intervals, written into the logger's files as LogView writes them.
+        /// Sensors on the first channels (gage code 1, gage factor 0.5, linear unless told) and two
+        /// logarithmic intervals, written into the logger's files as LogView writes them.
         /// </summary>
-        private DataLogger ConnectedWithSensors(string key, Models type, int sensors, string projectId)
+        private DataLogger ConnectedWithSensors(string key, Models type, int sensors, string projectId, bool linear = true)
         {
             DataLoggerConfig cfg = _fx.SavedLogger(key, type, projectId);
             Xmlconfig file = new Xmlconfig(cfg.FullPath + ".logger", false);
@@ -55,6 +56,7 @@ namespace Caltetix.Tests
                 gage.Settings["channelNumber"].Value = ch.ToString();
                 gage.Settings["sensorIndex"].Value = (ch - 1).ToString();
                 gage.Settings["gageFactor"].Value = "0.5";
+                gage.Settings["linear"].Value = linear.ToString();
                 gage.Commit();
                 file.Settings["sensors/sensor##"]["id"].Value = id;
             }
@@ -184,6 +186,31 @@ namespace Caltetix.Tests
             Assert.False(s.IsLogging);
             Assert.Equal(60, s.ScanInterval);
             Assert.Contains("/0.5/", s.Settings["G2"]);
+            Assert.NotNull(logger.calibrateBaseReading(logger.getConfiguration().getSensorList()[0]));
+            Assert.Contains("/0.5/", s.Settings["G1"]);
+            logger.disconnect();
+        }
+
+        [Fact]
+        public void CalibrateBaseReadings_UploadsAPolynomialSensorBackAsPolynomial()
+        {
+            StandIn s = _fx.Get("LC4#poly");
+            DataLogger logger = ConnectedWithSensors("LC4#poly", Models.LC4, 1, "poly", false);
+            logger.calibrateBaseReadings(logger.getConfiguration().getSensorList());
+            Assert.StartsWith("1/0/", s.Settings["G1"]);
+            logger.disconnect();
+        }
+
+        [Theory]
+        [InlineData("LC2", Models.TX, "6.1.0", "G1/0/1/0")]
+        [InlineData("LC4", Models.LC4, "4.0.0", "G1/1/1/0/1/0")]
+        public void CalibrateBaseReadings_OnNewerFirmware_ReadsWithSlopeOne(string model, Models type, string firmware, string command)
+        {
+            StandIn s = _fx.Get(model + "#firmware");
+            s.Firmware = firmware;
+            DataLogger logger = ConnectedWithSensors(model + "#firmware", type, 1, "firmware" + model);
+            logger.calibrateBaseReadings(logger.getConfiguration().getSensorList());
+            Assert.Contains(command, s.Received);
             logger.disconnect();
         }
 
@@ -214,6 +241,19 @@ namespace Caltetix.Tests
             Assert.Equal(DateFormat.Type.JULIAN, logger.getDateFormat());
             Assert.Equal(TimeFormat.Type.HHMMSS, logger.getTimeFormat());
             Assert.True(logger.isBatteryVoltageLow());
+            logger.disconnect();
+        }
+
+        [Fact]
+        public void BatteryVoltage_IsReadWithAPointUnderACommaDecimalCulture()
+        {
+            StandIn s = _fx.Get("LC2#battery");
+            s.Battery = 1.5;
+            DataLogger logger = Connected("LC2#battery", Models.TX, "battery");
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try { Assert.True(logger.isBatteryVoltageLow()); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
             logger.disconnect();
         }
     }

@@ -83,8 +83,8 @@ namespace Caltetix.Comm
                         catch (Exception e)    
                         {
 
-                            // Construction failures are logged, not rethrown, so this overload
-                            // returns null for a serial connection that could not be built.
+                            // Construction failures are logged here and leave no connection,
+                            // which is reported below as ConnectionException.
                             Program.Log.Error(String.Format("Error creating connection: {0}", e.Message));
               
                     }
@@ -102,8 +102,7 @@ namespace Caltetix.Comm
                     break;
                 default:
 
-                    // Unlike the other overload, an unknown type does not throw here. It returns
-                    // null.
+                    // An unknown type is logged here; its ConnectionException is thrown below.
                     Program.Log.Error("Unknown connection type requested.");
                                   
                             break;
@@ -111,6 +110,10 @@ namespace Caltetix.Comm
             }
 
             Program.Log.Debug("createConnection exit");
+            // No connection (a failed construction, a modem or an unknown type) is reported as
+            // documented, so callers never go on with a null connection.
+            if (conn == null)
+                throw new ConnectionException("No connection created for type: " + config.ConnType);
             return conn;
         }
     }

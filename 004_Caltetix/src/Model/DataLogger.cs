@@ -238,8 +238,9 @@ namespace Caltetix.Model
             }
             this._listenerMutex.ReleaseMutex();
             added = true;
-            // Response checking is switched on only when no collection is running.
-            if (!this._collectingData)
+            // Response checking is switched on only when no collection is running and a connection
+            // exists.
+            if (!this._collectingData && this.conn != null)
             {
                 this.conn.EnableResponseChecking();
             }
@@ -255,10 +256,13 @@ namespace Caltetix.Model
             saveCurrentState();
 
             DataLoggerStatus dlStatus = getDataLoggerStatus();
-            // No status reply means no download: -1 is returned before any file is opened or any
-            // state is changed.
+            // No status reply means no download: monitoring is restored and -1 is returned before
+            // any file is opened.
             if (dlStatus == null)
+            {
+                restoreSavedState();
                 return -1;
+            }
 
             int memoryStatus = dlStatus.MemoryStatus;
             // An empty logger returns 0 and restores monitoring without opening a file.
@@ -388,7 +392,10 @@ namespace Caltetix.Model
 
             dlStatus = getDataLoggerStatus();
             if (dlStatus == null)
+            {
+                restoreSavedState();
                 return -1;
+            }
 
             memoryStatus = dlStatus.MemoryStatus;
             outputPosition = dlStatus.OutputPosition;
@@ -452,9 +459,10 @@ namespace Caltetix.Model
             catch (Exception ex)
             {
                 Program.Log.Error(string.Format("Problem opening temporary file: {0}, {1}", ex.Message, ex.InnerException != null ? ex.InnerException.Message : ""));
-                // A failure to open the temporary file is logged and reported as 0, the same as no
-                // new data. Monitoring is not restored here.
-                return 0;
+                // A failure to open the temporary file is logged, monitoring is restored and -1
+                // reports the failed request.
+                restoreSavedState();
+                return -1;
             }
 
             // The logger echoes the pointer it set. Only the number after the last colon is
@@ -595,10 +603,10 @@ namespace Caltetix.Model
         }
 
         /// <summary>
-        /// The temporary file is always deleted and closed and collection is marked finished,
-        /// whether or not the download was cancelled. Data is copied out and the file history
-        /// updated only when it was not cancelled. An unknown file mode is logged, yet the result
-        /// is still true.
+        /// The temporary file is deleted and closed and collection is marked finished, whether or
+        /// not the download was cancelled. Data is copied out and the file history updated only
+        /// when it was not cancelled; an error while copying passes to the caller and leaves the
+        /// temporary file in place. An unknown file mode is logged, yet the result is still true.
         /// </summary>
         public bool finalizeDataCollection(bool isDataCollectionCancelled)
         {
@@ -1496,6 +1504,7 @@ namespace Caltetix.Model
             catch (IOException ioe)
             {
                 Program.Log.Error(this.GetType().ToString() + ": Error opening temporary data collection file for write", ioe);
+                throw;
             }
         }
 
@@ -1672,6 +1681,7 @@ namespace Caltetix.Model
 
         protected void sendMessageAndWait(LoggerCommand command, int timeoutInSeconds, int numberOfResponses)
         {
+            bool throwEx = false;
             try
             {
 
@@ -1695,10 +1705,12 @@ namespace Caltetix.Model
                     {
                         Thread.Sleep(responseTime);
                         this._cmdMutex.WaitOne();
+                        throwEx = !throwEx;
                         // This cast requires the command passed to this overload to be a
                         // ComplexLoggerCommand. Any other type throws here and ends in the catch.
                         respCount = ((ComplexLoggerCommand)this._currentRequest).Responses.Count;
                         this._cmdMutex.ReleaseMutex();
+                        throwEx = !throwEx;
                         if (respCount == numberOfResponses)
                         {
                             break;
@@ -1709,7 +1721,8 @@ namespace Caltetix.Model
             catch (Exception ie)
             {
                 Program.Log.Error(String.Format("{0}: Event waiting for response has been interrupted {1}", this.GetType(), ie.Message));
-                this._cmdMutex.ReleaseMutex();
+                if (throwEx)
+                    this._cmdMutex.ReleaseMutex();
             }
             finally
             {
@@ -1721,6 +1734,7 @@ namespace Caltetix.Model
             long startTime = 0;
             long NANOS_TO_WAIT = 0;
             string response = "";
+            bool throwEx = false;
             try
             {
 
@@ -1740,8 +1754,10 @@ namespace Caltetix.Model
                         try
                         {
                             this._cmdMutex.WaitOne();
+                            throwEx = !throwEx;
                             response = this._currentRequest.GetResponse();
                             this._cmdMutex.ReleaseMutex();
+                            throwEx = !throwEx;
                             if (response != "")
                             {
                                 break;
@@ -1757,7 +1773,8 @@ namespace Caltetix.Model
             catch (Exception ie)
             {
                 Program.Log.Error(String.Format("{0}: Event waiting for response has been interrupted", this.GetType()), ie.Message);
-                this._cmdMutex.ReleaseMutex();
+                if (throwEx)
+                    this._cmdMutex.ReleaseMutex();
             }
             finally
             {
@@ -1777,6 +1794,7 @@ namespace Caltetix.Model
             long startTime = 0;
             long NANOS_TO_WAIT = 0;
             string response = "";
+            bool throwEx = false;
             try
             {
                 Program.Log.Debug(string.Format("{0}: sendMessageAndWaitForEnter: {1}", this.GetType(), command));
@@ -1792,8 +1810,10 @@ namespace Caltetix.Model
                         try
                         {
                             this._cmdMutex.WaitOne();
+                            throwEx = !throwEx;
                             response = this._currentRequest.GetResponse();
                             this._cmdMutex.ReleaseMutex();
+                            throwEx = !throwEx;
                             if (response != "")
                             {
                                 break;
@@ -1809,7 +1829,8 @@ namespace Caltetix.Model
             catch (Exception ie)
             {
                 Program.Log.Error(String.Format("{0}: Event waiting for response has been interrupted: {1}",this.GetType(), ie.Message));
-                this._cmdMutex.ReleaseMutex();
+                if (throwEx)
+                    this._cmdMutex.ReleaseMutex();
             }
             finally
             {
@@ -2237,7 +2258,8 @@ namespace Caltetix.Model
             }
             catch (Exception ex)
             {
-                Program.Log.Debug(string.Format("Error finishing up collection: {0}", ex.Message));
+                Program.Log.Error(string.Format("Error finishing up collection: {0}", ex.Message));
+                throw;
             }
             finally
             {

@@ -33,7 +33,7 @@ namespace Caltetix.Model
                 // reading never blocks work.
                 try
                 {
-                    double batteryVoltageMeasadured = Double.Parse(batteryVoltage);
+                    double batteryVoltageMeasadured = Double.Parse(batteryVoltage, System.Globalization.CultureInfo.InvariantCulture);
 
                     // The threshold is 1.7 V. For example, 1.65 counts as low and 1.70 does not.
                     if (batteryVoltageMeasadured < 1.7)

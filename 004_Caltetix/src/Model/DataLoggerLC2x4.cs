@@ -99,7 +99,7 @@ namespace Caltetix.Model
 
                 try
                 {
-                    double batteryVoltageMeasadured = Double.Parse(batteryVoltage);
+                    double batteryVoltageMeasadured = Double.Parse(batteryVoltage, System.Globalization.CultureInfo.InvariantCulture);
 
                     if (batteryVoltageMeasadured < 1.7)
                         isLowBatteryVoltage = true;

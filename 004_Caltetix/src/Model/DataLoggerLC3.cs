@@ -84,10 +84,13 @@ namespace Caltetix.Model
                 }
             }
 
-            // step 3: send back the set sensor information for the active sensors
+            // step 3: send back the set sensor information for the active sensors; a polynomial
+            // sensor gets its coefficients back as uploadSensorInformation sends them
             foreach (SensorConfig sensor in sensorConfigList)
             {
-                if (sensor.IsSensorEnabled)
+                if (sensor.IsSensorEnabled && !sensor.IsLinear)
+                    uploadSensorInformation(new List<SensorConfig> { sensor });
+                else if (sensor.IsSensorEnabled)
                 {
                     double adjulstedGageFactor = GetAdjustedGageFactor(sensor, true);
 
@@ -247,7 +250,7 @@ namespace Caltetix.Model
 
                 try
                 {
-                    double batteryVoltageMeasadured = Double.Parse(batteryVoltage);
+                    double batteryVoltageMeasadured = Double.Parse(batteryVoltage, System.Globalization.CultureInfo.InvariantCulture);
 
                     // Uses the 2.3 V threshold, higher than the 1.7 V of the LC2 and LC4. For
                     // example, 2.25 counts as low.
@@ -407,7 +410,7 @@ namespace Caltetix.Model
         // sensorList is the list of sensors that Vibe will upload to the LC-3.
         public bool uploadSensorInformation(List<SensorConfig> sensorList)
         {
-            bool status = false;
+            bool status = true;
 
             bool firstTempInFahrenheit = true;
 

@@ -76,6 +76,8 @@ namespace Caltetix.Model
             
 
             stopLogging();
+            // The channel gets its stored conversion back, as uploadSettings sends it.
+            uploadSensorInformation(new List<SensorConfig> { sensorConfig });
 			retVal = da != null ? da.Measurement : null;
 
 			setScanInterval( _configuration.IntervalLength );
@@ -96,8 +98,7 @@ namespace Caltetix.Model
             List<string> retVal = new List<string>();
             updateDataArrayFormat();
             DataLoggerState state = saveCurrentStateWithLogging();
-            // The slope is 1 for firmware 3.1 and later (major at least 3, minor at least 1) and
-            // -1 otherwise.
+            // The slope is 1 for firmware 3.1 and later and -1 otherwise.
             double readingsFormat = getZeroReadFormat();
             
             // First pass: enabled channels are set to zero 0, constant 0 and the
@@ -134,11 +135,13 @@ namespace Caltetix.Model
                 }
             }
 
-            // Second pass: the real zero, factor and offset are uploaded again whether or not the
-            // read succeeded.
+            // Second pass: the real zero, factor and offset, or a polynomial sensor's coefficients,
+            // are uploaded again whether or not the read succeeded.
             foreach (SensorConfig sc in sensorConfigList)
             {
-                if (sc.IsSensorEnabled)
+                if (sc.IsSensorEnabled && !sc.IsLinear)
+                    uploadSensorInformation(new List<SensorConfig> { sc });
+                else if (sc.IsSensorEnabled)
                 {
                     // -999999 marks an unset output calculation method and aborts the rest of the
                     // upload.
@@ -387,13 +390,12 @@ namespace Caltetix.Model
 		/// <returns></returns>
 		public override double getZeroReadFormat()
 		{
-        	// This returns 1 only when the major revision is at least 3 and the minor revision is
-        	// at least 1.
+        	// This returns 1 for firmware 3.1 and later, so 4.0 gives 1 and 3.0 gives -1.
         	int majRev = currentFirmwareVersion.MajorRevision, minRev = currentFirmwareVersion.MinorRevision;
 
         	if (majRev >= 3)
         	{
-        		if (minRev >= 1) return 1;
+        		if (majRev > 3 || minRev >= 1) return 1;
 				else return -1;
 			}
 			else return -1;

@@ -66,13 +66,13 @@ namespace Caltetix.Model
 
             DoStartLogging();
             System.Threading.Thread.Sleep(500);
-            // The array is read 500 ms after logging starts. If none has arrived yet, logging is
-            // not stopped here and the stored conversion is not restored.
+            // The array is read 500 ms after logging starts. Logging is stopped and the stored
+            // conversion restored whether or not an array has arrived.
             DataArray dataArray = getLatestDataArray();
+            DoStopLogging();
+            uploadConversionSettings();     //restore to stored conversion
             if (dataArray != null)
             {
-                DoStopLogging();
-                uploadConversionSettings();     //restore to stored conversion
                 measurement = dataArray.Measurement;
                 results.Add(measurement);
                 results.Add(dataArray.getValueAt(DataArray.getArrayIndexForSensorTemp()));
@@ -90,8 +90,7 @@ namespace Caltetix.Model
         /// <summary>
         /// Takes one reading with linear conversion and a gage factor of -1, then restores the
         /// stored conversion and state. It returns "0.0" when no array could be read, and null if
-        /// the pointer reply could not be parsed. In that null case the logger is left logging with
-        /// the calibration settings.
+        /// the pointer reply could not be parsed.
         /// </summary>
         public override string calibrateBaseReading(SensorConfig sensorConfig)
         {
@@ -123,6 +122,11 @@ namespace Caltetix.Model
             GetArrayPointersResponse pointersResponse = (GetArrayPointersResponse)getPointersCmd.getParsedResponse();
             if (pointersResponse == null)
             {
+                stopLogging();
+                uploadConversionSettings();
+                savedState = state;
+                setScanInterval(_configuration.IntervalLength);
+                this.restoreSavedStateWithLogging();
                 return null;
             }
             int memoryStatus = pointersResponse.MemoryStatus;
@@ -346,14 +350,13 @@ namespace Caltetix.Model
         }
 
         /// <summary>
-        /// Returns 1 only when the major revision is at least 5 and the minor is at least 2. Both
-        /// parts are tested separately, so 6.1 gives -1.
+        /// Returns 1 for firmware 5.2 and later, so 6.1 gives 1 and 5.1 gives -1.
         /// </summary>
         public override double getZeroReadFormat()
         {
             int majorVersion = this.currentFirmwareVersion.MajorRevision;
             int minorVersion = this.currentFirmwareVersion.MinorRevision;
-            if (majorVersion >= 5 && minorVersion >= 2)
+            if (majorVersion > 5 || (majorVersion == 5 && minorVersion >= 2))
             {
                 return 1;
             }
@@ -378,7 +381,7 @@ namespace Caltetix.Model
             totalCmd.setTotalReadings(this._configuration.TotalReadingsType);
             this.sendMessageAndWait(totalCmd, getCommandResponseTolerance()*2);
             GetReadingsTotalResponse totalResp = (GetReadingsTotalResponse)totalCmd.getParsedResponse();
-            string sResp = totalResp.GetResponse();
+            string sResp = (totalResp != null) ? totalResp.GetResponse() : null;
         }
 
         /// <summary>

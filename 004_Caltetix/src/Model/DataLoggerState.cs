@@ -20,12 +20,10 @@ namespace Caltetix.Model
         public bool IsLogIntervalsEnabled { get { return _isLogIntervalsEnabled; } set { _isLogIntervalsEnabled = value; } }
         public int ScanInterval { get { return _scanInterval; } set { _scanInterval = value; } }
 
-        /// <summary>
-        /// LoggerModel is not copied, so a clone always has the DIRECT model.
-        /// </summary>
         public DataLoggerState Clone()
         {
             DataLoggerState newState = new DataLoggerState();
+            newState.LoggerModel = this._dataLoggerModel;
             newState.IsLoggingEnabled = this._isLoggingEnabled;
             newState.IsMonitoringEnabled = this._isMonitoringEnabled;
             newState.ScanInterval = this._scanInterval;

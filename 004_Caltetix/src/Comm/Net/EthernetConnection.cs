@@ -138,9 +138,9 @@ namespace Caltetix.Comm.Net {
         }///Connect
 
         /// <summary>
-        /// Despite its name, this returns the endpoint and creates the socket only when none
-        /// exists. An existing socket is reused as it is. It returns null on any failure, including
-        /// DNS lookup failure.
+        /// Returns the endpoint and creates a new socket unless the current one is still connected,
+        /// since a socket that was disconnected cannot connect again. It returns null on any
+        /// failure, including DNS lookup failure.
         /// </summary>
         private IPEndPoint CreateSocket() {
             
@@ -154,7 +154,7 @@ namespace Caltetix.Comm.Net {
                 ipEndPoint = new IPEndPoint(ipAddress, _port);
 
                 log.Info("CreateSocket");
-                if (_socket == null) {
+                if (_socket == null || !_socket.Connected) {
                     _socket = new Socket(
                         AddressFamily.InterNetwork,
                         SocketType.Stream,
@@ -199,10 +199,9 @@ namespace Caltetix.Comm.Net {
             _elapsedTime = 0;
             _wakeUpCount = 0;
 
-            // Receive ends its loop when the socket is found closed, but _receiveThread is cleared
-            // only on ObjectDisposedException. After a normal loop exit, a non-null stale thread
-            // here stops a new receiver from starting.
-            if (_receiveThread == null) {
+            // Receive ends its loop when the socket is found closed, so a thread that has ended is
+            // replaced as well as a missing one.
+            if (_receiveThread == null || !_receiveThread.IsAlive) {
                 try {
                     _receiveThread = new Thread(new ThreadStart(Receive));
                     _receiveThread.Start();                    
@@ -300,8 +299,8 @@ namespace Caltetix.Comm.Net {
 
 
             try {
-                // The mutex is held across the whole byte-by-byte write. An exception skips
-                // ReleaseMutex, so the mutex stays owned by this thread.
+                // The mutex is held across the whole byte-by-byte write and released even when the
+                // write throws.
                 _mutx.WaitOne();
                 _responseText       = "";
                 _responseString     = "";
@@ -309,8 +308,12 @@ namespace Caltetix.Comm.Net {
                 _responseReceived   = false;
                 log.Debug(String.Format("{0} - (3) Sending command: {1}", GetType(), message));
 
-                SendLine( message, "\r");
-                _mutx.ReleaseMutex();
+                try {
+                    SendLine( message, "\r");
+                }//try
+                finally {
+                    _mutx.ReleaseMutex();
+                }//finally
 
                 if (responseChk)
                     EnableResponseChecking();
@@ -577,11 +580,15 @@ namespace Caltetix.Comm.Net {
                 _responseCounter    = 0;
                 log.Debug(String.Format("{0} - (2) Sending command: {1}", this.GetType().ToString(), message));
                 
-                SendLine( message, "\r");
-                // The flag is cleared after the send. A reply parsed during the slow write is lost
-                // to the counter but still reaches listeners.
-                _responseReceived = false;
-                _mutx.ReleaseMutex();
+                try {
+                    SendLine( message, "\r");
+                    // The flag is cleared after the send. A reply parsed during the slow write is
+                    // lost to the counter but still reaches listeners.
+                    _responseReceived = false;
+                }//try
+                finally {
+                    _mutx.ReleaseMutex();
+                }//finally
 
                 if (_responseCheckTimer == null) {
                     _responseCheckTimer = new System.Threading.Timer(new TimerCallback(responseCheckTimer_Tick), null, 0, 25);                    
@@ -641,11 +648,12 @@ namespace Caltetix.Comm.Net {
             _responseText = "";
 
             _cmdResponseTime = timeOut;
+            // DeviceWakeUp sets it again, so without waking nothing is taken off the timeout.
+            _timeWas = DateTime.Now.Ticks;
 
             if( needWaking ) DeviceWakeUp();
 
-            // Without waking, _timeWas is left over from an earlier call, so the subtraction can
-            // remove a stale amount.
+            // Takes the time spent waking off the timeout.
             _cmdResponseTime -= (int)((DateTime.Now.Ticks - _timeWas) / 10000);
 
             if (!_wokeUp) {
@@ -669,8 +677,12 @@ namespace Caltetix.Comm.Net {
                 
                 log.Debug(String.Format("{0} - (1) Sending command: {1}", this.GetType().ToString(), message));
                 
-                SendLine(message, "\r");
-                _mutx.ReleaseMutex();
+                try {
+                    SendLine(message, "\r");
+                }//try
+                finally {
+                    _mutx.ReleaseMutex();
+                }//finally
 
                 if (_responseCheckTimer == null) 
                     _responseCheckTimer = new System.Threading.Timer(new TimerCallback(responseCheckTimer_Tick), null, 0, 25); //.net timer library  
@@ -923,8 +935,9 @@ namespace Caltetix.Comm.Net {
                         }//try
                         catch (AbandonedMutexException) {
                             // An abandoned mutex is still acquired by this thread when WaitOne
-                            // throws, and it is not released here.
+                            // throws, so it is released here.
                             _responseString = String.Format("{0}{1}", _responseString, rawBuffer);
+                            _mutx.ReleaseMutex();
                         }//catch
 
                         rawBuffer = ""; //empty the char buffer, we're at the end of the eventData  

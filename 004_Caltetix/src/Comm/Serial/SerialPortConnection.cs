@@ -66,8 +66,8 @@ namespace Caltetix.Comm.Serial	{
 
 			}
 
-			// Throws if close() has already run, because closeConnection sets the listener list to
-			// null.
+			// closeConnection puts a new empty list in place, so a delivery still running here
+			// finishes on the list it started with.
 			foreach(IConnectionListener listener in _connectionListeners) {
 				listener.onMessageReceived(message);
 			}
@@ -93,10 +93,12 @@ namespace Caltetix.Comm.Serial	{
 		/// Returns true if open is successful.
 		/// </returns>
 		public override bool open() {
-			// Reopening always tears down the old session first, so listeners, timers, the receive
-			// thread and the mutex are all discarded.
+			// Reopening tears down the old session first, so timers, the receive thread and the
+			// mutex are discarded; the listeners are kept.
 			if(_isOpen) {											//If the port is already open
+				List<IConnectionListener> listeners = _connectionListeners;
 				close();											//Close it
+				_connectionListeners = listeners;
 			}
 
 			// Covers a port object that is still open while _isOpen is false.
@@ -129,6 +131,8 @@ namespace Caltetix.Comm.Serial	{
 					return false;
 				}
 
+				// A new mutex, as an earlier close() may have closed _mutx and set it to null.
+				_mutx = new Mutex();
 				_isOpen = true;
 				Program.Log.Debug("Port " + _portName + " is open!");
 			} catch(System.IO.IOException pe) {						//Can't open the port - probably can't get it
@@ -154,9 +158,6 @@ namespace Caltetix.Comm.Serial	{
 		public override bool Open(int baudrate)	{						//used by DataRetriever
 			_baudRate = baudrate;			
 			bool retVal = open();
-			// A new mutex is needed because open() may have run close(), which closes _mutx and
-			// sets it to null.
-			if(retVal) _mutx = new Mutex();
 			return retVal;
 		}										
 		#endregion Open
@@ -512,6 +513,8 @@ namespace Caltetix.Comm.Serial	{
 			_responseText = ""; //this variable is shared with responseCheckTimer
 
 			_cmdResponseTime = timeOut;
+			// DeviceWakeUp sets it again, so without waking nothing is taken off the budget.
+			_timeWas = DateTime.Now.Ticks;
 
 			if(needWaking) DeviceWakeUp();						//open port
 
@@ -544,8 +547,11 @@ namespace Caltetix.Comm.Serial	{
 					Program.Log.Debug(GetType().ToString() + " - (1) Sending command: " + message);
 					// Sent while holding the mutex so the receive thread cannot add reply text
 					// until the buffers are cleared and the command has gone out.
-					SendLine(message, "\r");
-					_mutx.ReleaseMutex();
+					try {
+						SendLine(message, "\r");
+					} finally {
+						_mutx.ReleaseMutex();
+					}
 
 					// The timer may already exist if EnableResponseChecking ran; it is only
 					// created when missing.
@@ -621,11 +627,14 @@ namespace Caltetix.Comm.Serial	{
 					_responseString = "";
 					_responseCounter = 0;
 					Program.Log.Debug(GetType().ToString() + " - (2) Sending command: " + message);
-					SendLine(message, "\r");						//send command (this could take time)
-					// Cleared only after the send, still under the mutex, so a line parsed before
-					// this does not count toward the wanted responses.
-					_responseReceived = false;
-					_mutx.ReleaseMutex();
+					try {
+						SendLine(message, "\r");						//send command (this could take time)
+						// Cleared only after the send, still under the mutex, so a line parsed
+						// before this does not count toward the wanted responses.
+						_responseReceived = false;
+					} finally {
+						_mutx.ReleaseMutex();
+					}
 
 					if(_responseCheckTimer == null)
 						_responseCheckTimer = new Timer(new TimerCallback(responseCheckTimer_Tick), null, 0, 25);
@@ -703,8 +712,11 @@ namespace Caltetix.Comm.Serial	{
 				_responseCounter = 0;
 				_responseReceived = false;
 				Program.Log.Debug(GetType().ToString() + " - (3) Sending command: " + message);
-				SendLine(message, "\r");
-				_mutx.ReleaseMutex();
+				try {
+					SendLine(message, "\r");
+				} finally {
+					_mutx.ReleaseMutex();
+				}
 				if(responseChk) EnableResponseChecking();			//used for online advisor
 			} catch(System.Exception e) {
 				String erMsg = e.Message;
@@ -788,12 +800,9 @@ namespace Caltetix.Comm.Serial	{
 			_isOpen = false;
 
 			Program.Log.Debug("Clearing connection listener");
-            if (_connectionListeners != null) {
-				_connectionListeners.Clear();
-                
-			}
-			// After this, onMessageReceived and addListener throw until a new list is set.
-			_connectionListeners = null;
+			// A new empty list, not a cleared or null one, so a delivery running on the receive
+			// thread or a timer is not broken and addListener still works.
+			_connectionListeners = new List<IConnectionListener>();
 
 			Program.Log.Debug("Disposing of _responseCheckTimer");
 			if(_responseCheckTimer != null) _responseCheckTimer.Dispose();

@@ -444,7 +444,7 @@ namespace Caltetix.Model.Array
 
       string datecols = "";
 
-      // DMY_STD and DMY_DASH have no case, so they yield only the trailing separator, as does ISO.
+      // DMY_STD and DMY_DASH have no case, so they yield only the trailing separator.
       switch(outputDateFormat)
       {
         case DateFormat.Type.MAPPING:   
@@ -452,9 +452,8 @@ namespace Caltetix.Model.Array
           datecols = string.Format("{0}{1}{2}", DataArray.HDR_YEAR, separator, DataArray.HDR_JULIAN_DAY);
           break;
         case DateFormat.Type.US_STD:   
-          datecols = string.Format("{0}{1}{2}{3}{4}", DataArray.HDR_YEAR, separator, DataArray.HDR_MONTH, separator, DataArray.HDR_DAY);
-          break;
         case DateFormat.Type.ISO:
+          datecols = string.Format("{0}{1}{2}{3}{4}", DataArray.HDR_YEAR, separator, DataArray.HDR_MONTH, separator, DataArray.HDR_DAY);
           break;
         case DateFormat.Type.ORDINAL:
           datecols = string.Format("{0}{1}{2}", DataArray.HDR_YEAR, separator, DataArray.HDR_DATE_AND_TIME);

@@ -287,11 +287,10 @@ namespace Caltetix.Model.Array
       bool hasId, List<Sensor> sensors, int channelCount)
     {
 
-      // The cast fails if the base call returned null, and the Date access below would then fail
-      // as well.
+      // A message the base call rejects with null is passed on as null.
       DataArrayMultiChannel resultDataArray = (DataArrayMultiChannel)this.createDataArrayFromDataLoggerMessage(dataLoggerMessage, incomingDateFormat, incomingTimeFormat, hasId, sensors, channelCount);
       
-      if(incomingDateFormat != outputDateFormat)
+      if(resultDataArray != null && incomingDateFormat != outputDateFormat)
       {
         // The date is converted after the array is built, since the base call stores it in the
         // incoming format.

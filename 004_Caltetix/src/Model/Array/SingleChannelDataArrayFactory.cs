@@ -65,9 +65,9 @@ namespace Caltetix.Model.Array
             da.Measurement = currentReading;
 
             da.AddValue(date);
-            // With ISO 8601 output the time is not added as its own column, so every later column
-            // moves left by one.
-            if (outputDateFormat != Conversions.DateFormat.Type.ISO)
+            // With XLS output the time is not added as its own column, as the logger's headers
+            // have no time columns for XLS.
+            if (outputDateFormat != Conversions.DateFormat.Type.XLS)
             {
 
                 time = formatTimeInDataFileRecord(outputTimeFormat, time);
@@ -289,12 +289,11 @@ namespace Caltetix.Model.Array
                                                                        bool hasId, List<Sensor> sensors, int channelCount)
       
         {
-            // A null result from the overload above, for an ID-only message, is passed on here,
-            // and reading dda.Date would then throw NullReferenceException.
+            // A null result from the overload above, for an ID-only message, is passed on as null.
             DataArraySingleChannel dda = (DataArraySingleChannel)(createDataArrayFromDataLoggerMessage(dataLoggerMessage, incomingDateFormat, incomingTimeFormat, hasId, sensors, 1));
             // Only the date is re-formatted for output. The time keeps its incoming format even
             // when outputTimeFormat differs.
-            if (incomingDateFormat != outputDateFormat)
+            if (dda != null && incomingDateFormat != outputDateFormat)
             {
 
                 string date = formatDateInLoggerMessage(incomingDateFormat, outputDateFormat, dda.Date);
