@@ -246,6 +246,13 @@ namespace Caltetix.Tests
         }
 
         [Fact]
+        public void Connect_ModemConfiguration_ReturnsFalse()
+        {
+            DataLoggerConfig cfg = _fx.SavedLogger("LC2", Models.TX, "modem", "MODEM");
+            Assert.False(DataLoggerFactory.createDataLogger(cfg).connect());
+        }
+
+        [Fact]
         public void ConnectionFactory_SerialConfiguration_BuildsSerialPortConnection()
         {
             DataLoggerConfig cfg = _fx.SavedLogger("LC2", Models.TX, "serial", "SERIAL");

@@ -55,7 +55,7 @@ namespace Caltetix.Tests
         }
 
         /// <summary>Writes workspace "Lab" / project "Dam A" / logger "Site1" (an LC2 on 127.0.0.1:port) and makes it current.</summary>
-        private DataLoggerConfig MakeLogger(int port, string collection, string fileMode, string format, string connection = "NETWORK")
+        private DataLoggerConfig MakeLogger(int port, string collection, string fileMode, string format)
         {
             string ws = Path.Combine(_dir, "Lab");
             string proj = Path.Combine(ws, "proj_1");
@@ -66,7 +66,7 @@ namespace Caltetix.Tests
             File.WriteAllText(Path.Combine(proj, ".proj"), "<configuration><id>proj_1</id><name>Dam A</name><ordinalPosition>0</ordinalPosition>" +
                 "<dataLoggers><dataLogger><id>" + LoggerId + "</id></dataLogger></dataLoggers></configuration>");
             File.WriteAllText(Path.Combine(lg, ".logger"), "<configuration><id>" + LoggerId + "</id><name>Site1</name><model>TX</model>" +
-                "<ordinalPosition>0</ordinalPosition><connectionType>" + connection + "</connectionType><connNetworkIp>127.0.0.1</connNetworkIp>" +
+                "<ordinalPosition>0</ordinalPosition><connectionType>NETWORK</connectionType><connNetworkIp>127.0.0.1</connNetworkIp>" +
                 "<connNetworkPort>" + port + "</connNetworkPort><dataCollectionMode>" + collection + "</dataCollectionMode>" +
                 "<dataFileMode>" + fileMode + "</dataFileMode><scheduleAdded>True</scheduleAdded><scheduledExport>True</scheduledExport>" +
                 "<exportFileFormat>" + format + "</exportFileFormat><exportLocation>" + _export + "</exportLocation>" +
@@ -210,18 +210,6 @@ namespace Caltetix.Tests
             CollectionStatus row = Assert.Single(statusVM.Statuses);
             Assert.Equal("Error. See log.", row.Status);
             Assert.Equal(0, worker.ScheduledRecord.TimesRun);
-        }
-
-        /// <summary>A modem logger gets no connection, and the exception this raises in the task ends the run in error.</summary>
-        [Fact]
-        public void ExceptionInTheTaskEndsInTheErrorState()
-        {
-            DataLoggerConfig cfg = MakeLogger(StandIn.FreePort(), "NewData", "NEW", "CSV", "MODEM");
-            SchedulerStatusVM statusVM = new SchedulerStatusVM();
-
-            RunImmediate(cfg, statusVM);
-
-            Assert.Equal("Error. See log.", Assert.Single(statusVM.Statuses).Status);
         }
 
         /// <summary>
