@@ -245,10 +245,12 @@ namespace Caltetix.Tests
         }
 
         [Fact]
-        public void BatteryVoltage_IsReadWithAPointUnderACommaDecimalCulture()
+        public void BatteryVoltage_IsReadFirstThingWithAPointUnderACommaDecimalCulture()
         {
             StandIn s = _fx.Get("LC2#battery");
             s.Battery = 1.5;
+            s.Id = "NORTH-02";      // an ID without the "LC" prefix is only known as one after asking the logger
+            s.AddArrays(1);
             DataLogger logger = Connected("LC2#battery", Models.TX, "battery");
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");

@@ -1393,6 +1393,8 @@ namespace Caltetix.Model
         protected DataArray getLatestDataArray()
         {
             DataArray array = null;
+            // The ID and formats must be known before the array is parsed, as for every other read.
+            updateDataArrayFormat();
             int connectionTimeout = this.getCommandResponseTolerance() * 2;
 
             GetArrayPointersCmd pointersCmd = new GetArrayPointersCmd();
