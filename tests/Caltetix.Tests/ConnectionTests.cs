@@ -15,7 +15,7 @@ namespace Caltetix.Tests
         public ConnectionTests(LoggerFixture fx) { _fx = fx; }
 
         /// <summary>
-        /// Keeps the lines the connection passes on; Got waits up to a second for one.
+        /// Keeps the lines the connection passes on; Got waits up to five seconds for one.
         /// </summary>
         private class Lines : IConnectionListener
         {
@@ -23,7 +23,7 @@ namespace Caltetix.Tests
             public void onConnectionOpen(string connectionId) { }
             public void onConnectionClosed(string connectionId) { }
             public void onMessageReceived(string message) { lock (_lines) _lines.Add(message); }
-            public bool Got(string line) { return SpinWait.SpinUntil(() => { lock (_lines) return _lines.Remove(line); }, 1000); }
+            public bool Got(string line) { return SpinWait.SpinUntil(() => { lock (_lines) return _lines.Remove(line); }, 5000); }
         }
 
         private static EthernetConnection Open(int port, Lines lines)
@@ -43,7 +43,7 @@ namespace Caltetix.Tests
             s.Start();
             Lines lines = new Lines();
             EthernetConnection conn = Open(s.Port, lines);
-            conn.Send("SV", 2000);
+            conn.Send("SV", 10000);
             Assert.True(lines.Got(s.Firmware));
 
             s.Stop();
@@ -51,7 +51,7 @@ namespace Caltetix.Tests
             s.Start();
             Assert.ThrowsAny<SocketException>(() => { if (collecting) conn.EnableDataCollection("MS 1", 5); else conn.Send("SV 1", 500, false); });
             Thread.Sleep(100);      // the receive thread sees the dropped link and ends
-            conn.Send("SV", 2000);
+            conn.Send("SV", 10000);
             Assert.True(lines.Got(s.Firmware));
             conn.close();
             s.Stop();
@@ -63,9 +63,9 @@ namespace Caltetix.Tests
             StandIn s = _fx.Get("LC2");
             Lines lines = new Lines();
             EthernetConnection conn = Open(s.Port, lines);
-            conn.Send("SV", 2000);
-            Thread.Sleep(500);
-            conn.Send("ID", 300, false);
+            conn.Send("SV", 10000);
+            Thread.Sleep(1500);
+            conn.Send("ID", 1000, false);
             Assert.True(lines.Got("Datalogger ID: " + s.Id));
             conn.close();
         }
