@@ -156,7 +156,7 @@ namespace BelveLio.utils
             gr.Clear(backColor);
 
             // Fill the background with gradient
-            GrafientFill.Fill(gr,ClientRectangle,Color.White,Color.LightGray,GrafientFill.FillDirection.TopToBottom);
+            GradientFill.Fill(gr,ClientRectangle,Color.White,Color.LightGray,GradientFill.FillDirection.TopToBottom);
             // now loop thru column headers and paint borders and text
             Rectangle rc = Rectangle.Empty;
             // xOffset steps by Width + _sepWid, so it stays on each header's Left.

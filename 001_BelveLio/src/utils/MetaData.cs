@@ -53,13 +53,13 @@ namespace BelveLio.utils
         /// Only the sensor count and scan interval here have no other way of being set;
         /// NumberOfSensors is read-only.
         /// </summary>
-        public MetaData(string wrkSpcName, string projName, string loggerName, string scanRate, string lastCollectDate, int sensors)
+        public MetaData(string wrkSpcName, string projName, string loggerName, string scanInterval, string lastCollectDate, int sensors)
         {
             _projectName = projName;
             _loggerName = loggerName;
             _workspaceName = wrkSpcName;
             _dataCollectionDate = lastCollectDate;
-            _scanInterval = scanRate;
+            _scanInterval = scanInterval;
             _numberOfSensors = sensors;
         }
 

@@ -32,7 +32,7 @@ namespace BelveLio.utils
 		    string[] swVersion = swInfo[0].Split(new char[] { '.' });
 
             // Defaults to RS232 before parsing, so a version without a third part reports RS232.
-            _ioType = parseIOType("1");
+            _ioType = IOType.RS232;
 		    int j = 0;
 		    while (j < swVersion.Length)
 		    {

@@ -16,16 +16,16 @@ namespace BelveLio.utils
         /// Shrinks the font by 0.5 point steps until the text fits within the container width minus
         /// 5 pixels. Text that never fits stops at the last size above zero.
         /// </summary>
-        public static void CheckTextForFit(Control labelName, Panel myContainer)
+        public static void CheckTextForFit(Control label, Panel myContainer)
         {
-            int val1 = myContainer.Width - 5;
-            float size = labelName.Font.Size;
+            int availableWidth = myContainer.Width - 5;
+            float size = label.Font.Size;
             using (Graphics gr = myContainer.CreateGraphics())
             {
-                while (size > 0.5f && (int)gr.MeasureString(labelName.Text, labelName.Font).Width >= val1)
+                while (size > 0.5f && (int)gr.MeasureString(label.Text, label.Font).Width >= availableWidth)
                 {
                     size -= 0.5f;
-                    labelName.Font = new Font(labelName.Font.Name, size, labelName.Font.Style);
+                    label.Font = new Font(label.Font.Name, size, label.Font.Style);
                 }
             }
         }
@@ -124,12 +124,12 @@ namespace BelveLio.utils
         public static List<String> GetDataFiles(string dataPath, string id, bool includeId, bool includePath)
         {
             List<string> myFiles = new List<string>();
-            IEnumerable<String> tmp;
+            IEnumerable<String> dataFiles;
             try
             {
                 // The match is on the ".DAT" extension and ignores case. A missing folder gives an
                 // empty list.
-                tmp = Directory.GetFiles(dataPath).Where(file => (file.ToUpper().EndsWith(".DAT")));
+                dataFiles = Directory.GetFiles(dataPath).Where(file => (file.ToUpper().EndsWith(".DAT")));
             }
             catch (System.IO.DirectoryNotFoundException)
             {
@@ -137,9 +137,9 @@ namespace BelveLio.utils
             }
 
             // The id filter is case-sensitive, unlike the extension filter.
-            if (includeId) tmp = tmp.Where(file => (file.Contains(id)));
+            if (includeId) dataFiles = dataFiles.Where(file => (file.Contains(id)));
 
-            myFiles.AddRange(tmp);
+            myFiles.AddRange(dataFiles);
             if (!includePath)
             {
                 // Removing dataPath.Length characters assumes the returned paths start exactly
@@ -163,11 +163,9 @@ namespace BelveLio.utils
             List<T> enums = new List<T>();
 
             var fields = t.GetFields().Where(field => field.IsLiteral);
-            object newVal;
-            foreach (var value in fields)
+            foreach (var field in fields)
             {
-                newVal = (T)value.GetValue(t);
-                enums.Add((T)newVal);
+                enums.Add((T)field.GetValue(t));
             }
             return enums;
         }
@@ -202,9 +200,9 @@ namespace BelveLio.utils
         /// </summary>
         public static void Sleep(int delay)
         {
-            long num1 = (long)delay * 10000L;
+            long delayTicks = delay * TimeSpan.TicksPerMillisecond;
             long ticks = DateTime.Now.Ticks;
-            while (DateTime.Now.Ticks - ticks < num1)
+            while (DateTime.Now.Ticks - ticks < delayTicks)
                 System.Threading.Thread.Sleep(0);
         }
         /// <summary>

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 namespace BelveLio.utils
 {
     /// <summary>
-    /// The GDI GradientFill call (msimg32.dll) and the two structures it takes, as GrafientFill
+    /// The GDI GradientFill call (msimg32.dll) and the two structures it takes, as GradientFill
     /// uses them.
     /// </summary>
     public sealed class Win32Helper

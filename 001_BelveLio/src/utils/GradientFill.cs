@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 
 namespace BelveLio.utils
 {
-    public sealed class GrafientFill
+    public sealed class GradientFill
     {
         /// <summary>
         /// Passed to GradientFill as its mode. 0 and 1 are the GDI horizontal and vertical
@@ -38,16 +38,16 @@ namespace BelveLio.utils
 
             IntPtr hdc = gr.GetHdc();
 
-            bool rc2 = Win32Helper.GradientFill(hdc,
+            bool succeeded = Win32Helper.GradientFill(hdc,
                 vert, (uint) vert.Length, gRect, (uint) gRect.Length, (uint) fillDir);
 
-            Debug.Assert(rc2, string.Format("GradientFill failed: {0}",
+            Debug.Assert(succeeded, string.Format("GradientFill failed: {0}",
                 Marshal.GetLastWin32Error()));
 
             // Runs whether or not the fill succeeded.
             gr.ReleaseHdc(hdc);
 
-            return rc2;
+            return succeeded;
         }
     }
 }

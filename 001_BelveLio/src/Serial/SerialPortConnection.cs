@@ -240,8 +240,7 @@ namespace BelveLio.Serial
             }
             catch (Exception exc)
             {
-                string exMsg = exc.Message;
-                _logger.Debug("Exception sending command: " + message + " - " + exMsg);
+                _logger.Debug("Exception sending command: " + message + " - " + exc.Message);
                 try
                 {
                     _mutx.ReleaseMutex();
@@ -273,8 +272,7 @@ namespace BelveLio.Serial
             }
             catch (Exception exc)
             {
-                string exMsg = exc.Message;
-                _logger.Debug("UpdateResponseText error: " + exMsg);
+                _logger.Debug("UpdateResponseText error: " + exc.Message);
             }
             _inResponseEvent = false;
             if (_mutx != null)
@@ -479,7 +477,7 @@ namespace BelveLio.Serial
 				{
 					// DateTime ticks are 100 ns each, so 10,000,000 is one second. Only the
 					// timestamp is renewed here.
-					if (DateTime.Now.Ticks - _responseTimerTicks > 10000000L)
+					if (DateTime.Now.Ticks - _responseTimerTicks > TimeSpan.TicksPerSecond)
 					{
 						_responseTimerTicks = DateTime.Now.Ticks;
 					}
@@ -487,8 +485,7 @@ namespace BelveLio.Serial
             }
             catch (Exception exc)
             {
-                string eMsg = exc.Message;
-                _logger.Debug("_responseCheckTimer error: " + eMsg);
+                _logger.Debug("_responseCheckTimer error: " + exc.Message);
             }
 
             if (_mutx != null)
@@ -536,8 +533,7 @@ namespace BelveLio.Serial
 
         private void _port_ErrorReceived(object sender, SerialErrorReceivedEventArgs e)
         {
-            string evtName = e.EventType.ToString();
-            _logger.Error("Error received: " + evtName);
+            _logger.Error("Error received: " + e.EventType);
         }
 
 		//Receive thread.
@@ -595,7 +591,7 @@ namespace BelveLio.Serial
 					}
 					_mutx.ReleaseMutex();
 
-					if (DateTime.Now.Ticks - _timeThen > 10000000L)
+					if (DateTime.Now.Ticks - _timeThen > TimeSpan.TicksPerSecond)
 					{
 						_timeThen = DateTime.Now.Ticks;
 					}
