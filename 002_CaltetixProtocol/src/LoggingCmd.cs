@@ -40,9 +40,9 @@ namespace Caltetix.Protocol
                 validTime = false;
             try
             {
-                string[] spokenTime = time.Split(colon);
-                string hour = spokenTime[0];
-                string minute = spokenTime[1];
+                string[] timeParts = time.Split(colon);
+                string hour = timeParts[0];
+                string minute = timeParts[1];
                 if(minute.Length < 2)
                     validTime = false;
                 else

@@ -14,7 +14,7 @@ namespace Caltetix.Protocol.Response
         /// <summary>
         /// The value starts right after the prefix, including its trailing space.
         /// </summary>
-        private static int INDEX_OF_VALUE = PREFIX.Length + 0;
+        private static int INDEX_OF_VALUE = PREFIX.Length;
         JallaNix.Workspace.Conversions.DateFormat.Type _dateFormatValue;
         #endregion member variables
 

@@ -10,7 +10,7 @@ namespace Caltetix.Protocol.Response
         /// <summary>
         /// Equals the prefix length, 17, so the value starts right after "Network address: ".
         /// </summary>
-        private static int INDEX_OF_VALUE = 15+2;
+        private static int INDEX_OF_VALUE = PREFIX.Length;
         #endregion member variables
 
         #region constructors

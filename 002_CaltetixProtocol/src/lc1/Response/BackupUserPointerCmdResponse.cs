@@ -28,10 +28,10 @@ namespace Caltetix.Protocol.lc1.Response
             // A null reply leaves all three values at -1.
             if (response == null) return;
 
-            String tokens = "  ";
+            String separators = "  ";
             // Splits on spaces, so tokens must carry no inner spaces. Only tokens holding a colon
             // are kept, and their order sets which value each becomes.
-            String[] pointers = response.Split (tokens.ToCharArray());
+            String[] pointers = response.Split (separators.ToCharArray());
             foreach (String pointer in pointers) {
                 if (pointer.Contains (":")) {
                     _pointers.Add (pointer.Trim ());
@@ -53,19 +53,19 @@ namespace Caltetix.Protocol.lc1.Response
         /// <param name="index">The pointer index.</param>
         private int getIntegerValue(int index)
         {
-            int temp = -1;
-            String err = "";
+            int value = -1;
+            String token = "";
 
             // A missing token or non-numeric text is logged and yields -1, so one bad field never
             // stops the others being read.
             try {
-                err = _pointers[index];
-                temp = Int32.Parse (err.Substring (err.IndexOf (":") + 1).Trim ());
+                token = _pointers[index];
+                value = Int32.Parse (token.Substring (token.IndexOf (":") + 1).Trim ());
             } catch (Exception e) {
                 Program.Log.Error ("Error parsing array pointers: " + e.Message );
             }
 
-            return temp;
+            return value;
         }
 
         //RT00008: Parse Backup pointer command response

@@ -59,11 +59,9 @@ namespace Caltetix.Protocol.lc2x4.Response {
         }
 
         private int GetIntegerValue(String[] nameValuePairs, int index) {
-            int iOut = 0;
             // Takes the text after the first colon, or the whole token when there is none.
             // Int32.Parse throws on non-numeric text, and nothing here catches it.
-            iOut = Int32.Parse(nameValuePairs[index].Substring(nameValuePairs[index].IndexOf(":") + 1).Trim());
-            return iOut;
+            return Int32.Parse(nameValuePairs[index].Substring(nameValuePairs[index].IndexOf(":") + 1).Trim());
         }
 
         private void ParseLoggingStatus(String loggingStatusDisplay) {
