@@ -108,11 +108,11 @@ namespace Caltetix.Scheduler.View {
                 if (_myWorkSpaceMgr.getWorkspace(wrkSpcCfg.Name) == null) {
                     if (_currentWrkSpc != wrkSpcCfg.Name) {
                         string[] buttons = { "Import", "Rename", "Try Again", "Cancel" };
-                        string msg1 = String.Format(Constants.WRKSPC_DTECTD_IN_FOLDER, _appName, wrkSpcCfg.Name, absolutePath);
+                        string message = String.Format(Constants.WRKSPC_DTECTD_IN_FOLDER, _appName, wrkSpcCfg.Name, absolutePath);
                         ShowOptionsDialog myDial = new ShowOptionsDialog(
                             String.Format(
                             "{0}\n\n{1}\n{2}\n{3}",
-                            msg1,
+                            message,
                             Constants.SHO_OPTS_LAB1,
                             Constants.SHO_OPTS_LAB2,
                             Constants.SHO_OPTS_LAB3
@@ -277,7 +277,7 @@ namespace Caltetix.Scheduler.View {
         private void select_Click(Object sender, RoutedEventArgs e) {
             if (_selectingName) {
                 // The combo box is editable, so this can be a name that is not in the list.
-                _currentWrkSpc = (String)myWorkspaces.Text;
+                _currentWrkSpc = myWorkspaces.Text;
 
                 // A null list (first call) or an unknown name goes to the folder step.
                 if (_workspaceNameList != null && _workspaceNameList.Contains(_currentWrkSpc)) {

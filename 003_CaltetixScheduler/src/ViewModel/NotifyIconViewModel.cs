@@ -18,7 +18,7 @@ namespace Caltetix.Scheduler.ViewModel {
         private int _loggerListIdx;
         private List<ScheduleProcessor> _workers = new List<ScheduleProcessor>();
         /// <summary>
-        /// Holds the selection dialog's ShowDialog result. LaunchSelectwindow treats null as true,
+        /// Holds the selection dialog's ShowDialog result. LaunchSelectWindow treats null as true,
         /// but StartCollecting treats it as false.
         /// </summary>
         private bool? _isScheduled = false;
@@ -75,7 +75,7 @@ namespace Caltetix.Scheduler.ViewModel {
             get {
                 return new DelegateCommand {
                     CanExecuteFunc = () => Application.Current.MainWindow == null && !_scheduling,
-                    CommandAction = () => LaunchSelectwindow()
+                    CommandAction = () => LaunchSelectWindow()
                 };
             }
         }
@@ -92,7 +92,7 @@ namespace Caltetix.Scheduler.ViewModel {
         public ICommand StopScheduler {
             get {
                 return new DelegateCommand {
-                    CommandAction = () => StartStopSchedulr(),
+                    CommandAction = () => StartStopScheduler(),
                     CanExecuteFunc = () => _scheduling
                 };
             }
@@ -140,14 +140,14 @@ namespace Caltetix.Scheduler.ViewModel {
             return worker;
         }
 
-        private void LaunchSelectwindow() {
+        private void LaunchSelectWindow() {
             Application.Current.MainWindow = new View.LoggerSelectionView(this._loggerList);
             _isScheduled = Application.Current.MainWindow.ShowDialog();
 
             // A true or null result toggles scheduling. Select is only enabled while not
             // scheduling, so this turns scheduling on.
             if (this._isScheduled ?? true) {
-                StartStopSchedulr();
+                StartStopScheduler();
             }
         }
 
@@ -164,7 +164,7 @@ namespace Caltetix.Scheduler.ViewModel {
         /// <summary>
         /// Stopping only requests cancellation. The workers leave _workers when they complete.
         /// </summary>
-        private void StartStopSchedulr() {
+        private void StartStopScheduler() {
             _scheduling = !_scheduling;
 
             if (_scheduling) {
@@ -213,10 +213,10 @@ namespace Caltetix.Scheduler.ViewModel {
             } else {
                 // A finished scheduled worker is removed and disposed, and scheduling ends once
                 // none remain.
-                ScheduleProcessor isp = (ScheduleProcessor)sender;
+                ScheduleProcessor worker = (ScheduleProcessor)sender;
 
-                _workers.Remove(isp);
-                isp.Dispose();
+                _workers.Remove(worker);
+                worker.Dispose();
 
                 if (_workers.Count == 0) {
                     _scheduling = false;

@@ -41,16 +41,16 @@ namespace Caltetix.Scheduler.Work {
         public DataLogger.CollectionStatii Status {
             get {
                 _mutex.WaitOne();
-                DataLogger.CollectionStatii tmp = _status;
+                DataLogger.CollectionStatii status = _status;
                 _mutex.ReleaseMutex();
-                return tmp;
+                return status;
             }
         }
         #endregion
 
-        public CollectionListener(DataLogger me2, bool collectMe) {
-            this._myLogger = me2;
-            this._collectingData = collectMe;
+        public CollectionListener(DataLogger logger, bool collecting) {
+            this._myLogger = logger;
+            this._collectingData = collecting;
         }
 
         #region IConnectionListener Members

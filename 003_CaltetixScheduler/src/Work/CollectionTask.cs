@@ -69,7 +69,6 @@ namespace Caltetix.Scheduler.Work {
             _collectLog.Info(String.Format("Starting data collection for {0}", logName));
             _schedPro = (ScheduleProcessor)caller;
             try {
-                DateTime start = DateTime.Now;
                 DataLogger currentLogger = _schedPro.Logger;
 
                 if (!CollectData(currentLogger)) {
@@ -122,7 +121,7 @@ namespace Caltetix.Scheduler.Work {
             // Connects, starts collection, waits for the listener to report done or error, then
             // always disconnects once connected.
             bool currentStat = false;
-            bool elapsed = true;
+            bool succeeded = true;
             string currLogger = logger.getName();
             _arrays = 0;      // initialize to 0
             // varibles for timeout handling
@@ -165,7 +164,7 @@ namespace Caltetix.Scheduler.Work {
                         if (_schedRec.LoggerCfg.DataFileModeType == DataFileMode.Type.APPEND) {
                             _collectLog.Info(String.Format("Cannot perform 'Collect All' while {0} data file mode is set to 'APPEND.'", currLogger));
                             _schedPro.LoggerState = DataLogger.statii.error;
-                            elapsed = false;
+                            succeeded = false;
                         }
                         else
                             _arrays = logger.collectAllData();
@@ -173,7 +172,7 @@ namespace Caltetix.Scheduler.Work {
                     catch (Exception ex) {
                         _collectLog.Error(ex, String.Format("Unable to start data collection from {0}!", currLogger));
                         _schedPro.LoggerState = DataLogger.statii.error;
-                        elapsed = false;
+                        succeeded = false;
                     }
                     break;
                 #endregion
@@ -192,43 +191,43 @@ namespace Caltetix.Scheduler.Work {
                     catch (Exception ex) {
                         _collectLog.Error(ex, String.Format("Unable to start new data collection from {0}", currLogger));
                         _schedPro.LoggerState = DataLogger.statii.error;
-                        elapsed = false;
+                        succeeded = false;
                     }
                     break;
                 #endregion
             }
-            if (!elapsed || _arrays < 0) {
+            if (!succeeded || _arrays < 0) {
                 // Only the error case reaches here, so the "No arrays collected" branch applies
                 // when the failure happened before any count was taken.
                 _collectLog.Info(_arrays == 0 ? string.Format("No arrays collected from {0}!", currLogger) : String.Format("Collection problem with {0}!", currLogger));
-                elapsed = false;
+                succeeded = false;
                 _schedPro.LoggerState = DataLogger.statii.error;
-                return DisconnectLogger(elapsed, logger);
+                return DisconnectLogger(succeeded, logger);
             }
             // No arrays...maybe cancel out?
             else if (_arrays == 0) {
                 _collectLog.Info(_arrays == 0 ? string.Format("No arrays to collect from {0}.", currLogger) : String.Format("Collection done!", currLogger));
-                elapsed = true;
+                succeeded = true;
                 _schedPro.CurrentState = DataLogger.CollectionStatii.done;
-                return DisconnectLogger(elapsed, logger);
+                return DisconnectLogger(succeeded, logger);
             }
 
             // The listener must be attached before polling, since its status is the only signal
             // that collection ended.
-            logger.addListener("Scheduler", _schedPro.LoggerListenr);
+            logger.addListener("Scheduler", _schedPro.LoggerListener);
             _collectLog.Info(String.Format("Collecting {0} arrays from {1}.", _arrays, currLogger));
 
-            prevStat = ((CollectionListener)_schedPro.LoggerListenr).Status;        // get the initial status
+            prevStat = ((CollectionListener)_schedPro.LoggerListener).Status;        // get the initial status
 
-            while (prevStat != DataLogger.CollectionStatii.error && prevStat != DataLogger.CollectionStatii.done && elapsed) {
+            while (prevStat != DataLogger.CollectionStatii.error && prevStat != DataLogger.CollectionStatii.done && succeeded) {
                 BelveLio.utils.Utils.Sleep(2000);      // Approximately 5 readings every 10 seconds (for downloading from Megalogger)
                 // After max time increments, check as to whether we're still making progress based on number of readings recorded
                 // Check every 60*2 seconds (2 min)
                 if (++inc > max) {
-                    current = ((CollectionListener)_schedPro.LoggerListenr).Progress;
+                    current = ((CollectionListener)_schedPro.LoggerListener).Progress;
                     if (current == last) {
                         _collectLog.Info(string.Format("{0} timed out after {1} seconds waiting for collection to finish.", currLogger, max * 2));
-                        elapsed = false;
+                        succeeded = false;
                         _schedPro.LoggerState = DataLogger.statii.error;
                         break;
                     }
@@ -239,22 +238,22 @@ namespace Caltetix.Scheduler.Work {
                 }
                 else if (!logger.isConnected()) {
                     _collectLog.Info(string.Format("{0} connection problem!", currLogger));
-                    elapsed = false;
+                    succeeded = false;
                     _schedPro.LoggerState = DataLogger.statii.error;
                     break;
                 }
-                prevStat = ((CollectionListener)_schedPro.LoggerListenr).Status;
+                prevStat = ((CollectionListener)_schedPro.LoggerListener).Status;
             }
             // Finished or error occured
-            if (prevStat == DataLogger.CollectionStatii.error || !elapsed) {
+            if (prevStat == DataLogger.CollectionStatii.error || !succeeded) {
                 _collectLog.Info(String.Format("Error encountered (or was cancelled) while collecting data for {0}.", currLogger));
                 _schedPro.LoggerState = DataLogger.statii.error;
-                elapsed = false;
+                succeeded = false;
             }
             _schedPro.CurrentState = DataLogger.CollectionStatii.done;
             // finish by disconnecting from the logger
-            elapsed = DisconnectLogger(elapsed, logger);
-            return elapsed;
+            succeeded = DisconnectLogger(succeeded, logger);
+            return succeeded;
         }
         /// <summary>
         /// Private helper to disconnect from logger
@@ -298,7 +297,7 @@ namespace Caltetix.Scheduler.Work {
             int fileNameEndx = _schedRec.LoggerCfg.DataFileName.LastIndexOf(".dat");
             if (fileNameEndx < 0)
                 fileNameEndx = _schedRec.LoggerCfg.DataFileName.Length;
-            string endString = null;
+            string header = null;
 
             string exportFileFormat = _schedRec.LoggerCfg.ExportFileFormat;
             string separatorChar = _schedRec.LoggerCfg.ExportSeparatorChar;
@@ -324,12 +323,12 @@ namespace Caltetix.Scheduler.Work {
                 separatorChar = "Comma";
                 // Note: instantiating new DataExporUtility overwrites the Default instance!
                 dataWorker = new DataExportUtility(logger, exportDate, TimeFormat.Type.HHMMSS, "\r\n", hasHeaders, null, true);
-                endString = logger.getHeaders((DateFormat.Type)exportDate, TimeFormat.Type.HHMMSS, logger.GetSeparatorChar(separatorChar).ToString()); ;
+                header = logger.getHeaders(exportDate, TimeFormat.Type.HHMMSS, logger.GetSeparatorChar(separatorChar).ToString());
             }
             else {
                 exportDate = _schedRec.LoggerCfg.IsExportDateOrdinal ? DateFormat.Type.ORDINAL : _schedRec.LoggerCfg.DateFormatType;
                 dataWorker = new DataExportUtility(logger, exportDate, _schedRec.LoggerCfg.TimeFormatType, "\r\n", hasHeaders, meta);
-                endString = logger.getHeaders(exportDate, _schedRec.LoggerCfg.TimeFormatType, logger.GetSeparatorChar(separatorChar).ToString());
+                header = logger.getHeaders(exportDate, _schedRec.LoggerCfg.TimeFormatType, logger.GetSeparatorChar(separatorChar).ToString());
             }
 
             dataWorker.SetReportsLogFile("collectStat");
@@ -337,7 +336,7 @@ namespace Caltetix.Scheduler.Work {
             // Export file is location + base name + format extension, e.g. "C:\out\" + "site1" +
             // extension.
             exportFile = String.Format("{0}{1}{2}", _schedRec.LoggerCfg.ExportLocation, exportFile, dataWorker.GetExtension(exportFileFormat));
-            dataWorker.ExportDataFile(exportPath, exportFile, endString, meta);     // Writes out file!
+            dataWorker.ExportDataFile(exportPath, exportFile, header, meta);     // Writes out file!
             // Any error counted by the export utility fails the export, and the VDV header file is
             // then not written.
             if (dataWorker.GetErrors() > 0) {
@@ -346,7 +345,7 @@ namespace Caltetix.Scheduler.Work {
             }
 
             if (exportFileFormat == "VDV")
-                dataWorker.writeVdvHeaderFile(exportFile, endString);
+                dataWorker.writeVdvHeaderFile(exportFile, header);
 
             // "yyyyDDD HH:mm:ss", DDD the zero-padded day of the year, as LastCollectedDate.
             DateTime now = DateTime.Now;

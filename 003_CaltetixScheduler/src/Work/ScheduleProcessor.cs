@@ -35,7 +35,7 @@ namespace Caltetix.Scheduler.Work {
         #endregion
         // Accessors
         #region Properties
-        public LoggerListener LoggerListenr { get { return _loggerListener; } }
+        public LoggerListener LoggerListener { get { return _loggerListener; } }
         public DataLogger Logger { get { return _logger; } }
         public DataLogger.statii LoggerState {
             get { return _loggerState; }
@@ -203,7 +203,7 @@ namespace Caltetix.Scheduler.Work {
                 _logMe.Debug(String.Format("Time now: {0}, Time at Start: {1}", new DateTime(now).ToString("HH:mm:ss.fff"), new DateTime(startTime).ToString("HH:mm:ss.fff")));
                 // Next delay = period − elapsed ms since the task started; e.g. 3,600,000 − 95,000
                 // = 3,505,000 ms. A negative result leaves the timer unchanged.
-                long adjustPeriod = _schedRecord.Period - ((now - startTime) / 10000);
+                long adjustPeriod = _schedRecord.Period - ((now - startTime) / TimeSpan.TicksPerMillisecond);
                 if (adjustPeriod >= 0)
                     _timer.Change(adjustPeriod, _schedRecord.Period);
             }

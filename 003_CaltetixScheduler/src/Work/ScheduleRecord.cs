@@ -48,7 +48,7 @@ namespace Caltetix.Scheduler.Work {
             // A time of day already past is moved to tomorrow; e.g. 06:00 when started at 09:00
             // becomes 06:00 the next day.
             if (_collectionTime < start.Ticks)
-                _collectionTime += TimeSpan.TicksPerHour * 24;
+                _collectionTime += TimeSpan.TicksPerDay;
 
             // Interval in hours to ms; e.g. 1.5 h → 5,400,000. The int cast overflows past about
             // 596 hours.
@@ -66,11 +66,10 @@ namespace Caltetix.Scheduler.Work {
             // Each call moves _collectionTime forward by TimesRun intervals and keeps the result,
             // so calls accumulate.
             if (_timesRun > 0) {
-                double multiplier = TimeSpan.TicksPerHour * 1.0;
-                _collectionTime += _timesRun * (long)(_loggerConfig.ScheduleRepeatInterval * multiplier);
+                _collectionTime += _timesRun * (long)(_loggerConfig.ScheduleRepeatInterval * TimeSpan.TicksPerHour);
             }
             // Ticks are 100 ns, so dividing by 10,000 gives milliseconds.
-            return (_collectionTime - current) / 10000;      // return ms
+            return (_collectionTime - current) / TimeSpan.TicksPerMillisecond;      // return ms
         }
     }
 }
