@@ -179,7 +179,6 @@ namespace Caltetix.Comm.Net {
         /// </summary>
         private void DeviceWakeUp() {
             long timeNow = 0;
-            Boolean bExitLoop = false;
 
             if (_socket == null || !_socket.Connected) {
                 _isOpen = Connect(5, 5);
@@ -235,8 +234,7 @@ namespace Caltetix.Comm.Net {
             while (timeNow - _timeWas < (_cmdResponseTime * 10000)) {
                 timeNow = DateTime.Now.Ticks;
                 Thread.Sleep(2);
-                bExitLoop = _wokeUp;
-                if (bExitLoop) break; 
+                if (_wokeUp) break; 
             }
         }///device wake up
 
@@ -321,8 +319,7 @@ namespace Caltetix.Comm.Net {
     
             }//try
             catch( Exception error ) {
-                String errRes = error.Message;
-                log.Debug(String.Format("Exception sending command: {0} - {1}", message, errRes));
+                log.Debug(String.Format("Exception sending command: {0} - {1}", message, error.Message));
                 throw;
             }//catch
 
@@ -596,8 +593,7 @@ namespace Caltetix.Comm.Net {
                
             }//try
             catch (Exception error) {
-                String errRes = error.Message;
-                log.Debug(String.Format("Exception sending command: {0} - {1}", message, errRes)); 
+                log.Debug(String.Format("Exception sending command: {0} - {1}", message, error.Message)); 
                 throw;
             }//catch
 
@@ -812,11 +808,8 @@ namespace Caltetix.Comm.Net {
        private void wakeUpTimer_Tick( object state) {
             if( _inWakeUpTimer ) return;
            
-            bool wokenUp = false;
-
             try {
-                wokenUp = _wokeUp;
-                if( wokenUp ) {
+                if( _wokeUp ) {
                     if( _wakeUpTimer != null ) _wakeUpTimer.Dispose();
                     _wakeUpTimer = null;
                     return;
@@ -850,9 +843,9 @@ namespace Caltetix.Comm.Net {
                 }//if
 
                 if (_elapsedTime % 2000 == 0) {
-                    if (++_wakeUpCount > 4) {
+                    if (++_wakeUpCount > CONNECTION_ATTEMPTS) {
                         _wokeUp = false;
-                        log.Debug(String.Format("Tried {0} times to wake up logger!", 4));
+                        log.Debug(String.Format("Tried {0} times to wake up logger!", CONNECTION_ATTEMPTS));
                         _responseText = "";
 
                         if (_wakeUpTimer != null) _wakeUpTimer.Dispose();

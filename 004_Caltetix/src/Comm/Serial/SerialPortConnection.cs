@@ -157,8 +157,7 @@ namespace Caltetix.Comm.Serial	{
 		/// </summary>
 		public override bool Open(int baudrate)	{						//used by DataRetriever
 			_baudRate = baudrate;			
-			bool retVal = open();
-			return retVal;
+			return open();
 		}										
 		#endregion Open
 		#endregion Open
@@ -232,7 +231,6 @@ namespace Caltetix.Comm.Serial	{
 
 		#region SendLine
 		private void SendLine(string txt, string newLine) {
-			string errorMsg = "";
 			// Sets the terminator for WriteLine; on the SendChars path newLine is added to the
 			// text directly.
 			_port.NewLine = newLine;
@@ -247,8 +245,7 @@ namespace Caltetix.Comm.Serial	{
 
 					_port.BaseStream.Flush();
 				}
-			} catch(System.Exception e) {
-				errorMsg = e.Message;									//text can only be accessed in main thread
+			} catch(System.Exception) {
 				try { }
 				catch(System.ApplicationException){}
 				throw;
@@ -352,12 +349,9 @@ namespace Caltetix.Comm.Serial	{
 			// The tick runs every 100 ms; this flag stops a new tick from running while the
 			// previous one is still working.
 			if(_inWakeUpTimer) return;
-			bool boolVal = false;
-
 			try {
-				boolVal = _wokeUp;
 				// Once woken, the timer stops itself at the next tick.
-				if(boolVal) {
+				if(_wokeUp) {
 					_wakeUpTimer.Dispose();
 					_wakeUpTimer = null;
 					return;
@@ -389,8 +383,7 @@ namespace Caltetix.Comm.Serial	{
 				_inWakeUpTimer = false;
 				return;
 			} catch (Exception e) {
-				string err = e.Message;
-				Program.Log.Debug("Exception in wakeUpTimer_Tick: "+err);
+				Program.Log.Debug("Exception in wakeUpTimer_Tick: "+e.Message);
 				_inWakeUpTimer = false;
 				return;
 			}
@@ -399,9 +392,9 @@ namespace Caltetix.Comm.Serial	{
 			if(_elapsedTime % 2000 == 0) {
 				// The fifth time this runs (about 8 s in), the count reaches 5 and the timer stops
 				// without another write.
-				if(++_wakeUpCount > 4)	{								//after 4 tries
+				if(++_wakeUpCount > CONNECTION_ATTEMPTS)	{								//after 4 tries
 					_wokeUp = false;
-					Program.Log.Debug("Tried " + 4 + " times to wake up logger!");
+					Program.Log.Debug("Tried " + CONNECTION_ATTEMPTS + " times to wake up logger!");
 					_responseText = "";
 					if(_wakeUpTimer != null) _wakeUpTimer.Dispose();
 					_wakeUpTimer = null;
@@ -432,7 +425,6 @@ namespace Caltetix.Comm.Serial	{
 		#region DeviceWakeUp
 		private void DeviceWakeUp()	{
 			long	timeNow = 0;
-			bool	boolVal = false;
 
 			// An open failure here is only logged; the later write then fails or times out inside
 			// the wake-up timer.
@@ -485,8 +477,7 @@ namespace Caltetix.Comm.Serial	{
 				
 				timeNow = DateTime.Now.Ticks;
                 Thread.Sleep(2);         // This needs to be 2 or less so the Send(...) function will not wait too long and miss the '*'
-				boolVal = _wokeUp;
-				if(boolVal) return;
+				if(_wokeUp) return;
 			}
 		}
 		#endregion
@@ -560,8 +551,7 @@ namespace Caltetix.Comm.Serial	{
 				}
 				catch(System.Exception e)
 				{
-					String erMsg = e.Message;
-					Program.Log.Debug("Exception sending command: " + message + " - " + erMsg);
+					Program.Log.Debug("Exception sending command: " + message + " - " + e.Message);
 					throw;
 				}
 
@@ -602,7 +592,6 @@ namespace Caltetix.Comm.Serial	{
 			_responseText = "";										//this variable is shared with responseCheckTimer
 
 			_cmdResponseTime = timeOut;
-			int responsesWanted = responses;
 			// Zero or negative counts return before waking or sending anything.
 			if(responses < 1) {
 				Program.Log.Debug("Not enough responses specified!");
@@ -639,8 +628,7 @@ namespace Caltetix.Comm.Serial	{
 					if(_responseCheckTimer == null)
 						_responseCheckTimer = new Timer(new TimerCallback(responseCheckTimer_Tick), null, 0, 25);
 				} catch(System.Exception e)	{
-					string erMsg = e.Message;
-					Program.Log.Debug("Exception sending command: " + message + " - " + erMsg);
+					Program.Log.Debug("Exception sending command: " + message + " - " + e.Message);
 					throw;
 				}
 				
@@ -719,8 +707,7 @@ namespace Caltetix.Comm.Serial	{
 				}
 				if(responseChk) EnableResponseChecking();			//used for online advisor
 			} catch(System.Exception e) {
-				String erMsg = e.Message;
-				Program.Log.Debug("Exception sending command: " + message + " - " + erMsg);
+				Program.Log.Debug("Exception sending command: " + message + " - " + e.Message);
 				throw;
 			}
 
@@ -730,7 +717,7 @@ namespace Caltetix.Comm.Serial	{
 
 		#endregion Send
 
-		#region EnableMultiPoll
+		#region EnableDataCollection
 		/// <summary>
 		/// This method receives data collecting events but starts the start time after the
 		/// cmd has successfully sent.  Some post processing occurs to separate the result
@@ -761,7 +748,7 @@ namespace Caltetix.Comm.Serial	{
 			UpdateResponseText("READING_DATA");
 		}
 
-		#endregion EnableMultiPoll
+		#endregion EnableDataCollection
 
 		#region getResponseDelayFactor
 		public override int getResponseDelayFactor() {
@@ -853,7 +840,7 @@ namespace Caltetix.Comm.Serial	{
 			try {
 				char			c;
 				string			txt = "";
-				StringBuilder	macroString = new StringBuilder();
+				StringBuilder	lineBuffer = new StringBuilder();
 				List<string>	storeStr = new List<string>(430);
 
 				_timeThen = DateTime.Now.Ticks;
@@ -934,14 +921,14 @@ namespace Caltetix.Comm.Serial	{
 								} 
 								else if(c.Equals('\r'))	{  // =='\r' not '\r\n'
 									//Line boundary...command complete
-									if(macroString.ToString() != _pendingCommand) {
-										storeStr.Add(macroString.ToString());	
+									if(lineBuffer.ToString() != _pendingCommand) {
+										storeStr.Add(lineBuffer.ToString());	
 										// A status marker is sent for each row as it arrives; the
 										// row text itself goes out later, all at once.
 										UpdateResponseText("READING_DATA");		//stuff prior to the 1st response *
 									}
-									macroString.Clear();								//only cleared at line boundary and during data collection
-								} else macroString.Append(c);			//append a char to the response
+									lineBuffer.Clear();								//only cleared at line boundary and during data collection
+								} else lineBuffer.Append(c);			//append a char to the response
 							}//while
 						}//if receivingData
 						else
