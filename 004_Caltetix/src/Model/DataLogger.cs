@@ -228,7 +228,6 @@ namespace Caltetix.Model
 
         public bool addListener(string listenerID, LoggerListener loggerListener)
         {
-            bool added = false;
             this._listenerMutex.WaitOne();
             // A listener is added only when its ID is not already registered. The result is true
             // even when nothing was added.
@@ -237,14 +236,13 @@ namespace Caltetix.Model
                 this.loggerListeners.Add(listenerID, loggerListener);
             }
             this._listenerMutex.ReleaseMutex();
-            added = true;
             // Response checking is switched on only when no collection is running and a connection
             // exists.
             if (!this._collectingData && this.conn != null)
             {
                 this.conn.EnableResponseChecking();
             }
-            return added;
+            return true;
         }
 
         public int collectAllData()
@@ -951,14 +949,8 @@ namespace Caltetix.Model
 		
 		protected bool isLoggingEnabled()
         {
-            string responseString = "";
             GetLoggingStatusCmd loggingCmd = new GetLoggingStatusCmd();
             sendMessageAndWait(loggingCmd, getCommandResponseTolerance());
-
-            if (loggingCmd != null)
-            {
-                responseString = loggingCmd.GetResponse();
-            }
 
             GetLoggingStatusResponse response = loggingCmd.getParsedResponse();
             if (response.IsResponseValid)
@@ -1015,9 +1007,9 @@ namespace Caltetix.Model
 		
 		public bool isMemoryWrappingEnabled()
 		{
-			GetMemoryWrapFormatCmd GM = new GetMemoryWrapFormatCmd();
-			sendMessageAndWait(GM, getCommandResponseTolerance());
-			return GM.getParsedResponse().IsMemoryWrapEnabled;
+			GetMemoryWrapFormatCmd memoryWrapCmd = new GetMemoryWrapFormatCmd();
+			sendMessageAndWait(memoryWrapCmd, getCommandResponseTolerance());
+			return memoryWrapCmd.getParsedResponse().IsMemoryWrapEnabled;
 		}
 
 
@@ -1364,11 +1356,9 @@ namespace Caltetix.Model
                 if (this._configuration.Model == DataLoggerModels.TXCD)
                 {
                     this.sendMessageAndWait(setBaudCmd, getCommandResponseTolerance(), 2);
-                    string response = setBaudCmd.GetResponse();
                     Utils.Sleep(5);
                     SendYesResponseCmd yesResponse = new SendYesResponseCmd();
                     this.sendMessageAndWait(yesResponse, getCommandResponseTolerance(), false);
-                    response = yesResponse.GetResponse();
                 }
                 else
                     this.sendMessageAndWait(setBaudCmd, 1);
@@ -1622,9 +1612,9 @@ namespace Caltetix.Model
         protected void sendMessageAndWait(LoggerCommand command, int timeoutInSeconds, bool wakeMe)
         {
             long startTime = 0;
-            long NANOS_TO_WAIT = 0;
+            long ticksToWait = 0;
             string response = "";
-            bool throwEx = false;
+            bool holdsCmdMutex = false;
             try
             {
                 if (this.conn != null)
@@ -1633,30 +1623,30 @@ namespace Caltetix.Model
                     try
                     {
                         this._cmdMutex.WaitOne();
-                        // throwEx is true only while _cmdMutex is held (between WaitOne and
+                        // holdsCmdMutex is true only while _cmdMutex is held (between WaitOne and
                         // ReleaseMutex). The catch below uses it to release the mutex only when
                         // this thread still owns it.
-                        throwEx = !throwEx;
+                        holdsCmdMutex = !holdsCmdMutex;
                         this._currentRequest = command;
                         this._cmdMutex.ReleaseMutex();
-                        throwEx = !throwEx;
+                        holdsCmdMutex = !holdsCmdMutex;
                         int timeoutInMillis = timeoutInSeconds * 1000;
                         // DateTime ticks are 100 ns each, so milliseconds times 10 times 1000
                         // gives ticks, not nanoseconds. For example, a 2 s timeout is 2000 ms,
                         // which is 20,000,000 ticks. The loop below compares against
                         // DateTime.Now.Ticks, so both sides are in the same unit.
-                        NANOS_TO_WAIT = timeoutInMillis * 10L * 1000L;
+                        ticksToWait = timeoutInMillis * 10L * 1000L;
                         startTime = DateTime.Now.Ticks;
                         this.conn.Send(command.toString(), timeoutInMillis, wakeMe);
-                        while (((DateTime.Now.Ticks - startTime) < (NANOS_TO_WAIT)))
+                        while (((DateTime.Now.Ticks - startTime) < (ticksToWait)))
                         {
                             try
                             {
                                 this._cmdMutex.WaitOne();
-                                throwEx = !throwEx;
+                                holdsCmdMutex = !holdsCmdMutex;
                                 response = this._currentRequest.GetResponse();
                                 this._cmdMutex.ReleaseMutex();
-                                throwEx = !throwEx;
+                                holdsCmdMutex = !holdsCmdMutex;
                                 if (response != "")
                                 {
                                     break;
@@ -1671,7 +1661,7 @@ namespace Caltetix.Model
                     catch (Exception ie)
                     {
                        Program.Log.Error(String.Format("{0}: Event waiting for response has been interrupted",this.GetType()), ie.Message);
-					   if (throwEx)
+					   if (holdsCmdMutex)
 						   if (_cmdMutex != null) this._cmdMutex.ReleaseMutex();
                     }
                 }
@@ -1683,7 +1673,7 @@ namespace Caltetix.Model
 
         protected void sendMessageAndWait(LoggerCommand command, int timeoutInSeconds, int numberOfResponses)
         {
-            bool throwEx = false;
+            bool holdsCmdMutex = false;
             try
             {
 
@@ -1707,12 +1697,12 @@ namespace Caltetix.Model
                     {
                         Thread.Sleep(responseTime);
                         this._cmdMutex.WaitOne();
-                        throwEx = !throwEx;
+                        holdsCmdMutex = !holdsCmdMutex;
                         // This cast requires the command passed to this overload to be a
                         // ComplexLoggerCommand. Any other type throws here and ends in the catch.
                         respCount = ((ComplexLoggerCommand)this._currentRequest).Responses.Count;
                         this._cmdMutex.ReleaseMutex();
-                        throwEx = !throwEx;
+                        holdsCmdMutex = !holdsCmdMutex;
                         if (respCount == numberOfResponses)
                         {
                             break;
@@ -1723,7 +1713,7 @@ namespace Caltetix.Model
             catch (Exception ie)
             {
                 Program.Log.Error(String.Format("{0}: Event waiting for response has been interrupted {1}", this.GetType(), ie.Message));
-                if (throwEx)
+                if (holdsCmdMutex)
                     this._cmdMutex.ReleaseMutex();
             }
             finally
@@ -1734,9 +1724,9 @@ namespace Caltetix.Model
         protected void sendMessageAndWait(string command, int timeoutInSeconds)
         {
             long startTime = 0;
-            long NANOS_TO_WAIT = 0;
+            long ticksToWait = 0;
             string response = "";
-            bool throwEx = false;
+            bool holdsCmdMutex = false;
             try
             {
 
@@ -1748,18 +1738,18 @@ namespace Caltetix.Model
                     this._currentRequest = request;
                     this._cmdMutex.ReleaseMutex();
                     int timeoutInMillis = timeoutInSeconds * 1000;
-                    NANOS_TO_WAIT = timeoutInMillis * 10L * 1000L;
+                    ticksToWait = timeoutInMillis * 10L * 1000L;
                     startTime = DateTime.Now.Ticks;
                     this.conn.Send(request.toString(), timeoutInMillis);
-                    while (((DateTime.Now.Ticks - startTime) < (NANOS_TO_WAIT)))
+                    while (((DateTime.Now.Ticks - startTime) < (ticksToWait)))
                     {
                         try
                         {
                             this._cmdMutex.WaitOne();
-                            throwEx = !throwEx;
+                            holdsCmdMutex = !holdsCmdMutex;
                             response = this._currentRequest.GetResponse();
                             this._cmdMutex.ReleaseMutex();
-                            throwEx = !throwEx;
+                            holdsCmdMutex = !holdsCmdMutex;
                             if (response != "")
                             {
                                 break;
@@ -1775,7 +1765,7 @@ namespace Caltetix.Model
             catch (Exception ie)
             {
                 Program.Log.Error(String.Format("{0}: Event waiting for response has been interrupted", this.GetType()), ie.Message);
-                if (throwEx)
+                if (holdsCmdMutex)
                     this._cmdMutex.ReleaseMutex();
             }
             finally
@@ -1794,9 +1784,9 @@ namespace Caltetix.Model
         protected void sendMessageAndWaitForEnter(string command, int timeoutInSeconds)
         {
             long startTime = 0;
-            long NANOS_TO_WAIT = 0;
+            long ticksToWait = 0;
             string response = "";
-            bool throwEx = false;
+            bool holdsCmdMutex = false;
             try
             {
                 Program.Log.Debug(string.Format("{0}: sendMessageAndWaitForEnter: {1}", this.GetType(), command));
@@ -1804,18 +1794,18 @@ namespace Caltetix.Model
                 if (this.conn != null)
                 {
                     int timeoutInMillis = timeoutInSeconds * 1000;
-                    NANOS_TO_WAIT = timeoutInMillis * 10L * 1000L;
+                    ticksToWait = timeoutInMillis * 10L * 1000L;
                     startTime = DateTime.Now.Ticks;
                     this.conn.Send(command, this._cmdResponseTime);
-                    while (((DateTime.Now.Ticks - startTime) < (NANOS_TO_WAIT)))
+                    while (((DateTime.Now.Ticks - startTime) < (ticksToWait)))
                     {
                         try
                         {
                             this._cmdMutex.WaitOne();
-                            throwEx = !throwEx;
+                            holdsCmdMutex = !holdsCmdMutex;
                             response = this._currentRequest.GetResponse();
                             this._cmdMutex.ReleaseMutex();
-                            throwEx = !throwEx;
+                            holdsCmdMutex = !holdsCmdMutex;
                             if (response != "")
                             {
                                 break;
@@ -1831,7 +1821,7 @@ namespace Caltetix.Model
             catch (Exception ie)
             {
                 Program.Log.Error(String.Format("{0}: Event waiting for response has been interrupted: {1}",this.GetType(), ie.Message));
-                if (throwEx)
+                if (holdsCmdMutex)
                     this._cmdMutex.ReleaseMutex();
             }
             finally
@@ -1866,7 +1856,6 @@ namespace Caltetix.Model
             sendMessageAndWait(logCmd, 2);
             
             Utils.Sleep(25);
-            String response = logCmd.GetResponse();
             // Retries when the reply is empty or the parsed reply does not report logging enabled.
             // Each retry is a fresh StartLoggingCmd.
             if (logCmd.GetResponse().Length == 0 || logCmd.getParsedResponse().IsLoggingEnabled == false)
@@ -1924,10 +1913,10 @@ namespace Caltetix.Model
 		
         protected bool stopLogging()
         {
-            StopLoggingCmd siCmd = new StopLoggingCmd();
-            this.sendMessageAndWaitForEnter(siCmd, 2);
+            StopLoggingCmd stopCmd = new StopLoggingCmd();
+            this.sendMessageAndWaitForEnter(stopCmd, 2);
             Utils.Sleep(25);
-            string response = siCmd.GetResponse();
+            string response = stopCmd.GetResponse();
             // An empty reply or a lone "*" counts as no answer and triggers a retry under the same
             // shared counter limit.
             if (response.Length == 0 || response == "*")
@@ -2325,43 +2314,43 @@ namespace Caltetix.Model
         /// </summary>
         private class ConnectionMonitor : IConnectionListener
         {
-            DataLogger _myMe = null;
+            DataLogger _myDataLogger = null;
 
-            public ConnectionMonitor(DataLogger me2)
+            public ConnectionMonitor(DataLogger dataLogger)
             {
-                _myMe = me2;
+                _myDataLogger = dataLogger;
             }
 
             public void onConnectionOpen(string connectionId)
             {
-                _myMe.ListenerMutex.WaitOne();
-                foreach (LoggerListener li in _myMe.loggerListeners.Values)
+                _myDataLogger.ListenerMutex.WaitOne();
+                foreach (LoggerListener li in _myDataLogger.loggerListeners.Values)
                 {
                     li.onConnectionOpen(connectionId);
                 }
-                _myMe.ListenerMutex.ReleaseMutex();
+                _myDataLogger.ListenerMutex.ReleaseMutex();
             }
 
             public void onConnectionClosed(string connectionId)
             {
-                _myMe.ListenerMutex.WaitOne();
-                foreach (LoggerListener li in _myMe.loggerListeners.Values)
+                _myDataLogger.ListenerMutex.WaitOne();
+                foreach (LoggerListener li in _myDataLogger.loggerListeners.Values)
                 {
                     li.onConnectionClosed(connectionId);
                 }
-                _myMe.ListenerMutex.ReleaseMutex();
+                _myDataLogger.ListenerMutex.ReleaseMutex();
                 // disconnect is called only after the listener mutex is released, so listeners are
                 // notified before the link is torn down.
-                _myMe.disconnect();
+                _myDataLogger.disconnect();
             }
 
             public void onMessageReceived(string message)
             {
                 // The queue is shared with the QueueWatcher thread, so every access locks the
                 // queue object itself.
-                Monitor.Enter(_myMe.IncomingMessageQueue);
-                _myMe.IncomingMessageQueue.Enqueue(message);
-                Monitor.Exit(_myMe.IncomingMessageQueue);
+                Monitor.Enter(_myDataLogger.IncomingMessageQueue);
+                _myDataLogger.IncomingMessageQueue.Enqueue(message);
+                Monitor.Exit(_myDataLogger.IncomingMessageQueue);
             }
         }
 

@@ -33,10 +33,10 @@ namespace Caltetix.Model
                 // reading never blocks work.
                 try
                 {
-                    double batteryVoltageMeasadured = Double.Parse(batteryVoltage, System.Globalization.CultureInfo.InvariantCulture);
+                    double batteryVoltageMeasured = Double.Parse(batteryVoltage, System.Globalization.CultureInfo.InvariantCulture);
 
                     // The threshold is 1.7 V. For example, 1.65 counts as low and 1.70 does not.
-                    if (batteryVoltageMeasadured < 1.7)
+                    if (batteryVoltageMeasured < 1.7)
                         isLowBatteryVoltage = true;
                 }
                 catch (Exception newException)

@@ -99,9 +99,9 @@ namespace Caltetix.Model
 
                 try
                 {
-                    double batteryVoltageMeasadured = Double.Parse(batteryVoltage, System.Globalization.CultureInfo.InvariantCulture);
+                    double batteryVoltageMeasured = Double.Parse(batteryVoltage, System.Globalization.CultureInfo.InvariantCulture);
 
-                    if (batteryVoltageMeasadured < 1.7)
+                    if (batteryVoltageMeasured < 1.7)
                         isLowBatteryVoltage = true;
                 }
                 catch (Exception newException)

@@ -71,7 +71,7 @@ namespace Caltetix.Model
             if (cmd.GetResponse() != null)
             {
                 string message = cmd.GetResponse();
-                List<Array.DataArray> arrayList = (List<Array.DataArray>)convertMessageToDataArrayForOutput(message);
+                List<Array.DataArray> arrayList = convertMessageToDataArrayForOutput(message);
 
                 // Readings alternate measurement and sensor temperature per channel. With two
                 // channels that gives [m0, t0, m1, t1].
@@ -92,23 +92,23 @@ namespace Caltetix.Model
                     uploadSensorInformation(new List<SensorConfig> { sensor });
                 else if (sensor.IsSensorEnabled)
                 {
-                    double adjulstedGageFactor = GetAdjustedGageFactor(sensor, true);
+                    double adjustedGageFactor = GetAdjustedGageFactor(sensor, true);
 
                     // -999999 marks an unset output calculation and aborts the calibration.
                     // Because it throws, the saved state is not restored.
-                    if (adjulstedGageFactor == -999999d)
+                    if (adjustedGageFactor == -999999d)
                         throw new CaltetixConfigurationException("Output calculation method not set.");
-                    else if (adjulstedGageFactor == 0d)
-                        adjulstedGageFactor = sensor.ConversionFactor;
+                    else if (adjustedGageFactor == 0d)
+                        adjustedGageFactor = sensor.ConversionFactor;
                     else
-                        adjulstedGageFactor *= sensor.ConversionFactor;
+                        adjustedGageFactor *= sensor.ConversionFactor;
 
                     Protocol.lc3.SetSensorInformationCmd sic = new Protocol.lc3.SetSensorInformationCmd(
                         sensor.ChannelNumber,
                         true,
                         SensorModel.getSensorCode(sensor.Model),
                         sensor.ZeroReading,
-                        adjulstedGageFactor,
+                        adjustedGageFactor,
                         sensor.Offset);
                     sendMessageAndWait(sic, 5, 2);
                 }
@@ -250,11 +250,11 @@ namespace Caltetix.Model
 
                 try
                 {
-                    double batteryVoltageMeasadured = Double.Parse(batteryVoltage, System.Globalization.CultureInfo.InvariantCulture);
+                    double batteryVoltageMeasured = Double.Parse(batteryVoltage, System.Globalization.CultureInfo.InvariantCulture);
 
                     // Uses the 2.3 V threshold, higher than the 1.7 V of the LC2 and LC4. For
                     // example, 2.25 counts as low.
-                    if (batteryVoltageMeasadured < ALKALINE_MIDBAND_LOW_VOLTS)
+                    if (batteryVoltageMeasured < ALKALINE_MIDBAND_LOW_VOLTS)
                         isLowBatteryVoltage = true;
                 }
                 catch (Exception newException)

@@ -265,7 +265,7 @@ namespace Caltetix.Model
 				SensorConfig sensorConfiguration = null;
 				if(_configuration.getSensorList() != null && _configuration.getSensorList().Count > 0 )
 				{
-					sensorConfiguration = (SensorConfig)_configuration.getSensorList()[0];
+					sensorConfiguration = _configuration.getSensorList()[0];
 					if( sensorConfiguration != null )
 					{
 						sensor = new Sensor(sensorConfiguration);
@@ -282,14 +282,14 @@ namespace Caltetix.Model
 		/// <returns></returns>
 		public override DataLoggerStatus getDataLoggerStatus()
 		{
-			// The status command is tried up to six times.
-			int attemptCount = 6;
+			// The status command expects six responses.
+			int numResponses = 6;
 			DataLoggerStatus retVal = null;
 			GetDataLoggerStatusResponse response = null;
 			try
 			{
 				GetDataLoggerStatusCmd cmd = new GetDataLoggerStatusCmd();
-                sendMessageAndWait(cmd, getCommandResponseTolerance(), attemptCount);
+                sendMessageAndWait(cmd, getCommandResponseTolerance(), numResponses);
 				response = cmd.getParsedResponse();
 			}
 			catch(Exception e)
@@ -344,7 +344,7 @@ namespace Caltetix.Model
             // external temp columns, then array number. With 2 channels that is Reading1,
             // Reading2, Temp1, Temp2, ArrayNumber.
             numberOfChannels = getChannelCount();
-            StringBuilder sb2 = new StringBuilder();
+            StringBuilder readingString = new StringBuilder();
             StringBuilder tempString = new StringBuilder();
             for (int i = 1; i <= numberOfChannels; i++)
             {
@@ -355,10 +355,10 @@ namespace Caltetix.Model
                 {
                     nm = string.Format(" ({0})", _configuration.SensorList[i - 1].Name);
                 }
-                sb2.Append(DataArray.HDR_READING).Append(i).Append(nm).Append(separator);
+                readingString.Append(DataArray.HDR_READING).Append(i).Append(nm).Append(separator);
                 tempString.Append(DataArray.HDR_EXTERNAL_TEMP).Append(i).Append(nm).Append(separator);
             }
-            stringBuilder.Append(sb2).Append(tempString).Append(DataArray.HDR_ARRAY_NUMBER);
+            stringBuilder.Append(readingString).Append(tempString).Append(DataArray.HDR_ARRAY_NUMBER);
             return stringBuilder.ToString();
 		}
 		

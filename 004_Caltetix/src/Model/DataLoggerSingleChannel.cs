@@ -42,7 +42,7 @@ namespace Caltetix.Model
                 results.Add("---");
                 return results;
             }
-            double getReadingFormat = this.getZeroReadFormat();
+            double zeroReadFormat = this.getZeroReadFormat();
             string measurement = null; 
             updateDataArrayFormat();
             // The clone is taken before any setting changes so the logger can be put back as it
@@ -58,7 +58,7 @@ namespace Caltetix.Model
             SetConversionToLinearCmd linearCmd = new SetConversionToLinearCmd();
             sendMessageAndWait(linearCmd, getCommandResponseTolerance());
             lc2.SetSensorInformationCmd setInfoCmd = new Caltetix.Protocol.lc2.SetSensorInformationCmd(
-                JallaNix.Workspace.Models.SensorModel.getSensorCode(sensorConfigList[0].Model), 0, getReadingFormat, 0);
+                JallaNix.Workspace.Models.SensorModel.getSensorCode(sensorConfigList[0].Model), 0, zeroReadFormat, 0);
             // The zero-read format from getZeroReadFormat goes in the gage factor slot, with a
             // zero reading and offset of 0.
             sendMessageAndWait(setInfoCmd, 10);
@@ -119,7 +119,7 @@ namespace Caltetix.Model
             else Program.Log.Debug("No response to getPointersCmd...");
             // getPointersCmd is never null here, so the check above only picks which debug line is
             // written; a missing reply shows up as a null parsed response.
-            GetArrayPointersResponse pointersResponse = (GetArrayPointersResponse)getPointersCmd.getParsedResponse();
+            GetArrayPointersResponse pointersResponse = getPointersCmd.getParsedResponse();
             if (pointersResponse == null)
             {
                 stopLogging();
@@ -290,7 +290,7 @@ namespace Caltetix.Model
                 lc2.GetDataLoggerStatusCmd getDataLoggerStatusCmd = new lc2.GetDataLoggerStatusCmd();
                 // The status reply gets 2 extra units of wait over the normal tolerance.
                 sendMessageAndWait(getDataLoggerStatusCmd, getCommandResponseTolerance() + 2, 6);
-                statusResponse = (lc2.Response.GetDataLoggerStatusResponse)getDataLoggerStatusCmd.getParsedResponse();
+                statusResponse = getDataLoggerStatusCmd.getParsedResponse();
             }
             catch (Exception e)
             {
@@ -340,7 +340,7 @@ namespace Caltetix.Model
 
             if (_configuration.SensorList != null && _configuration.SensorList.Count != 0)
             {
-                idStr = string.Format(" ({0})", ((SensorConfig)_configuration.SensorList[0]).Name);
+                idStr = string.Format(" ({0})", _configuration.SensorList[0].Name);
             }
             buffer.Append(DataArray.HDR_VOLTAGE).Append(separator)
                     .Append(DataArray.HDR_INTERNAL_TEMP).Append(separator)
@@ -380,8 +380,7 @@ namespace Caltetix.Model
             SetReadingsTotalCmd totalCmd = new SetReadingsTotalCmd();
             totalCmd.setTotalReadings(this._configuration.TotalReadingsType);
             this.sendMessageAndWait(totalCmd, getCommandResponseTolerance()*2);
-            GetReadingsTotalResponse totalResp = (GetReadingsTotalResponse)totalCmd.getParsedResponse();
-            string sResp = (totalResp != null) ? totalResp.GetResponse() : null;
+            GetReadingsTotalResponse totalResp = totalCmd.getParsedResponse();
         }
 
         /// <summary>
@@ -473,7 +472,6 @@ namespace Caltetix.Model
             Sensor sensor = getCurrentSensor();
             if (sensor != null)
             {
-                SensorConfig sensorConfig = sensor.Configuration;
                 uploadConversionSettings();
             }
 

@@ -79,8 +79,8 @@ namespace Caltetix.Model
                     {
                         return adjustedSensorReading;
                     }
-                    double initialTemp = ((SensorConfig)_configuration).InitialTemp;
-                    double sensorFactor = ((SensorConfig)_configuration).ConversionFactor;
+                    double initialTemp = _configuration.InitialTemp;
+                    double sensorFactor = _configuration.ConversionFactor;
                     if (_configuration.IsConvertTempToF)
                     {
                         // The initial temperature is stored in Fahrenheit when conversion is on.

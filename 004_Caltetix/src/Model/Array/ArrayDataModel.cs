@@ -124,7 +124,6 @@ namespace Caltetix.Model.Array
         {
             if (dataArrayList != null && dataArrayList.Count > 0)
             {
-                int size = dataArrayList.Count - 1;
                 dataArrayList.Clear();
             }
         }

@@ -44,10 +44,10 @@ namespace Caltetix.Model.Array
     #region Methods
     #region Abstract Methods
     //----------------------------------------------------------------------------
-    public abstract DataArray createDataArrayFromDataFileRecord(string comaDelimitedList,
+    public abstract DataArray createDataArrayFromDataFileRecord(string commaDelimitedList,
       DateFormat.Type outputDateFormat, TimeFormat.Type outputTimeFormat, int channelCount);
     
-    public abstract DataArray createDataArrayFromDataFileRecord(string comaDelimitedList,
+    public abstract DataArray createDataArrayFromDataFileRecord(string commaDelimitedList,
       DateFormat.Type outputDateFormat, TimeFormat.Type outputTimeFormat, int channelCount, char separator);
     
     public abstract DataArray createDataArrayFromDataLoggerMessage(string dataLoggerMessage,
@@ -341,19 +341,19 @@ namespace Caltetix.Model.Array
         case DateFormat.Type.JULIAN:
           // JULIAN reads two fields: the year, then the day of year.
           StringBuilder dateBuffer = new StringBuilder(data[currentIndex++]);
-          string julianYear = data[currentIndex++];
-          switch(julianYear.Length)
+          string dayOfYear = data[currentIndex++];
+          switch(dayOfYear.Length)
           {
             // The day of year is zero-padded to three digits. Example: year "2021", day "5" gives
             // "2021005".
             case 1:
-              dateBuffer.Append("00").Append(julianYear);
+              dateBuffer.Append("00").Append(dayOfYear);
               break;
             case 2:
-              dateBuffer.Append("0").Append(julianYear);
+              dateBuffer.Append("0").Append(dayOfYear);
               break;
             default:
-              dateBuffer.Append(julianYear);
+              dateBuffer.Append(dayOfYear);
               break;
           }
           collectedDateValue = dateBuffer.ToString();

@@ -58,11 +58,11 @@ namespace Caltetix.Model.Array
           break;
       }
       singleChArray.Add(values[0]);
-      singleChArray.Add(values[1]);//Date
-      singleChArray.Add(values[2]);//Time
-      singleChArray.Add(values[3]);//volt
-      singleChArray.Add(values[4]);//Internal Temperature
-      singleChArray.Add(values[5 + channelIndex]); //sensor measurement
+      singleChArray.Add(values[INDEX_DATE]);//Date
+      singleChArray.Add(values[INDEX_TIME]);//Time
+      singleChArray.Add(values[INDEX_BATTERY_VOLTAGE]);//volt
+      singleChArray.Add(values[INDEX_LOGGER_TEMP]);//Internal Temperature
+      singleChArray.Add(values[INDEX_SENSOR_READING + channelIndex]); //sensor measurement
       // channelIndex is zero-based and must be below sensorCount.
       singleChArray.Add(values[tempIndex + channelIndex]); //external temperature
 

@@ -31,7 +31,7 @@ namespace Caltetix.Model.Array
     #region Methods
     #region public methods
     //---------------------------------------------------------------------------- 
-    public override DataArray createDataArrayFromDataFileRecord(string comaDelimitedList, 
+    public override DataArray createDataArrayFromDataFileRecord(string commaDelimitedList, 
       DateFormat.Type outputDateFormat, TimeFormat.Type outputTimeFormat, int channelCount)
     {
       bool isEnglish = false;
@@ -41,11 +41,11 @@ namespace Caltetix.Model.Array
       string decChar = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
       
       
-      string targetValue;
-      string targetVoltage;
+      string batteryVoltage;
+      string loggerTemp;
 
       // Records are always split on commas, whatever _separator is set to.
-      string[] values = comaDelimitedList.Split(',');
+      string[] values = commaDelimitedList.Split(',');
       string date = values[currentIndex++];
       string time = values[currentIndex++];//keep the time value
 
@@ -57,8 +57,8 @@ namespace Caltetix.Model.Array
       resultDataArray.AddValue(values[0]);
       date = this.formatDateInFileRecord(outputDateFormat, date, time);
       // Fields 3 and 4 are added after the date and time, in the voltage and logger temp columns.
-      targetValue = ConvertFormat(values[currentIndex++], isEnglish, decChar) ;
-      targetVoltage = ConvertFormat(values[currentIndex++], isEnglish, decChar) ;
+      batteryVoltage = ConvertFormat(values[currentIndex++], isEnglish, decChar) ;
+      loggerTemp = ConvertFormat(values[currentIndex++], isEnglish, decChar) ;
       resultDataArray.AddValue(date);
 
       //the ordinal date already holds the time, so the time value is only added
@@ -71,8 +71,8 @@ namespace Caltetix.Model.Array
         resultDataArray.AddValue(time);
       }
 
-      resultDataArray.AddValue(targetValue);                                      
-      resultDataArray.AddValue(targetVoltage);
+      resultDataArray.AddValue(batteryVoltage);                                      
+      resultDataArray.AddValue(loggerTemp);
   
       //processes the sensor readings and then the sensor temperatures,
       //adjusting currentIndex on the local side.
@@ -105,18 +105,18 @@ namespace Caltetix.Model.Array
     /// <summary>
     /// Sets the separator used for the output fields, then creates the data array.
     /// </summary>
-    /// <param name="comaDelimitedList">data from the equipment to processe.</param>
+    /// <param name="commaDelimitedList">data from the equipment to processe.</param>
     /// <param name="outputDateFormat"></param>
     /// <param name="outputTimeFormat"></param>
     /// <param name="channelCount"></param>
     /// <param name="separator"></param>
     /// <returns></returns>
-    public override DataArray createDataArrayFromDataFileRecord(string comaDelimitedList, DateFormat.Type outputDateFormat, 
+    public override DataArray createDataArrayFromDataFileRecord(string commaDelimitedList, DateFormat.Type outputDateFormat, 
       TimeFormat.Type outputTimeFormat, int channelCount, char separator)
     {
       // The separator remains on the factory and applies to every later call, not just this one.
       this._separator = separator;
-      return this.createDataArrayFromDataFileRecord(comaDelimitedList, outputDateFormat, outputTimeFormat, channelCount);
+      return this.createDataArrayFromDataFileRecord(commaDelimitedList, outputDateFormat, outputTimeFormat, channelCount);
     }
     //----------------------------------------------------------------------------
     public override DataArray createDataArrayFromDataLoggerMessage(string dataLoggerMessage,

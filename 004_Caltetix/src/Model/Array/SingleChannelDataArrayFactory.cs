@@ -15,12 +15,12 @@ namespace Caltetix.Model.Array
         /// <summary>
         /// Creates a data array from a data file record without needing to set the separator.
         /// </summary>
-        /// <param name="comaDelimitedList">The data file record.</param>
+        /// <param name="commaDelimitedList">The data file record.</param>
         /// <param name="outputDateFormat">Format to use for dates.</param>
         /// <param name="outputTimeFormat">Format to use for times.</param>
         /// <param name="channelCount">Number of channels being monitored (not used).</param>
         /// <returns>A data array with the data from the data file record.</returns>
-        override public DataArray createDataArrayFromDataFileRecord(string comaDelimitedList, 
+        override public DataArray createDataArrayFromDataFileRecord(string commaDelimitedList, 
                                                                     Conversions.DateFormat.Type outputDateFormat,
                                                                     Conversions.TimeFormat.Type outputTimeFormat,
                                                                     int channelCount)
@@ -29,14 +29,14 @@ namespace Caltetix.Model.Array
             // Set true when the current culture's decimal separator is a period. ConvertFormat
             // receives both the flag and the separator, so each value is rewritten for the
             // machine's number format before display.
-            bool continentalFormat = false;
+            bool isEnglish = false;
             // Starts at 1 because field 0 is the logger ID, which is copied as is. Date and time
             // follow it, and i then moves through the readings in file order.
             int i = 1;
-            string tmp = null, zero = null, units = null;
+            string batteryVoltage = null, loggerTemp = null, sensorTemp = null;
 
             // Other parameters.
-            string[] fields = comaDelimitedList.Split(',');
+            string[] fields = commaDelimitedList.Split(',');
             // The record needs at least eight fields: ID, date, time and four readings. A shorter
             // line throws IndexOutOfRangeException, since nothing checks the length first.
             string date = fields[i++];
@@ -46,7 +46,7 @@ namespace Caltetix.Model.Array
             DataArraySingleChannel da = new DataArraySingleChannel(this._separator);
 
             string decimalSeparator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
-            continentalFormat = decimalSeparator == ".";
+            isEnglish = decimalSeparator == ".";
             // The ID is added first so it is always column 0 of the row.
             da.AddValue(fields[0]);
 
@@ -54,12 +54,12 @@ namespace Caltetix.Model.Array
             date = formatDateInFileRecord(outputDateFormat, date, time);
 
             // Main readings.
-            tmp = ConvertFormat(fields[i++], continentalFormat, decimalSeparator);
-            // The file stores the readings in the order tmp, zero, reading, units. The live logger
-            // message uses a different order, handled below.
-            zero = ConvertFormat(fields[i++], continentalFormat, decimalSeparator);
-            string currentReading = ConvertFormat(fields[i++], continentalFormat, decimalSeparator);
-            units = ConvertFormat(fields[i++], continentalFormat, decimalSeparator);
+            batteryVoltage = ConvertFormat(fields[i++], isEnglish, decimalSeparator);
+            // The file stores the readings in the order battery voltage, logger temperature,
+            // reading, sensor temperature, the order of the live logger message below.
+            loggerTemp = ConvertFormat(fields[i++], isEnglish, decimalSeparator);
+            string currentReading = ConvertFormat(fields[i++], isEnglish, decimalSeparator);
+            sensorTemp = ConvertFormat(fields[i++], isEnglish, decimalSeparator);
             // Measurement holds the converted reading string, the same value added as a column
             // further down.
             da.Measurement = currentReading;
@@ -74,10 +74,10 @@ namespace Caltetix.Model.Array
                 da.AddValue(time);
             }
 
-            da.AddValue(tmp);
-            da.AddValue(zero);
+            da.AddValue(batteryVoltage);
+            da.AddValue(loggerTemp);
             da.AddValue(currentReading);
-            da.AddValue(units);
+            da.AddValue(sensorTemp);
 
             // An optional ninth field is copied into the row. When it holds no period it is also
             // parsed as the array (graph) number, and a value that is not an integer makes
@@ -109,13 +109,13 @@ namespace Caltetix.Model.Array
         /// <summary>
         /// Creates a data array from a data file record where the separator must be set.
         /// </summary>
-        /// <param name="comaDelimitedList">The data file record.</param>
+        /// <param name="commaDelimitedList">The data file record.</param>
         /// <param name="outputDateFormat">Format to use for dates.</param>
         /// <param name="outputTimeFormat">Format to use for times.</param>
         /// <param name="channelCount">Number of channels being monitored (not used).</param>
         /// <param name="separator">Delimiter for the data array</param>
         /// <returns>A data array with the data from the data file record.</returns>
-        override public DataArray createDataArrayFromDataFileRecord(string comaDelimitedList,
+        override public DataArray createDataArrayFromDataFileRecord(string commaDelimitedList,
                                                                            Conversions.DateFormat.Type outputDateFormat,
                                                                            Conversions.TimeFormat.Type outputTimeFormat,
                                                                            int channelCount, char separator)
@@ -125,7 +125,7 @@ namespace Caltetix.Model.Array
             // every later call on this instance.
             this._separator = separator;
 
-            return createDataArrayFromDataFileRecord(comaDelimitedList,
+            return createDataArrayFromDataFileRecord(commaDelimitedList,
 
                                                     outputDateFormat, outputTimeFormat, channelCount);
 
@@ -160,7 +160,7 @@ namespace Caltetix.Model.Array
 
             // sensors must hold at least one entry, because only index 0 is used. An empty list
             // throws. A null entry skips the adjustment and the Fahrenheit conversion.
-            sensor = (Sensor)sensors[0];
+            sensor = sensors[0];
             DataArraySingleChannel dda = new DataArraySingleChannel();
             fields = dataLoggerMessage.Split(',');
             // The ID is taken from the message when hasId is set, or when field 0 starts with the
@@ -185,7 +185,7 @@ namespace Caltetix.Model.Array
             }
 
 
-            string tmp = null, zero = null, currentReading = null, units = null;
+            string batteryVoltage = null, sensorTemp = null, currentReading = null, loggerTemp = null;
             // Both helpers advance i past the fields they use. The date must be read before the
             // time, or the reading fields that follow are taken from the wrong positions.
             string date = FormatDateFromCollectedData(incomingDateFormat, fields, ref i);
@@ -193,12 +193,12 @@ namespace Caltetix.Model.Array
             string time = FormatTimeFromCollectedData(incomingTimeFormat, fields, ref i);
 
 
-            // The live message order is tmp, units, reading, zero, which differs from the file
-            // record. The columns below are added in this same order.
-            tmp = fields[i++];
-            units = fields[i++];
+            // The live message order is battery voltage, logger temperature, reading, sensor
+            // temperature, as in the file record. The columns below are added in this same order.
+            batteryVoltage = fields[i++];
+            loggerTemp = fields[i++];
             currentReading = fields[i++];
-            zero = fields[i++];
+            sensorTemp = fields[i++];
 
             if (sensor != null)
             {
@@ -208,7 +208,7 @@ namespace Caltetix.Model.Array
                     // The adjusted reading is formatted with SENSOR_FORMAT and the English
                     // culture. The result is the same on every machine and does not depend on the
                     // locale.
-                    currentReading = sensor.adjustSensorReading(zero, currentReading).ToString(SENSOR_FORMAT, _english);
+                    currentReading = sensor.adjustSensorReading(sensorTemp, currentReading).ToString(SENSOR_FORMAT, _english);
                 }
                 catch (Exception ex)
                 {
@@ -218,25 +218,25 @@ namespace Caltetix.Model.Array
                 }
                 if (sensor.IsConversionToFahrenheitEnabled)
                 {
-                    // Both units and zero go through the Fahrenheit conversion. The reading itself
+                    // Both temperatures go through the Fahrenheit conversion. The reading itself
                     // is already adjusted and is left unchanged.
-                    units = sensor.convertToFahrenheit(units);
-                    zero = sensor.convertToFahrenheit(zero);
+                    loggerTemp = sensor.convertToFahrenheit(loggerTemp);
+                    sensorTemp = sensor.convertToFahrenheit(sensorTemp);
                 }
             }
 
             
 
             dda.Measurement = currentReading;
-            // Temperature is taken from zero, the converted value when Fahrenheit is enabled.
-            dda.Temperature = zero;
+            // Temperature is taken from sensorTemp, the converted value when Fahrenheit is enabled.
+            dda.Temperature = sensorTemp;
 
             dda.Date = date;
             dda.Time = time;
-            dda.AddValue(tmp);
-            dda.AddValue(units);
+            dda.AddValue(batteryVoltage);
+            dda.AddValue(loggerTemp);
             dda.AddValue(currentReading);
-            dda.AddValue(zero);
+            dda.AddValue(sensorTemp);
 
             if (i < fields.Length)
             {
