@@ -61,7 +61,7 @@ namespace Caltetix.util
         /// Returns the number of non-empty lines that were read, counting lines the validity check
         /// rejected, and pieces split off the front of a merged line are not counted.
         /// </summary>
-        public int readData(System.Object myCopyUtil, IDataFileReader dataReader)
+        public int readData(System.Object myObj, IDataFileReader dataReader)
         {
             int count = 0;
             String msg = "";
@@ -133,7 +133,7 @@ namespace Caltetix.util
                             string tmpMessage = msg.Substring(0, lastLoggerIdIdx);
 
                             if (CheckForValidArrayIndex(tmpMessage))
-                                dataReader.consumeData(myCopyUtil, tmpMessage);
+                                dataReader.consumeData(myObj, tmpMessage);
 
                             // Only two records run together are split; a line holding three is
                             // left whole.
@@ -146,7 +146,7 @@ namespace Caltetix.util
                         continue;
 
                     if (CheckForValidArrayIndex(msg))
-                        dataReader.consumeData(myCopyUtil, msg);
+                        dataReader.consumeData(myObj, msg);
           
                     count++;
                 }
