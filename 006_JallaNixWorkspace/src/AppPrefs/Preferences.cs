@@ -68,12 +68,12 @@ namespace JallaNix.Workspace.AppPrefs {
         /// Reads every "preference" child once. A name that appears twice among the unknown names
         /// makes Dictionary.Add throw and the constructor fails.
         /// </summary>
-        public Preferences( Xmlconfig unitConversionConfiguration ) {
+        public Preferences( Xmlconfig configuration ) {
             string prefName = "";
 
-            _myXmlConfig = unitConversionConfiguration;
+            _myXmlConfig = configuration;
 
-            IList<ConfigSetting> prefsList = unitConversionConfiguration.Settings[CFG_PREFERENCES].GetNamedChildren( CFG_PREF );
+            IList<ConfigSetting> prefsList = configuration.Settings[CFG_PREFERENCES].GetNamedChildren( CFG_PREF );
 
             foreach( ConfigSetting pref in prefsList ) {
                 try {

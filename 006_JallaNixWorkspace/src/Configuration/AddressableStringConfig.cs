@@ -78,9 +78,8 @@ namespace JallaNix.Workspace.Configuration {
 
             // Anything past the first 256 sensors is dropped. For example, 260 stored ids load as
             // 256.
-            int maxCount = CHANNEL_COUNT;
-            if( _sensorList.Count > maxCount ) {
-                _sensorList.RemoveRange( maxCount, _sensorList.Count - maxCount );
+            if( _sensorList.Count > CHANNEL_COUNT ) {
+                _sensorList.RemoveRange( CHANNEL_COUNT, _sensorList.Count - CHANNEL_COUNT );
             }
         }
 
@@ -233,10 +232,10 @@ namespace JallaNix.Workspace.Configuration {
             return aScf;
         }
 
-        public static AddressableStringConfig createFromConfiguration( String ipiStringConfigFile ) {
+        public static AddressableStringConfig createFromConfiguration( String ipiStringConfigPath ) {
             AddressableStringConfig ipiString = null;
 
-            Xmlconfig ipiStringConfiguration = ConfigUtils.getConfiguration( ipiStringConfigFile, ADDR_STRING_CONFIG_FILE );
+            Xmlconfig ipiStringConfiguration = ConfigUtils.getConfiguration( ipiStringConfigPath, ADDR_STRING_CONFIG_FILE );
             if( null != ipiStringConfiguration ) {
                 ipiString = new AddressableStringConfig( ipiStringConfiguration );
                 // A file without an id yields null, the same result as a file that fails to load.

@@ -143,11 +143,11 @@ namespace JallaNix.Workspace.Configuration
             var holeList = projectConfiguration.Settings["Holes"].GetNamedChildren("hole");
             foreach (var holeSetting in holeList)
             {
-                var loggerChild = holeSetting.GetNamedChildren("id");
-                if (loggerChild.Count > 1)
+                var holeChild = holeSetting.GetNamedChildren("id");
+                if (holeChild.Count > 1)
                     throw new ApplicationException("Project configuration error: cannot have more than one id field per hole");
 
-                var id = loggerChild[0].Value;
+                var id = holeChild[0].Value;
 
                 // create hole config object
                 string path = this.FullPath + id;
@@ -176,12 +176,12 @@ namespace JallaNix.Workspace.Configuration
             var stringList = projectConfiguration.Settings["Strings"].GetNamedChildren("String");
             foreach (var stringSetting in stringList)
             {
-                var loggerChild = stringSetting.GetNamedChildren("id");
-                if (loggerChild.Count > 1)
+                var stringChild = stringSetting.GetNamedChildren("id");
+                if (stringChild.Count > 1)
                     throw new ApplicationException("String configuration error: cannot have more than one id field per hole");
 
 
-                var id = loggerChild[0].Value;
+                var id = stringChild[0].Value;
                 string path = this.FullPath + id;
                 AddressableStringConfig addrConfig = AddressableStringConfig.createFromConfiguration(path);
                 if (null != addrConfig)
@@ -309,38 +309,38 @@ namespace JallaNix.Workspace.Configuration
         /// <summary>
         /// Add new modem to project
         /// </summary>
-        /// <param name="hole">the modem to be added</param>
-        public void AddModem(ModemConfig hole)
+        /// <param name="modem">the modem to be added</param>
+        public void AddModem(ModemConfig modem)
         {
-            if (null == hole.Id || hole.Id.Length == 0)
+            if (null == modem.Id || modem.Id.Length == 0)
             {
                 throw new CaltetixConfigurationException("Invalid Modem ID!");
             }
 
-            if (this._modemList.ContainsKey(hole.Id))
+            if (this._modemList.ContainsKey(modem.Id))
             {
-                throw new CaltetixConfigurationException("Modem with ID: " + hole.Id + " already exists");
+                throw new CaltetixConfigurationException("Modem with ID: " + modem.Id + " already exists");
             }
 
             // Modem names must be unique as well as ids, compared case-sensitively.
             foreach (var configObject in this._modemList.Values)
             {
                 var existingModem = (ModemConfig)configObject;
-                if (existingModem.Name.Equals(hole.Name))
+                if (existingModem.Name.Equals(modem.Name))
                 {
-                    throw new CaltetixConfigurationException("Modem with name: " + hole.Name + " already exists");
+                    throw new CaltetixConfigurationException("Modem with name: " + modem.Name + " already exists");
                 }
             }
 
-            hole.saveAsNewConfiguration(this.FullPath + hole.Id);
-            this._modemList.Add(hole.Id, hole);
+            modem.saveAsNewConfiguration(this.FullPath + modem.Id);
+            this._modemList.Add(modem.Id, modem);
 
             int ordinal = _orderedList.Count;
-            _orderedList.Add(hole);
-            hole.SetOrdinal(ordinal);
+            _orderedList.Add(modem);
+            modem.SetOrdinal(ordinal);
 
             ConfigSetting setting = this._projectConfiguration.Settings["modems/modem##"];
-            setting["id"].Value = hole.Id;
+            setting["id"].Value = modem.Id;
 
             try
             {
@@ -402,19 +402,16 @@ namespace JallaNix.Workspace.Configuration
         /// Returns null when the project file cannot be read; errors inside a readable file are
         /// thrown by the constructor.
         /// </summary>
-        public static ProjectConfig createFromConfiguration(string projectConfigFile)
+        public static ProjectConfig createFromConfiguration(string projectConfigPath)
         {
-            ProjectConfig mD3Config = null;
-            Xmlconfig projCfg = ConfigUtils.getConfiguration(projectConfigFile, PROJ_CONFIG_FILE);
+            Xmlconfig projCfg = ConfigUtils.getConfiguration(projectConfigPath, PROJ_CONFIG_FILE);
             if (null == projCfg)
             {
                 Log.Error("Error Project load failure due to invalid project configuration. ");
                 return null;
             }
 
-            mD3Config = new ProjectConfig(projCfg);
-
-            return mD3Config;
+            return new ProjectConfig(projCfg);
         }
 
         /// <summary>
@@ -567,7 +564,7 @@ namespace JallaNix.Workspace.Configuration
                 switch (projChild.ConfigType)
                 {
                     case ConfigurationType.DATA_LOGGER:
-                        if (((DataLoggerConfig)projChild).Id.Equals(loggerID))
+                        if (projChild.Id.Equals(loggerID))
                         {
                             retVal = (DataLoggerConfig)projChild;
                             found = true;
@@ -614,7 +611,7 @@ namespace JallaNix.Workspace.Configuration
             {
                 if (projChild.ConfigType == ConfigurationType.HOLE)
                 {
-                    if (((HoleConfig)projChild).Id == holeID)
+                    if (projChild.Id == holeID)
                     {
                         hole = (HoleConfig)projChild;
                         break;
@@ -637,7 +634,7 @@ namespace JallaNix.Workspace.Configuration
             {
                 if (projChild.ConfigType == ConfigurationType.ADDR_STRING)
                 {
-                    if (((AddressableStringConfig)projChild).Id == stringID)
+                    if (projChild.Id == stringID)
                     {
                         addrString = (AddressableStringConfig)projChild;
                         break;
@@ -666,14 +663,13 @@ namespace JallaNix.Workspace.Configuration
             {
                 try
                 {
-                    ProjectChildConfig removedItem = childConfig;
                     // The child swaps places with the one after it; the last child, or one not in
                     // the list, stays where it is.
                     int ordinal = _orderedList.IndexOf(childConfig);
                     if (ordinal >= 0 && ordinal < _orderedList.Count - 1)
                     {
                         ordinal++;
-                        _orderedList.Remove(removedItem);
+                        _orderedList.Remove(childConfig);
                         childConfig.SetOrdinal(ordinal);
                         _orderedList.Insert(ordinal, childConfig);
                     }
