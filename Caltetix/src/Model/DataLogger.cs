@@ -1631,11 +1631,10 @@ namespace Caltetix.Model
                         this._cmdMutex.ReleaseMutex();
                         holdsCmdMutex = !holdsCmdMutex;
                         int timeoutInMillis = timeoutInSeconds * 1000;
-                        // DateTime ticks are 100 ns each, so milliseconds times 10 times 1000
-                        // gives ticks, not nanoseconds. For example, a 2 s timeout is 2000 ms,
-                        // which is 20,000,000 ticks. The loop below compares against
-                        // DateTime.Now.Ticks, so both sides are in the same unit.
-                        ticksToWait = timeoutInMillis * 10L * 1000L;
+                        // DateTime ticks are 100 ns each, so a 2 s timeout is 2000 ms, which is
+                        // 20,000,000 ticks. The loop below compares against DateTime.Now.Ticks,
+                        // so both sides are in the same unit.
+                        ticksToWait = timeoutInMillis * TimeSpan.TicksPerMillisecond;
                         startTime = DateTime.Now.Ticks;
                         this.conn.Send(command.toString(), timeoutInMillis, wakeMe);
                         while (((DateTime.Now.Ticks - startTime) < (ticksToWait)))
@@ -1738,7 +1737,7 @@ namespace Caltetix.Model
                     this._currentRequest = request;
                     this._cmdMutex.ReleaseMutex();
                     int timeoutInMillis = timeoutInSeconds * 1000;
-                    ticksToWait = timeoutInMillis * 10L * 1000L;
+                    ticksToWait = timeoutInMillis * TimeSpan.TicksPerMillisecond;
                     startTime = DateTime.Now.Ticks;
                     this.conn.Send(request.toString(), timeoutInMillis);
                     while (((DateTime.Now.Ticks - startTime) < (ticksToWait)))
@@ -1794,7 +1793,7 @@ namespace Caltetix.Model
                 if (this.conn != null)
                 {
                     int timeoutInMillis = timeoutInSeconds * 1000;
-                    ticksToWait = timeoutInMillis * 10L * 1000L;
+                    ticksToWait = timeoutInMillis * TimeSpan.TicksPerMillisecond;
                     startTime = DateTime.Now.Ticks;
                     this.conn.Send(command, this._cmdResponseTime);
                     while (((DateTime.Now.Ticks - startTime) < (ticksToWait)))
